@@ -1,0 +1,21 @@
+using UnityEngine;
+
+/// <summary>
+/// Music starts only when the player arrives from area 10.
+/// </summary>
+public class StairsBottomArea : AreaManager
+{
+    public override void OnPlayerEnter()
+    {
+        base.OnPlayerEnter();
+
+        _gameHandler.GUIHandler.LocationTitlePanel.ShowTitle(AreaTitle);
+
+        if (DataManager.LastVisitedAreaId == 10)
+        {
+            AudioManager.instance.UnmuteMusic(MUSIC.A_STAIRS_AREA, 3);
+
+        }
+    }
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses every base behaviour; OnUpdate never runs because nothing sets _isInitialized.
+/// </summary>
+public class TestArea_Five : AreaManager {
+}

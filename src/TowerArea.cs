@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Area with no behaviour beyond AreaManager.
+/// </summary>
+public class TowerArea : AreaManager
+{
+}
