@@ -23,6 +23,15 @@ namespace UnityEngine
                     .Cast<MemberInfo>().ToList();
             }
 
+            /// <summary>A type with no parameterless constructor is made without one, as the engine does.</summary>
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                JsonObjectContract contract = base.CreateObjectContract(objectType);
+                if (contract.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
+                    contract.DefaultCreator = () => Serialization.Create(objectType);
+                return contract;
+            }
+
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {
                 JsonProperty p = base.CreateProperty(member, memberSerialization);
@@ -36,6 +45,7 @@ namespace UnityEngine
         {
             ContractResolver = new FieldsResolver(),
             ObjectCreationHandling = ObjectCreationHandling.Replace,
+            ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
         };
 

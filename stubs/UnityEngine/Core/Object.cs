@@ -21,11 +21,11 @@ namespace UnityEngine
 
         public int GetInstanceID() { return _id; }
 
+        /// <summary>A destroyed object equals null; otherwise only itself (so lists find it even once destroyed).</summary>
         public override bool Equals(object other)
         {
-            Object o = other as Object;
-            if (other != null && o == null) return false;
-            return this == o;
+            if (other == null) return IsNull(this);
+            return ReferenceEquals(this, other);
         }
 
         public override int GetHashCode() { return _id; }
@@ -81,6 +81,17 @@ namespace UnityEngine
         }
 
         public static void DontDestroyOnLoad(Object target) { }
+
+        /// <summary>Every live component of the type on an object active in the hierarchy.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            var list = new List<T>();
+            foreach (GameObject go in GameObject.All)
+                if (go.activeInHierarchy)
+                    foreach (Component c in go.Components)
+                        if (c is T t) list.Add(t);
+            return list.ToArray();
+        }
     }
 
     /// <summary>Copies for Instantiate: the hierarchy with its components and serialized field values;

@@ -1,0 +1,167 @@
+// The engine's part of loading a scene: no scene file exists here, so a scene is built in code. An object
+// is made with the component a script names, and every serialized reference a scene would have filled in
+// and that the code leaves empty is filled the plainest way: a component on a child object, a blank
+// placeholder for art, a linear curve. Objects that stand once in a scene (panels, handlers, managers)
+// are shared by all that refer to them. The scene is built inactive, then activated, so that Awake runs
+// after every reference is set, as in a loaded scene.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public class SceneBuilder
+{
+    const int _maxDepth = 8;
+    readonly Dictionary<Type, Component> _shared = new Dictionary<Type, Component>();
+    readonly Transform _prefabs;
+
+    /// <summary>The scene's root; inactive until Activate.</summary>
+    public readonly Transform Root;
+
+    /// <summary>How many elements an empty serialized array of components or [Serializable] classes gets,
+    /// by declaring type and field name (none when absent).</summary>
+    public Dictionary<string, int> ArrayLengths = new Dictionary<string, int>();
+
+    /// <summary>The components that a script expects beside it on its object, by the script's type.</summary>
+    public Dictionary<Type, Type[]> Siblings = new Dictionary<Type, Type[]>();
+
+    /// <summary>The components a prefab field's placeholder holds, by declaring type and field name.</summary>
+    public Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]>();
+
+    public SceneBuilder(string sceneName)
+    {
+        Root = new GameObject(sceneName).transform;
+        Root.gameObject.SetActive(false);
+        // Prefabs are assets, not scene objects: they sit under an object that is never active.
+        GameObject prefabs = new GameObject(sceneName + " prefabs");
+        prefabs.SetActive(false);
+        _prefabs = prefabs.transform;
+    }
+
+    public T Add<T>(string name = null, Transform parent = null) where T : Component
+    {
+        return (T)Add(typeof(T), name ?? typeof(T).Name, parent ?? Root, 0);
+    }
+
+    public void Activate() { Root.gameObject.SetActive(true); }
+
+    Component Add(Type type, string name, Transform parent, int depth)
+    {
+        GameObject go = new GameObject(name);
+        go.AddComponent<RectTransform>();
+        go.transform.SetParent(parent, false);
+        if (typeof(Panel).IsAssignableFrom(type)) go.AddComponent<Canvas>();
+        Component c = type == typeof(Transform) || type == typeof(RectTransform) ? go.transform : go.AddComponent(type);
+        if (IsShared(type)) _shared[type] = c;
+        Type[] siblings;
+        if (Siblings.TryGetValue(type, out siblings))
+            foreach (Type s in siblings) Wire(go.AddComponent(s), go.transform, depth + 1);
+        Wire(c, c.transform, depth);
+        return c;
+    }
+
+    static bool IsShared(Type type)
+    {
+        return typeof(Panel).IsAssignableFrom(type) || typeof(GUIHandler).IsAssignableFrom(type)
+            || type.Name.EndsWith("Manager") || type.Name.EndsWith("Handler");
+    }
+
+    /// <summary>Fills the serialized fields of a component or [Serializable] object that are left empty.</summary>
+    public void Wire(object target, Transform owner, int depth)
+    {
+        for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                object value = Fill(f.FieldType, f.GetValue(target), t.Name + "." + f.Name, f.Name, owner, depth);
+                if (value != null) f.SetValue(target, value);
+            }
+        }
+    }
+
+    object Fill(Type type, object value, string key, string name, Transform owner, int depth)
+    {
+        if (type == typeof(AnimationCurve))
+        {
+            AnimationCurve curve = (AnimationCurve)value;
+            return curve != null && curve.keys.Length > 0 ? curve : new AnimationCurve(new Keyframe { time = 0, value = 0, outTangent = 1 }, new Keyframe { time = 1, value = 1, inTangent = 1 });
+        }
+        if (type.IsArray)
+        {
+            Array array = (Array)value;
+            int length;
+            if ((array == null || array.Length == 0) && ArrayLengths.TryGetValue(key, out length))
+                array = Array.CreateInstance(type.GetElementType(), length);
+            if (array == null) return null;
+            for (int i = 0; i < array.Length; i++)
+                array.SetValue(Fill(type.GetElementType(), array.GetValue(i), key, name + "_" + i, owner, depth), i);
+            return array;
+        }
+        if (value != null && !(value is Object))
+        {
+            if (Serializable(type)) Wire(value, owner, depth + 1);
+            return value;
+        }
+        if (value is Object o && o) return value;
+        if (depth > _maxDepth) return null;
+        if (type == typeof(GameObject))
+        {
+            Type[] components;
+            if (!Prefabs.TryGetValue(key, out components)) return Add(typeof(Transform), name, owner, depth + 1).gameObject;
+            GameObject prefab = new GameObject(name);
+            prefab.transform.SetParent(_prefabs, false);
+            prefab.AddComponent<RectTransform>();
+            foreach (Type c in components) Wire(prefab.AddComponent(c), prefab.transform, depth + 1);
+            return prefab;
+        }
+        if (typeof(Component).IsAssignableFrom(type))
+        {
+            foreach (var pair in _shared)
+                if (type.IsAssignableFrom(pair.Key) && IsShared(type)) return pair.Value;
+            if (type.IsAbstract) return null;
+            return Add(type, name, owner, depth + 1);
+        }
+        if (typeof(Object).IsAssignableFrom(type)) return Blank(type, name);
+        if (Serializable(type))
+        {
+            object created = Activator.CreateInstance(type, true);
+            Wire(created, owner, depth + 1);
+            return created;
+        }
+        return null;
+    }
+
+    static bool Serializable(Type type)
+    {
+        return type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(Object).Assembly
+            && !type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+    }
+
+    /// <summary>A blank placeholder for art and other assets (material, sprite, font, texture, sound).</summary>
+    static Object Blank(Type type, string name)
+    {
+        if (type.IsAbstract || typeof(ScriptableObject).IsAssignableFrom(type)) return null;
+        Object asset;
+        if (type == typeof(Material)) asset = new Material((Shader)null);
+        else if (type.GetConstructor(Type.EmptyTypes) != null) asset = (Object)Activator.CreateInstance(type);
+        else return null;
+        asset.name = name;
+        return asset;
+    }
+
+    public static void Set(object target, string field, object value) { FindField(target.GetType(), field).SetValue(target, value); }
+
+    public static T Get<T>(object target, string field) { return (T)FindField(target.GetType(), field).GetValue(target); }
+
+    static FieldInfo FindField(Type type, string field)
+    {
+        for (Type t = type; t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) return f;
+        }
+        throw new MissingFieldException(type.Name, field);
+    }
+}
