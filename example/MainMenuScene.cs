@@ -25,12 +25,24 @@ public static class MainMenuScene
         b.Prefabs["AudioManager._sfx3D_Prefab"] = new[] { typeof(AudioSource) };
         b.ArrayLengths["MainMenuHandler._shelves"] = 9;
         b.ArrayLengths["MainMenuHandler._productsSprites"] = 10;
-        b.ArrayLengths["MainMenuPanel._buttons_Start"] = 4;
-        b.ArrayLengths["MainMenuPanel._buttons_Cont"] = 5;
+        b.ArrayLengths["KeyBindingField._keyBindingOptions"] = 2;
+        b.ArrayLengths["LogoPanel._logos"] = 2;
+        b.Prefabs["KeyMappingPanel._kmKeyBindingField_Prefab"] = new[] { typeof(KeyBindingField) };
+        b.Prefabs["KeyMappingPanel._gpKeyBindingField_Prefab"] = new[] { typeof(KeyBindingField) };
+        b.Prefabs["PhonebookPanel._phonebookField_Prefab"] = new[] { typeof(PhonebookField) };
+        b.Prefabs["CreditsSettingsPanel._creditsField_Prefab"] = new[] { typeof(CreditsField) };
+        b.Prefabs["KeyboardPanel._keyLetter_Prefab"] = new[] { typeof(SettingsButton) };
 
-        b.Add<AudioManager>("AudioManager");
+        SceneBuilder.AudioTracks(b.Add<AudioManager>("AudioManager"));
         GUIHandler_MainMenu gui = b.Add<GUIHandler_MainMenu>("GUI");
         MainMenuHandler handler = b.Add<MainMenuHandler>("MainMenuHandler");
+
+        b.Buttons<PauseMenuButton>(gui.MainMenuPanel, "_buttons_Start", "OnStartClicked", "OnSettingsClicked", "OnCollectionClicked", "OnQuitClicked");
+        b.Buttons<PauseMenuButton>(gui.MainMenuPanel, "_buttons_Cont", "OnContinueClicked", "OnStartClicked", "OnSettingsClicked", "OnCollectionClicked", "OnQuitClicked");
+        b.Buttons<PauseMenuButton>(gui.SettingsMenuPanel, "_buttons", "OnGameClicked", "OnVideoClicked", "OnAudioClicked", "OnControlsClicked", "OnCreditsClicked");
+        b.Buttons<PauseMenuButton>(gui.CollectionMenuPanel, "_buttons", "OnPocketsClicked", "OnPhonebookClicked");
+        b.Buttons<PauseMenuButton>(gui.ConfirmNamePanel, "_buttons", "OnConfirmClicked", "OnRenameClicked");
+        b.Buttons<PauseMenuButton>(gui.ControlsSettingsPanel, "_buttons", "OnMouseClicked", "OnKeyboardClicked", "OnGamepadClicked", "OnKeyMappingClicked");
 
         // The camera moves between panels named by each path: SOURCE_TO_TARGET.
         var transitions = new List<CameraTransition>();

@@ -24,7 +24,11 @@ public class SceneBuilder
     public Dictionary<string, int> ArrayLengths = new Dictionary<string, int>();
 
     /// <summary>The components that a script expects beside it on its object, by the script's type.</summary>
-    public Dictionary<Type, Type[]> Siblings = new Dictionary<Type, Type[]>();
+    public Dictionary<Type, Type[]> Siblings = new Dictionary<Type, Type[]>
+    {
+        { typeof(UnityEngine.UI.Graphic), new[] { typeof(CanvasRenderer) } },
+        { typeof(RichText), new[] { typeof(CanvasRenderer) } },
+    };
 
     /// <summary>The components a prefab field's placeholder holds, by declaring type and field name.</summary>
     public Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]>();
@@ -55,8 +59,9 @@ public class SceneBuilder
         Component c = type == typeof(Transform) || type == typeof(RectTransform) ? go.transform : go.AddComponent(type);
         if (IsShared(type)) _shared[type] = c;
         Type[] siblings;
-        if (Siblings.TryGetValue(type, out siblings))
-            foreach (Type s in siblings) Wire(go.AddComponent(s), go.transform, depth + 1);
+        for (Type t = type; t != null; t = t.BaseType)
+            if (Siblings.TryGetValue(t, out siblings))
+                foreach (Type s in siblings) Wire(go.AddComponent(s), go.transform, depth + 1);
         Wire(c, c.transform, depth);
         return c;
     }
@@ -149,6 +154,42 @@ public class SceneBuilder
         else return null;
         asset.name = name;
         return asset;
+    }
+
+    /// <summary>A row of buttons for a panel's array field, each one's OnClick calling the panel's method
+    /// of the same place, as the scene's persistent listeners do.</summary>
+    public void Buttons<T>(Component panel, string field, params string[] methods) where T : CustomButton
+    {
+        T[] buttons = new T[methods.Length];
+        for (int i = 0; i < methods.Length; i++)
+        {
+            buttons[i] = (T)Add(typeof(T), methods[i], panel.transform, 1);
+            Get<UnityEngine.UI.Text>(buttons[i], "_text").text = methods[i].Substring(2, methods[i].Length - 9);
+            buttons[i].OnClick.AddPersistentListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(
+                typeof(UnityEngine.Events.UnityAction), panel, methods[i]));
+        }
+        Set(panel, field, buttons);
+    }
+
+    /// <summary>A track for every music and sound id, each with a blank clip.</summary>
+    public static void AudioTracks(AudioManager audio)
+    {
+        Set(audio, "_musicTracks", Tracks(typeof(AudioManager).GetNestedType("MusicTrack", BindingFlags.NonPublic), typeof(MUSIC)));
+        Set(audio, "_sfxTracks", Tracks(typeof(AudioManager.SFXTrack), typeof(SFX)));
+    }
+
+    static Array Tracks(Type track, Type ids)
+    {
+        object[] values = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Cast<object>(Enum.GetValues(ids))));
+        Array tracks = Array.CreateInstance(track, values.Length);
+        for (int i = 0; i < values.Length; i++)
+        {
+            object t = Activator.CreateInstance(track, true);
+            Set(t, "Id", values[i]);
+            Set(t, "Clip", new AudioClip());
+            tracks.SetValue(t, i);
+        }
+        return tracks;
     }
 
     public static void Set(object target, string field, object value) { FindField(target.GetType(), field).SetValue(target, value); }

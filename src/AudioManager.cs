@@ -421,6 +421,7 @@ public class AudioManager : MonoBehaviour
         {
             this._transform = t;
             this._audioSource = t.GetComponent<AudioSource>();
+            this._volume_Def = this._audioSource.volume;
         }
 
         public void Activate(Vector3 pos, AudioClip clip)
@@ -452,6 +453,7 @@ public class AudioManager : MonoBehaviour
 
         public void SetVolume(Single vol)
         {
+            _audioSource.volume = _volume_Def * vol;
         }
     }
     #endregion
@@ -524,6 +526,7 @@ public class AudioManager : MonoBehaviour
             go = (GameObject)GameObject.Instantiate(_sfx3D_Prefab, _transform);
 
             _sfx3DSources[sources_i] = new AudioSource3D(go.transform);
+            _sfx3DSources[sources_i].SetVolume(_masterVolume * _sfxVolume);
             _wasSfx3DPlaying[sources_i] = false;
         }
         _audioListener = GetComponent<AudioListener>();

@@ -467,7 +467,7 @@ public class CreditsManager : MonoBehaviour
                     _message,
                     _personTagIds,
                     _isAnnoying,
-                    (DialogManager.CheckDialogEnd()) ? DialogPanel.DialogLineState.END : DialogPanel.DialogLineState.NORMAL);
+                    (DialogManager.CheckDialogEnd()) ? DialogPanel.DialogLineState.LAST : DialogPanel.DialogLineState.NOT_LAST);
             }
             else
                 EndDialog();

@@ -307,7 +307,7 @@ public static class DataManager
 
     /// <summary>
     /// The array is sized only the first time; later calls with a different count leave it
-    /// unchanged. Its elements stay null until assigned, because this does not construct them.
+    /// unchanged. Each element starts neither activated nor completed.
     /// </summary>
     public static void AddQuestGameEvent(int charId, int count)
     {
@@ -322,6 +322,8 @@ public static class DataManager
         if (_playSessionData.CharacterData[_playSessionData.CharacterDataIds[charId]].QuestGameEvents == null)
         {
             _playSessionData.CharacterData[_playSessionData.CharacterDataIds[charId]].QuestGameEvents = new CharacterData.QuestGameEventData[count];
+            for (int i = 0; i < count; i++)
+                _playSessionData.CharacterData[_playSessionData.CharacterDataIds[charId]].QuestGameEvents[i] = new CharacterData.QuestGameEventData(false, false);
         }
     }
 

@@ -173,7 +173,7 @@ public class FlowerPot : MonoBehaviour, IHittable
             Count();
 
             if (CheckBloomQuestConditions())
-                GameEventsManager.SetEventHappened(GameEventTypes.QUEST_COMPLETED_BLOOM);
+                GameEventsManager.SetEventHappened(GameEventTypes.QUEST_COMPLETED_BLOOM, true);
         }
     }
 

@@ -382,7 +382,7 @@ public class GameHandler : MonoBehaviour {
         GUIHandler.PauseMenuHint.ShowSpeedrunTimerHint(SpeedrunManager.instance.IsActivated);
 
         GUIHandler.MenuHintPanel.SetHint("{^}/{L}/{+} – rotate | {<}/{B} – close",
-            new InputManager.Action[] { InputManager.Action.CANCEL, InputManager.Action.MENU_DOWN, InputManager.Action.MENU_LEFT, InputManager.Action.MENU_RIGHT, InputManager.Action.MENU_UP }, constOffset: 75);
+            new InputManager.Action[] { InputManager.Action.CANCEL, InputManager.Action.MENU_DOWN, InputManager.Action.MENU_LEFT, InputManager.Action.MENU_RIGHT, InputManager.Action.MENU_UP }, panelHeight: 75);
 
         GameSettingsManager   .SetUI(GUIHandler.GameSettingsPanel, GUIHandler.ResetSaveDataPanel, GUIHandler);
         VideoSettingsManager  .SetUI(GUIHandler.VideoSettingsPanel, GUIHandler);
@@ -1214,7 +1214,7 @@ public class GameHandler : MonoBehaviour {
         Vector2 dialogDirection;
         dialogDirection = Quaternion.AngleAxis(character.DialogBubbleAngle, Vector3.forward) * Vector3.right;
 
-        GUIHandler.DialogPanel.ShowDialogLine(line.char_id, true, dialogDirection, minDistance, maxDistance, character.CurrentName, null, character.NameColor, line.text, line.PauseIds, line.IsWhisper);
+        GUIHandler.DialogPanel.ShowDialogLine(line.char_id, true, dialogDirection, minDistance, maxDistance, character.CurrentName, null, character.NameColor, line.text, line.PauseIds, line.IsWhisper, DialogPanel.DialogLineState.UNDEFINED);
         UpdateAmbientTalkBox(line.char_id, minDistance, maxDistance, true);
 
         character = null;
@@ -1276,7 +1276,7 @@ public class GameHandler : MonoBehaviour {
             dialogDirection = Quaternion.AngleAxis(charReacting.DialogBubbleAngle, Vector3.forward) * Vector3.right;
 
             // Reaction bubbles use fixed distances of 4 and 7 for their scale.
-            GUIHandler.DialogPanel.ShowDialogLine(reactDialog.lines[0].char_id, true, dialogDirection, 4, 7, charReacting.CurrentName, null, charReacting.NameColor, reactDialog.lines[0].text, reactDialog.lines[0].PauseIds, reactDialog.lines[0].IsWhisper);
+            GUIHandler.DialogPanel.ShowDialogLine(reactDialog.lines[0].char_id, true, dialogDirection, 4, 7, charReacting.CurrentName, null, charReacting.NameColor, reactDialog.lines[0].text, reactDialog.lines[0].PauseIds, reactDialog.lines[0].IsWhisper, DialogPanel.DialogLineState.UNDEFINED);
             UpdateAmbientTalkBox(reactDialog.lines[0].char_id, 4, 7, true);
         }
 
@@ -1395,7 +1395,7 @@ public class GameHandler : MonoBehaviour {
 
                 // Pronouns show on the first line, or on a line that sets them, unless the caller
                 // suppressed them. The last line is marked END.
-                GUIHandler.DialogPanel.ShowDialogLine(charId, false, dialogDirection, 0, 0, character != null ? character.CurrentName : _dialogName, character != null && !isNotShowingPronouns && (isStart || charIsPronounsShowing) ? character.CurrentPronouns : null, character != null ? character.NameColor : _dialogNameColor, text, inlineDialogPausesIds, linePauseAfter, (DialogManager.CheckDialogEnd() ? (DialogPanel.DialogLineState.END) : DialogPanel.DialogLineState.UNDEFINED));
+                GUIHandler.DialogPanel.ShowDialogLine(charId, false, dialogDirection, 0, 0, character != null ? character.CurrentName : _dialogName, character != null && !isNotShowingPronouns && (isStart || charIsPronounsShowing) ? character.CurrentPronouns : null, character != null ? character.NameColor : _dialogNameColor, text, inlineDialogPausesIds, linePauseAfter, (DialogManager.CheckDialogEnd() ? (DialogPanel.DialogLineState.LAST) : DialogPanel.DialogLineState.UNDEFINED));
 
                 // When the speaker changes, the previous speaker's bubble is hidden and the new
                 // bubble is placed at once.
@@ -1828,7 +1828,7 @@ public class GameHandler : MonoBehaviour {
             GUIHandler.GetPostcardPanel.SetPostcard(_postcards[_postcardsIds[id]].Prefab, _postcards[_postcardsIds[id]].Name, _postcards[_postcardsIds[id]].PivotOffset, false, _postcards[_postcardsIds[id]].WithLight);
             GUIHandler.GetPostcardPanel.Show();
             GUIHandler.MenuHintPanel.SetHint("{^}/{L}/{+} – rotate | {<}/{B} – close",
-                new InputManager.Action[] { InputManager.Action.CANCEL, InputManager.Action.MENU_DOWN, InputManager.Action.MENU_LEFT, InputManager.Action.MENU_RIGHT, InputManager.Action.MENU_UP }, constOffset: 75);
+                new InputManager.Action[] { InputManager.Action.CANCEL, InputManager.Action.MENU_DOWN, InputManager.Action.MENU_LEFT, InputManager.Action.MENU_RIGHT, InputManager.Action.MENU_UP }, panelHeight: 75);
             GUIHandler.MenuHintPanel.Unlock();
             GUIHandler.MenuHintPanel.Show();
         }
@@ -1974,7 +1974,7 @@ public class GameHandler : MonoBehaviour {
         GUIHandler.GetPostcardPanel.SetPostcard(_postcards[_postcardsIds[id]].Prefab, _postcards[_postcardsIds[id]].Name, _postcards[_postcardsIds[id]].PivotOffset, true, _postcards[_postcardsIds[id]].WithLight);
         GUIHandler.GetPostcardPanel.Show();
         GUIHandler.MenuHintPanel.SetHint("{^}/{L}/{+} – rotate | {>} / {A} – close",
-            new InputManager.Action[] { InputManager.Action.ACCEPT, InputManager.Action.MENU_DOWN, InputManager.Action.MENU_LEFT, InputManager.Action.MENU_RIGHT, InputManager.Action.MENU_UP }, constOffset: 75);
+            new InputManager.Action[] { InputManager.Action.ACCEPT, InputManager.Action.MENU_DOWN, InputManager.Action.MENU_LEFT, InputManager.Action.MENU_RIGHT, InputManager.Action.MENU_UP }, panelHeight: 75);
         GUIHandler.MenuHintPanel.Unlock();
         GUIHandler.MenuHintPanel.Show();
         AudioManager.instance.MuteAllMusic();

@@ -67,7 +67,7 @@ public class IntroDialogPanel : Panel
 		_textField.Init(OnTextShown);
 		_portraitImage_T = _portraitImage.GetComponent<RectTransform>();
 
-		_skip_Text.Init();
+		_skip_Text.Init(null);
 	}
 
 

@@ -861,7 +861,7 @@ public class IntroManager : MonoBehaviour {
                 }
 
                 // show text
-                _introDialogPanel.ShowDialogLine(text, textVariants, skipBlack, DialogManager.CheckDialogEnd() ? DialogPanel.DialogLineState.LAST : DialogPanel.DialogLineState.REGULAR);
+                _introDialogPanel.ShowDialogLine(text, textVariants, skipBlack, DialogManager.CheckDialogEnd() ? DialogPanel.DialogLineState.LAST : DialogPanel.DialogLineState.NOT_LAST);
             } else {
                 // No line left: the dialog closes and its end callback runs.
                 EndDialog();

@@ -31,7 +31,7 @@ public class ItemDispenser : UsableObject
         if(UnlockGameEventObject != null)
         {
             _unlockGameEvent = new GameEvent(UnlockGameEventObject);
-            _unlockGameEvent.Init(OnUseUnlocked);
+            _unlockGameEvent.Init(OnUseUnlocked, type => OnUseUnlocked(type, false));
             _unlockGameEvent.Activate();
         }
     }

@@ -25,7 +25,7 @@ public class MenuHintPanel : Panel {
 
     public override void Init() {
         base.Init();
-        _text.Init();
+        _text.Init(null);
     }
 
     public override void Show() {

@@ -49,13 +49,13 @@ public class PaintingChair : Sitter
 
         // Fires once when half of the 15 s has passed, that is after 7.5 s.
         if (_sitT >= 0.5f && !GameEventsManager.CheckIfEventHappened(GameEventTypes.PAINTING_HALFWAY))
-            GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_HALFWAY);
+            GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_HALFWAY, true);
 
         if (_sitT >= 1f)
         {
             _isTimerSitting = false;
 
-            GameEventsManager.SetEventHappened(GameEventTypes.QUEST_COMPLETED_PAINTING);
+            GameEventsManager.SetEventHappened(GameEventTypes.QUEST_COMPLETED_PAINTING, true);
         }
     }
 
@@ -63,7 +63,7 @@ public class PaintingChair : Sitter
     {
         if (GameEventsManager.CheckIfEventHappened(GameEventTypes.INPROGRESS_QUEST_PAINTING) && !GameEventsManager.CheckIfEventHappened(GameEventTypes.QUEST_COMPLETED_PAINTING))
         {
-            GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_START);
+            GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_START, true);
             // Flags left over from an earlier, interrupted attempt are cleared.
             GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_HALFWAY, false);
             GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_RESET, false);
@@ -94,7 +94,7 @@ public class PaintingChair : Sitter
             // Standing early cancels the attempt and raises PAINTING_RESET.
             GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_START, false);
             GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_HALFWAY, false);
-            GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_RESET);
+            GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_RESET, true);
 
             _isWaiting = _isTimerSitting = false;
         }
@@ -112,7 +112,7 @@ public class PaintingChair : Sitter
         {
             GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_START, false);
             GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_HALFWAY, false);
-            GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_RESET);
+            GameEventsManager.SetEventHappened(GameEventTypes.PAINTING_RESET, true);
         }
     }
 }

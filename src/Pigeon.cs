@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Idle pigeon that loops random coo, turn and pause actions while active, and can be used once.

@@ -1133,7 +1133,7 @@ public class Player : MonoBehaviour, ILiftable
                     {
                         if (hit2.collider.CompareTag("Surface_Snow"))
                         {
-                            stepSound = Random.Range(0, 2) == 1 ? SFX.STEP_SNOW_1 : SFX.STEP_SNOW_2;
+                            stepSound = Random.Range(0, 2) == 1 ? SFX.STEP_SNOW : SFX.STEP_SNOW_2;
                             volume = Random.Range(0.75f, 1.1f);
 
                             // A footprint is placed to the left or right of the footprint anchor

@@ -180,10 +180,10 @@ public class RichText : MonoBehaviour
 		
 		// Trims emoji arrays to the emoji count found, e.g. 3 emoji give 18 indices and 12
 		// vertices.
-		Utils.UpdateArray<int>(ref _emojiInds, _emojiLetterIds.Count*6);
-		Utils.UpdateArray<Vector3>(ref _emojiVerts, _emojiLetterIds.Count*4);
-		Utils.UpdateArray<Color32>(ref _emojiColors, _emojiLetterIds.Count*4);
-		Utils.UpdateArray<Vector2>(ref _emojiUVs, _emojiLetterIds.Count*4);
+		Utils.UpdateArray(ref _emojiInds, _emojiLetterIds.Count*6);
+		Utils.UpdateArray(ref _emojiVerts, _emojiLetterIds.Count*4);
+		Utils.UpdateArray(ref _emojiColors, _emojiLetterIds.Count*4);
+		Utils.UpdateArray(ref _emojiUVs, _emojiLetterIds.Count*4);
 		
 		// Alpha is zeroed only after emoji colours take the font colour, so each symbol keeps its
 		// RGB and fades in from 0.
@@ -268,10 +268,10 @@ public class RichText : MonoBehaviour
 			_emojiColors[i] = _fontColor;
 		}
 		
-		Utils.UpdateArray<int>(ref _emojiInds, _emojiLetterIds.Count*6);
-		Utils.UpdateArray<Vector3>(ref _emojiVerts, _emojiLetterIds.Count*4);
-		Utils.UpdateArray<Color32>(ref _emojiColors, _emojiLetterIds.Count*4);
-		Utils.UpdateArray<Vector2>(ref _emojiUVs, _emojiLetterIds.Count*4);
+		Utils.UpdateArray(ref _emojiInds, _emojiLetterIds.Count*6);
+		Utils.UpdateArray(ref _emojiVerts, _emojiLetterIds.Count*4);
+		Utils.UpdateArray(ref _emojiColors, _emojiLetterIds.Count*4);
+		Utils.UpdateArray(ref _emojiUVs, _emojiLetterIds.Count*4);
 		
 		_mesh.Clear();
 		_mesh.vertices = _verts;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 /// <summary>
 /// Store street: builds leaves, trees, a bus stop passer-by, passer-by lanes and power lines once

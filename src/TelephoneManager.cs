@@ -296,7 +296,7 @@ public static class TelephoneManager
 				
 				// If we don't have the modem - make the last call
 				id = _numbersInfos.Length - 1;
-				type = (int)DialogTypes.TELEPHONE_1004;
+				type = (int)DialogTypes.TELEPHONE_RANDOM;
 			}
 			else
 			{
@@ -317,7 +317,7 @@ public static class TelephoneManager
 				_dialogNameColor, _dialogs[_dialogsIds[type][_curDialogsIds[type]]], EndCall, OnNewDialogLine);
 			
 			// Set a new dialog
-			if (type == (int)DialogTypes.TELEPHONE_1005 && _curDialogsIds[type] == _dialogsIds[type].Count - 1)
+			if (type == (int)DialogTypes.TELEPHONE_4626 && _curDialogsIds[type] == _dialogsIds[type].Count - 1)
 				_curDialogsIds[type] = _dialogsIds[type].Count - 1;
 			else
 				_curDialogsIds[type] = (_curDialogsIds[type] + 1) % _dialogsIds[type].Count;
@@ -360,12 +360,12 @@ public static class TelephoneManager
 	{
 		// Dial the last default number
 		int id = _numbersInfos.Length - 1;
-		int type = (int)DialogTypes.TELEPHONE_1004;
+		int type = (int)DialogTypes.TELEPHONE_RANDOM;
 		_gameHandler.StartDialog(_curTelephone.GetTalkPoint(), _dialogBubbleAngle, _numbersInfos[id].Name,
 				_dialogNameColor, _dialogs[_dialogsIds[type][_curDialogsIds[type]]], EndCall, OnNewDialogLine);
 			
 		// Set a new dialog
-		if (type == (int)DialogTypes.TELEPHONE_1005 && _curDialogsIds[type] == _dialogsIds[type].Count - 1)
+		if (type == (int)DialogTypes.TELEPHONE_4626 && _curDialogsIds[type] == _dialogsIds[type].Count - 1)
 			_curDialogsIds[type] = _dialogsIds[type].Count - 1;
 		else
 			_curDialogsIds[type] = (_curDialogsIds[type] + 1) % _dialogsIds[type].Count;

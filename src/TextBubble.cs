@@ -392,9 +392,9 @@ public class TextBubble : MonoBehaviour
         _skipT = 1f;
         _isFullText = true;
 
-        // The next arrow appears only on FIRST lines and the close icon only on LAST lines; other
+        // The next arrow appears only on NOT_LAST lines and the close icon only on LAST lines; other
         // states show neither.
-        if (_lineState == DialogPanel.DialogLineState.FIRST)
+        if (_lineState == DialogPanel.DialogLineState.NOT_LAST)
         {
             _nextIcon.enabled = true;
         }
@@ -831,7 +831,7 @@ public class TextBubble : MonoBehaviour
 
                     _endLineCallback(_curCharId);
 
-                    if (_lineState == DialogPanel.DialogLineState.FIRST)
+                    if (_lineState == DialogPanel.DialogLineState.NOT_LAST)
                     {
                         _nextIcon.enabled = true;
                     }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Plain class that alternates between a pause and a random narrowing of the window light along x.

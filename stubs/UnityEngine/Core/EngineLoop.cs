@@ -94,6 +94,7 @@ namespace UnityEngine
             _fixedTime = 0;
             _focusSent = false;
             Input.Reset();
+            Screen.Reset();
             SceneManagement.SceneManager.Reset();
         }
     }
