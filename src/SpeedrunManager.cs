@@ -74,7 +74,7 @@ public class SpeedrunManager : MonoBehaviour
     {
         if (_thread != null && _thread.IsAlive)
         {
-            _thread.Abort();
+            _isActive = false;
             _thread = null;
         }
     }
@@ -216,7 +216,7 @@ public class SpeedrunManager : MonoBehaviour
             _sw.Stop();
         if (_thread != null && _thread.IsAlive)
         {
-            _thread.Abort();
+            _thread.Join();
             _thread = null;
         }
     }

@@ -1,0 +1,83 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class NewGameTests : GameTest
+{
+    /// <summary>The main menu after the logos, with the start hint's OK button calling the panel, as the
+    /// scene's persistent listener does.</summary>
+    static MainMenuHandler MainMenu()
+    {
+        MainMenuHandler handler = MainMenuScene.Build();
+        StartGameHintPanel hint = handler.GUIHandler.StartGameHintPanel;
+        Get<UnityEvent>(Get<SettingsButton>(hint, "_okButton"), "_selectCallback_Serialized").AddPersistentListener(hint.OnOkClicked);
+        Run(8f);
+        return handler;
+    }
+
+    [Fact]
+    public void NewGameSavesTheTypedNameAndLoadsTheGameScene()
+    {
+        MainMenuHandler handler = MainMenu();
+
+        Tap(KeyCode.Return);
+        Assert.True(handler.GUIHandler.SetNamePanel.IsActive);
+        // The engine's input field takes the typed letters; an empty name is not taken.
+        handler.GUIHandler.SetNamePanel.InputField.text = "";
+        Tap(KeyCode.Return);
+        Assert.False(handler.GUIHandler.StartGameHintPanel.IsActive);
+        handler.GUIHandler.SetNamePanel.InputField.text = "Ada";
+        Tap(KeyCode.Return);
+        Assert.True(handler.GUIHandler.StartGameHintPanel.IsActive);
+        Tap(KeyCode.Return, 2f);
+        Assert.DoesNotContain("GameScene", SceneManager.requestedScenes);
+        Run(1.1f);
+
+        Assert.Contains("\"Ada\"", SavedFile("progress"));
+        Assert.Equal(new[] { "GameScene" }, SceneManager.requestedScenes);
+    }
+
+    static void SaveSession(string name)
+    {
+        DataManager.Init();
+        DataManager.SetPlayerName(name);
+        DataManager.AddReceivedPostcard(1);
+        DataManager.CheckSavePlaySessionData();
+        Relaunch();
+    }
+
+    [Fact]
+    public void ContinueLoadsTheGameSceneAndKeepsTheSavedSession()
+    {
+        SaveSession("Ada");
+        MainMenu();
+
+        Tap(KeyCode.Return, 3.1f);
+
+        Assert.Equal(new[] { "GameScene" }, SceneManager.requestedScenes);
+        Assert.True(File.Exists(Path.Combine(SaveDir, "playsession")));
+        Assert.True(DataManager.PlaySession.IsActive);
+        Assert.Contains(1, DataManager.PlaySession.CurReceivedPostcardsIds);
+    }
+
+    [Fact]
+    public void StartOverASavedSessionConfirmsTheStoredNameAndDiscardsTheSession()
+    {
+        SaveSession("Ada");
+        MainMenuHandler handler = MainMenu();
+
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.Return);
+        Assert.True(handler.GUIHandler.ConfirmNamePanel.IsActive);
+        Assert.Equal("Ada", Get<UnityEngine.UI.Text>(handler.GUIHandler.ConfirmNamePanel, "_nameText").text);
+        Tap(KeyCode.Return, 3.1f);
+
+        Assert.Equal(new[] { "GameScene" }, SceneManager.requestedScenes);
+        Assert.False(File.Exists(Path.Combine(SaveDir, "playsession")));
+        Assert.False(DataManager.PlaySession.IsActive);
+        Assert.Equal("Ada", DataManager.Progress.PlayerName);
+    }
+}

@@ -1,0 +1,116 @@
+using UnityEngine;
+using Xunit;
+
+public class PlayerTests : GameTest
+{
+    /// <summary>The player as the game scene holds it, started as GameHandler starts it: the static
+    /// managers it reads, its callbacks (hints go to panels not built here), Init, then unlocked.</summary>
+    static Player BuildPlayer()
+    {
+        DataManager.Init();
+        InputManager.Init();
+        VideoSettingsManager.Init();
+        ControlsSettingsManager.Init();
+        GameEventsManager.Init();
+        ObjectManager.Init(new GameObject("Products").transform, new GameObject("Items").transform, new GameObject("Characters").transform);
+        SceneBuilder b = new SceneBuilder("GameScene");
+        b.Siblings[typeof(Player)] = new[] { typeof(CharacterController), typeof(Rigidbody) };
+        b.Siblings[typeof(PlayerCamera)] = new[] { typeof(Camera) };
+        b.Siblings[typeof(PlayerRightHand)] = new[] { typeof(SphereCollider) };
+        b.Siblings[typeof(ProductHighlight)] = new[] { typeof(MeshFilter), typeof(MeshRenderer) };
+        b.ArrayLengths["Player._footprints_Particles"] = 1;
+        b.ArrayLengths["Player._poses"] = 3;
+        b.ArrayLengths["Player._movePoseIds"] = 2;
+        Player player = b.Add<Player>("Player");
+        GameObject footprint = new GameObject("Footprint");
+        footprint.SetActive(false);
+        GameObject mark = new GameObject("Mark");
+        mark.AddComponent<MeshRenderer>();
+        mark.transform.SetParent(footprint.transform, false);
+        SceneBuilder.Set(player, "_footprintPrefab", footprint);
+        b.Activate();
+        // GameHandler starts the scene's one highlight, which the player shares.
+        Get<ProductHighlight>(player, "_productHighlight").Init(b.Root);
+        player.OnShowHintUse = (text, pos) => { };
+        player.OnHideHintUse = () => { };
+        player.Init();
+        player.UnlockCamera();
+        player.UnlockMovement();
+        return player;
+    }
+
+    static float Yaw(Transform t)
+    {
+        Vector3 f = t.forward;
+        return (float)(System.Math.Atan2(f.x, f.z) * 180 / System.Math.PI);
+    }
+
+    static float Pitch(Transform t)
+    {
+        return (float)(System.Math.Asin(t.forward.y) * 180 / System.Math.PI);
+    }
+
+    [Fact]
+    public void MouseTurnsTheBodyAndTiltsTheHeadAndWalkingFollowsTheBody()
+    {
+        Player player = BuildPlayer();
+
+        Input.SetAxis("Mouse X", 1f);
+        Input.SetAxis("Mouse Y", 1f);
+        EngineLoop.Step(Frame);
+        Input.SetAxis("Mouse X", 0f);
+        Input.SetAxis("Mouse Y", 0f);
+
+        Assert.True(Yaw(player.transform) > 0.5f);
+        Assert.Equal(0, Pitch(player.transform), 3);
+        Assert.True(Pitch(player.HeadT) > 0.5f);
+
+        Vector3 start = player.GetPosition();
+        Input.PressKey(KeyCode.W);
+        Run(1f);
+        Vector3 walked = player.GetPosition() - start;
+        Input.PressKey(KeyCode.LeftShift);
+        Run(1f);
+        Vector3 ran = player.GetPosition() - start - walked;
+        Input.ReleaseKey(KeyCode.LeftShift);
+        Input.ReleaseKey(KeyCode.W);
+
+        Vector3 body = player.transform.forward;
+        Assert.True(Vector3.Dot(new Vector3(walked.x, 0, walked.z).normalized, new Vector3(body.x, 0, body.z).normalized) > 0.99f);
+        Assert.True(walked.magnitude > 1f);
+        Assert.True(ran.magnitude > walked.magnitude * 1.5f);
+    }
+
+    [Fact]
+    public void InvertedMouseLooksTheOtherWay()
+    {
+        Player player = BuildPlayer();
+        DataManager.SetMouseInvertY(true);
+        ControlsSettingsManager.Init();
+        try
+        {
+            Input.SetAxis("Mouse Y", 1f);
+            EngineLoop.Step(Frame);
+            Assert.True(Pitch(player.HeadT) < -0.5f);
+        }
+        finally
+        {
+            InputManager.SetMouseInvertY(false);
+        }
+    }
+
+    [Fact]
+    public void HoldingCrouchShrinksThePlayerAndLettingGoStandsUp()
+    {
+        Player player = BuildPlayer();
+
+        Input.PressKey(KeyCode.LeftControl);
+        Run(1f);
+        float crouched = player.transform.localScale.y;
+        Input.ReleaseKey(KeyCode.LeftControl);
+        Run(1f);
+
+        Assert.True(crouched < 0.9f);
+        Assert.Equal(1f, player.transform.localScale.y, 3);
+    }
+}

@@ -1,0 +1,393 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The main menu after the logos, and the way a player walks to a settings panel.</summary>
+public static class SettingsMenu
+{
+    /// <summary>Builds the MainMenu scene; <paramref name="sceneData"/> adds what the scene holds beyond
+    /// MainMenuScene before the first frame.</summary>
+    public static MainMenuHandler Build(Action<MainMenuHandler> sceneData = null)
+    {
+        MainMenuHandler handler = MainMenuScene.Build();
+        if (sceneData != null) sceneData(handler);
+        EngineLoop.Run(8f, 1f / 60f);
+        return handler;
+    }
+
+    public static void Tap(KeyCode key, float seconds = 1f)
+    {
+        Input.TapKey(key);
+        EngineLoop.Run(seconds, 1f / 60f);
+    }
+
+    /// <summary>Main menu: Start, Settings (no saved session); settings: Game, Video, Audio, Controls, Credits.</summary>
+    public static void Open(int settingsButton)
+    {
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.Return);
+        for (int i = 0; i < settingsButton; i++) Tap(KeyCode.DownArrow);
+        Tap(KeyCode.Return);
+    }
+
+    /// <summary>A button of a panel's list whose select calls the panel's method, as a persistent listener.</summary>
+    public static SettingsButton Button(Component panel, UnityAction onSelect, int typeId = 0)
+    {
+        SettingsButton button = new SceneBuilder("scene data").Add<SettingsButton>(onSelect.Method.Name);
+        SceneBuilder.Set(button, "_typeId", typeId);
+        SceneBuilder.Get<UnityEvent>(button, "_selectCallback_Serialized").AddPersistentListener(onSelect);
+        button.transform.SetParent(panel.transform, false);
+        return button;
+    }
+
+    /// <summary>A field of a panel whose next/previous calls the panel's method, as a persistent listener.</summary>
+    public static SettingsField Field(Component panel, UnityAction<bool> onChosen, int typeId = 0)
+    {
+        SettingsField field = new SceneBuilder("scene data").Add<SettingsField>(onChosen.Method.Name);
+        SceneBuilder.Set(field, "_typeId", typeId);
+        SceneBuilder.Get<SettingsField.BoolEvent>(field, "_onChosen_Serialized").AddPersistentListener(onChosen);
+        field.transform.SetParent(panel.transform, false);
+        return field;
+    }
+}
+
+public class AudioSettingsTests : GameTest
+{
+    static float SourceVolume(object s3D) { return SceneBuilder.Get<AudioSource>(s3D, "_audioSource").volume; }
+
+    [Fact]
+    public void LoweringVolumesOnThePanelReachesEverySourceAndTheAudioFile()
+    {
+        MainMenuHandler handler = SettingsMenu.Build();
+        SettingsMenu.Open(2);
+        AudioSettingsPanel panel = handler.GUIHandler.AudioSettingsPanel;
+        Assert.True(panel.IsActive);
+
+        Tap(KeyCode.LeftArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.LeftArrow);
+        Tap(KeyCode.LeftArrow);
+
+        Assert.Equal("95%", Get<Text>(panel, "_masterVolText").text);
+        Assert.Equal("60%", Get<Text>(panel, "_musicVolText").text);
+        Assert.Contains("\"MasterVolume\":95", SavedFile("audio"));
+        Assert.Contains("\"MusicVolume\":60", SavedFile("audio"));
+        AudioManager audio = AudioManager.instance;
+        Assert.All(Get<AudioSource[]>(audio, "_sfxSources"), s => Assert.Equal(0.95f, s.volume, 3));
+        Assert.All(Get<Array>(audio, "_sfx3DSources").Cast<object>(), s => Assert.Equal(0.95f, SourceVolume(s), 3));
+        int music = Get<Dictionary<int, int>>(audio, "_musicTrackIds")[(int)MUSIC.MAIN_MENU];
+        Assert.Equal(0.95f * 0.6f, Get<AudioSource>(Get<Array>(audio, "_musicTracks").GetValue(music), "_source").volume, 3);
+    }
+
+    [Fact]
+    public void SavedVolumesReachTheSourcesAtLaunchAndStepsStopAt0And100()
+    {
+        DataManager.Init();
+        DataManager.SetVolume(AudioSettingsManager.VolumeTypes.SFX, 3);
+        Relaunch();
+
+        MainMenuHandler handler = SettingsMenu.Build();
+        Assert.All(Get<Array>(AudioManager.instance, "_sfx3DSources").Cast<object>(), s => Assert.Equal(0.03f, SourceVolume(s), 3));
+        SettingsMenu.Open(2);
+        Tap(KeyCode.RightArrow);
+        Tap(KeyCode.UpArrow);
+        Tap(KeyCode.LeftArrow);
+
+        AudioSettingsPanel panel = handler.GUIHandler.AudioSettingsPanel;
+        Assert.Equal("100%", Get<Text>(panel, "_masterVolText").text);
+        Assert.Equal("0%", Get<Text>(panel, "_sfxVolText").text);
+        Assert.Contains("\"MasterVolume\":100", SavedFile("audio"));
+        Assert.Contains("\"SFXVolume\":0", SavedFile("audio"));
+        Assert.All(Get<AudioSource[]>(AudioManager.instance, "_sfxSources"), s => Assert.Equal(0f, s.volume));
+    }
+}
+
+public class VideoSettingsTests : GameTest
+{
+    [Fact]
+    public void VideoPanelChangesResolutionWindowModeWalkAnimationAimAndFov()
+    {
+        MainMenuHandler handler = SettingsMenu.Build();
+        SettingsMenu.Open(1);
+        VideoSettingsPanel panel = handler.GUIHandler.VideoSettingsPanel;
+        Assert.Equal("1920x1080", Get<Text>(panel, "_resolutionText").text);
+
+        Tap(KeyCode.LeftArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.RightArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.RightArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.RightArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.RightArrow);
+
+        Assert.Equal(new[] { 1680, 1050 }, new[] { Screen.width, Screen.height });
+        Assert.False(Screen.fullScreen);
+        Assert.Equal(new[] { "1680x1050", "YES", "NO", "OPAQUE", "61" },
+            new[] { "_resolutionText", "_windowedModeText", "_walkAnimationText", "_aimTypeText", "_fovText" }.Select(f => Get<Text>(panel, f).text));
+        string video = SavedFile("video");
+        Assert.Contains("\"ScreenResolutionId\":22", video);
+        Assert.Contains("\"WindowedMode\":true", video);
+        Assert.Contains("\"HasWalkAnimation\":false", video);
+        Assert.Contains("\"AimTypeId\":1", video);
+        Assert.Contains("\"FOVValue\":61", video);
+        Assert.False(VideoSettingsManager.HasWalkAnimation);
+        Assert.Equal(VideoSettingsManager.AimType.OPAQUE, VideoSettingsManager.CurrentAimType);
+        Assert.Equal(61, VideoSettingsManager.CurrentFOV);
+    }
+
+    [Fact]
+    public void ASavedResolutionBeyondThisScreensListFallsBackToTheNativeOneInTheSavedWindowMode()
+    {
+        DataManager.Init();
+        DataManager.SetScreenResolution(40);
+        DataManager.SetScreenWindowedMode(true);
+        Relaunch();
+
+        SettingsMenu.Build();
+
+        Assert.Equal(new[] { 1920, 1080 }, new[] { Screen.width, Screen.height });
+        Assert.False(Screen.fullScreen);
+    }
+
+    [Fact]
+    public void ResetRestoresTheDefaultsAndFovStopsAtItsBounds()
+    {
+        DataManager.Init();
+        DataManager.SetScreenResolution(3);
+        DataManager.SetScreenWindowedMode(true);
+        DataManager.SetFOV(75);
+        Relaunch();
+        MainMenuHandler handler = SettingsMenu.Build();
+        SettingsMenu.Open(1);
+
+        Tap(KeyCode.UpArrow);
+        Tap(KeyCode.UpArrow);
+        Tap(KeyCode.RightArrow);
+        Assert.Equal("75", Get<Text>(handler.GUIHandler.VideoSettingsPanel, "_fovText").text);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.Return);
+
+        Assert.Equal(new[] { 1920, 1080 }, new[] { Screen.width, Screen.height });
+        Assert.True(Screen.fullScreen);
+        Assert.Equal("60", Get<Text>(handler.GUIHandler.VideoSettingsPanel, "_fovText").text);
+        Assert.Contains("\"ScreenResolutionId\":23", SavedFile("video"));
+        Assert.Contains("\"WindowedMode\":false", SavedFile("video"));
+        Assert.Contains("\"FOVValue\":60", SavedFile("video"));
+    }
+}
+
+public class ControlsSettingsTests : GameTest, IDisposable
+{
+    /// <summary>InputManager keeps its settings in statics, which a new process starts at their defaults;
+    /// they go back there for the tests that follow.</summary>
+    void IDisposable.Dispose()
+    {
+        InputManager.SetMouseSensitivity(100);
+        InputManager.SetMouseInvertY(false);
+        InputManager.SetGamepadLookSensitivity(100);
+        InputManager.SetGamepadLookInvertY(false);
+        InputManager.SetKeyboardToggle_Run(false);
+        Dispose();
+    }
+
+    /// <summary>The gamepad panel's rows, as the scene lists them, each calling the panel's method.</summary>
+    static void GamepadRows(MainMenuHandler handler)
+    {
+        GamepadSettingsPanel p = handler.GUIHandler.GamepadSettingsPanel;
+        SceneBuilder.Set(p, "_settingsFields", new MonoBehaviour[]
+        {
+            SettingsMenu.Field(p, p.OnLookSensitivityChanged, (int)ControlsSettingsManager.GamepadFieldTypes.LOOK_SENSITIVITY),
+            SettingsMenu.Field(p, p.OnLookInvertYChanged, (int)ControlsSettingsManager.GamepadFieldTypes.LOOK_INVERT_Y),
+            SettingsMenu.Field(p, p.OnLookInvertXChanged, (int)ControlsSettingsManager.GamepadFieldTypes.LOOK_INVERT_X),
+            SettingsMenu.Field(p, p.OnMoveInvertYChanged, (int)ControlsSettingsManager.GamepadFieldTypes.MOVE_INVERT_Y),
+            SettingsMenu.Field(p, p.OnMoveInvertXChanged, (int)ControlsSettingsManager.GamepadFieldTypes.MOVE_INVERT_X),
+            SettingsMenu.Button(p, p.OnReset, (int)ControlsSettingsManager.GamepadFieldTypes.RESET),
+        });
+    }
+
+    static float LookY(string axis)
+    {
+        Input.SetAxis(axis, 1f);
+        float y = InputManager.GetLookDelta().y;
+        Input.SetAxis(axis, 0f);
+        return y;
+    }
+
+    [Fact]
+    public void MouseInvertYAndSensitivityReachInputManagerAndTheControlsFile()
+    {
+        MainMenuHandler handler = SettingsMenu.Build();
+        float before = LookY("Mouse Y");
+        SettingsMenu.Open(3);
+        Tap(KeyCode.Return);
+        Assert.True(handler.GUIHandler.MouseSettingsPanel.IsActive);
+
+        Tap(KeyCode.RightArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.RightArrow);
+
+        Assert.True(before > 0);
+        Assert.Equal(-before * 1.05f, LookY("Mouse Y"), 4);
+        Assert.Contains("\"Mouse_Sensitivity\":105", SavedFile("controls"));
+        Assert.Contains("\"Mouse_IsInverted_Y\":true", SavedFile("controls"));
+        Assert.Equal("YES", Get<Text>(handler.GUIHandler.MouseSettingsPanel, "_invertYText").text);
+    }
+
+    [Fact]
+    public void KeyboardToggleRunReachesInputManagerAndTheControlsFile()
+    {
+        MainMenuHandler handler = SettingsMenu.Build();
+        SettingsMenu.Open(3);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.Return);
+        Assert.True(handler.GUIHandler.KeyboardSettingsPanel.IsActive);
+
+        Tap(KeyCode.RightArrow);
+
+        Assert.True(InputManager.KeyboardToggle_Run);
+        Assert.Contains("\"Keyboard_IsToggle_Run\":true", SavedFile("controls"));
+    }
+
+    [Fact]
+    public void GamepadLookSettingsReachInputManagerAndTheControlsFile()
+    {
+        MainMenuHandler handler = SettingsMenu.Build(GamepadRows);
+        float before = LookY("Gamepad Look Y");
+        SettingsMenu.Open(3);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.Return);
+        Assert.True(handler.GUIHandler.GamepadSettingsPanel.IsActive);
+
+        Tap(KeyCode.LeftArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.RightArrow);
+
+        Assert.True(before > 0);
+        Assert.Equal(-before * 0.95f, LookY("Gamepad Look Y"), 4);
+        Assert.Contains("\"Gamepad_Look_Sensitivity\":95", SavedFile("controls"));
+        Assert.Contains("\"Gamepad_Look_IsInverted_Y\":true", SavedFile("controls"));
+    }
+
+    [Fact]
+    public void SavedControlsAreAppliedToInputManagerAtTheNextLaunch()
+    {
+        SettingsMenu.Build();
+        SettingsMenu.Open(3);
+        Tap(KeyCode.Return);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.RightArrow);
+        float inverted = LookY("Mouse Y");
+
+        Relaunch();
+        InputManager.SetMouseInvertY(false); // as a new process starts
+        SettingsMenu.Build();
+
+        Assert.True(inverted < 0);
+        Assert.Equal(inverted, LookY("Mouse Y"));
+    }
+}
+
+public class GameSettingsTests : GameTest
+{
+    public GameSettingsTests()
+    {
+        // A new launch starts with speedrun mode off.
+        typeof(GameSettingsManager).GetField("_isSpeedrunModeActive", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+    }
+
+    /// <summary>The speedrun timer object the menu keeps, and the game settings and reset panels' buttons and
+    /// fields with the panels' methods as their persistent listeners.</summary>
+    static void SceneData(MainMenuHandler handler)
+    {
+        SceneBuilder b = new SceneBuilder("speedrun");
+        b.Add<SpeedrunManager>();
+        b.Activate();
+        GameSettingsPanel game = handler.GUIHandler.GameSettingsPanel;
+        SceneBuilder.Get<UnityEvent>(Get<SettingsButton>(game, "_resetSaveData_Button"), "_selectCallback_Serialized").AddPersistentListener(game.OnDeleteSaveData_Clicked);
+        SceneBuilder.Get<SettingsField.BoolEvent>(Get<SettingsField>(game, "_speedrunMode_Field"), "_onChosen_Serialized").AddPersistentListener(next => game.OnSpeedrunMode_Chosen());
+        ResetSaveDataPanel reset = handler.GUIHandler.ResetSaveDataPanel;
+        SceneBuilder.Set(reset, "_confirmResetPopup_Buttons", new[] { SettingsMenu.Button(reset, reset.OnConfirmReset_Clicked), SettingsMenu.Button(reset, reset.OnCancelReset_Clicked) });
+        SceneBuilder.Set(reset, "_successResetPopup_Button", SettingsMenu.Button(reset, reset.OnSuccessReset_Clicked));
+    }
+
+    [Fact]
+    public void SpeedrunModeShowsAndHidesTheTimer()
+    {
+        MainMenuHandler handler = SettingsMenu.Build(SceneData);
+        SettingsMenu.Open(0);
+        SpeedrunTimerPanel timer = Get<SpeedrunTimerPanel>(SpeedrunManager.instance, "_speedrunTimerPanel");
+        Assert.False(timer.IsActive);
+
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.RightArrow);
+
+        Assert.True(SpeedrunManager.instance.IsActivated);
+        Assert.True(timer.IsActive);
+        Assert.Equal("YES", Get<Text>(handler.GUIHandler.GameSettingsPanel, "_speedrunMode_Text").text);
+        Tap(KeyCode.RightArrow);
+        Assert.False(SpeedrunManager.instance.IsActivated);
+        Assert.False(timer.IsActive);
+        Assert.Equal("NO", Get<Text>(handler.GUIHandler.GameSettingsPanel, "_speedrunMode_Text").text);
+    }
+
+    [Fact]
+    public void ResetSaveDataDeletesProgressAndSessionAndTheMenuOffersStartAgain()
+    {
+        DataManager.Init();
+        DataManager.SetPlayerName("Ada");
+        DataManager.AddReceivedPostcard(1);
+        DataManager.CheckSavePlaySessionData();
+        Relaunch();
+        MainMenuHandler handler = SettingsMenu.Build(SceneData);
+        SettingsMenu.Tap(KeyCode.DownArrow);
+        SettingsMenu.Tap(KeyCode.DownArrow);
+        SettingsMenu.Tap(KeyCode.Return);
+        SettingsMenu.Tap(KeyCode.Return);
+
+        Tap(KeyCode.Return);
+        Assert.True(handler.GUIHandler.ResetSaveDataPanel.IsActive);
+        Assert.True(File.Exists(Path.Combine(SaveDir, "progress")));
+        Tap(KeyCode.Return);
+        Assert.False(File.Exists(Path.Combine(SaveDir, "progress")));
+        Assert.False(File.Exists(Path.Combine(SaveDir, "playsession")));
+        Tap(KeyCode.Return);
+        Assert.False(handler.GUIHandler.ResetSaveDataPanel.IsActive);
+        Tap(KeyCode.Escape);
+        Tap(KeyCode.Escape);
+
+        Assert.True(handler.GUIHandler.MainMenuPanel.IsActive);
+        Assert.Equal("Start", Get<Text>(Get<PauseMenuButton[]>(handler.GUIHandler.MainMenuPanel, "_buttons")[0], "_text").text);
+        Assert.Null(DataManager.Progress.PlayerName);
+    }
+}
+
+public class CreditsSettingsTests : GameTest
+{
+    [Fact]
+    public void CreditsPanelListsTheLinesOfTheCreditsFile()
+    {
+        MainMenuHandler handler = SettingsMenu.Build();
+        SettingsMenu.Open(4);
+        CreditsSettingsPanel panel = handler.GUIHandler.CreditsSettingsPanel;
+        Assert.True(panel.IsActive);
+
+        JsonElement[] lines = JsonDocument.Parse(Resources.Load<TextAsset>("Credits/credits").text).RootElement.GetProperty("credits").EnumerateArray().ToArray();
+        CreditsField[] fields = panel.GetComponentsInChildren<CreditsField>(true);
+        Assert.Equal(lines.Length, fields.Length);
+        for (int i = 0; i < lines.Length; i++)
+        {
+            Assert.Equal(lines[i].GetProperty("text_left").GetString(), Get<Text>(fields[i], "_textLeft").text);
+            Assert.Equal(lines[i].GetProperty("text_center").GetString(), Get<Text>(fields[i], "_textCenter").text);
+            Assert.Equal(lines[i].GetProperty("text_right").GetString(), Get<Text>(fields[i], "_textRight").text);
+        }
+    }
+}
