@@ -1,5 +1,6 @@
 // The engine's part for the MainMenu scene: the objects it holds for MainMenuHandler (the handler, the
-// audio manager, the GUI with its panels), built with SceneBuilder, with blank placeholders for art.
+// audio manager, the GUI with its panels, the speedrun timer), built with SceneBuilder, with blank
+// placeholders for art.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -32,6 +33,12 @@ public static class MainMenuScene
         b.Prefabs["PhonebookPanel._phonebookField_Prefab"] = new[] { typeof(PhonebookField) };
         b.Prefabs["CreditsSettingsPanel._creditsField_Prefab"] = new[] { typeof(CreditsField) };
         b.Prefabs["KeyboardPanel._keyLetter_Prefab"] = new[] { typeof(SettingsButton) };
+        b.ArrayLengths["CollectionPanel._buttonRows"] = 1;
+        b.ArrayLengths["CollectionRow.Buttons"] = 3;
+        b.ArrayLengths["CollectionPanel._camPoints"] = 1;
+        b.ArrayLengths["MainMenuHandler._postcards"] = 3;
+        b.Prefabs["Postcard.Prefab"] = Type.EmptyTypes;
+        b.ArrayLengths["ResetSaveDataPanel._confirmResetPopup_Buttons"] = 2;
 
         SceneBuilder.AudioTracks(b.Add<AudioManager>("AudioManager"));
         GUIHandler_MainMenu gui = b.Add<GUIHandler_MainMenu>("GUI");
@@ -43,6 +50,43 @@ public static class MainMenuScene
         b.Buttons<PauseMenuButton>(gui.CollectionMenuPanel, "_buttons", "OnPocketsClicked", "OnPhonebookClicked");
         b.Buttons<PauseMenuButton>(gui.ConfirmNamePanel, "_buttons", "OnConfirmClicked", "OnRenameClicked");
         b.Buttons<PauseMenuButton>(gui.ControlsSettingsPanel, "_buttons", "OnMouseClicked", "OnKeyboardClicked", "OnGamepadClicked", "OnKeyMappingClicked");
+
+        // The settings buttons and fields whose persistent listeners call their panel.
+        StartGameHintPanel hint = gui.StartGameHintPanel;
+        SceneBuilder.OnSelect(SceneBuilder.Get<SettingsButton>(hint, "_okButton"), hint.OnOkClicked);
+        KeyboardPanel keyboard = gui.KeyboardPanel;
+        SceneBuilder.OnSelect(SceneBuilder.Get<SettingsButton>(keyboard, "_button_Backspace"), keyboard.OnBackspace_Pressed);
+        SceneBuilder.OnSelect(SceneBuilder.Get<SettingsButton>(keyboard, "_button_Accept"), keyboard.OnAccept_Pressed);
+        GameSettingsPanel game = gui.GameSettingsPanel;
+        SceneBuilder.OnSelect(SceneBuilder.Get<SettingsButton>(game, "_resetSaveData_Button"), game.OnDeleteSaveData_Clicked);
+        SceneBuilder.OnChosen(SceneBuilder.Get<SettingsField>(game, "_speedrunMode_Field"), next => game.OnSpeedrunMode_Chosen());
+        ResetSaveDataPanel reset = gui.ResetSaveDataPanel;
+        SettingsButton[] confirm = SceneBuilder.Get<SettingsButton[]>(reset, "_confirmResetPopup_Buttons");
+        SceneBuilder.OnSelect(confirm[0], reset.OnConfirmReset_Clicked);
+        SceneBuilder.OnSelect(confirm[1], reset.OnCancelReset_Clicked);
+        SceneBuilder.OnSelect(SceneBuilder.Get<SettingsButton>(reset, "_successResetPopup_Button"), reset.OnSuccessReset_Clicked);
+        GamepadSettingsPanel pad = gui.GamepadSettingsPanel;
+        SceneBuilder.Set(pad, "_settingsFields", new MonoBehaviour[]
+        {
+            SceneBuilder.OnChosen(b.Setting<SettingsField>(pad, ControlsSettingsManager.GamepadFieldTypes.LOOK_SENSITIVITY), pad.OnLookSensitivityChanged),
+            SceneBuilder.OnChosen(b.Setting<SettingsField>(pad, ControlsSettingsManager.GamepadFieldTypes.LOOK_INVERT_Y), pad.OnLookInvertYChanged),
+            SceneBuilder.OnChosen(b.Setting<SettingsField>(pad, ControlsSettingsManager.GamepadFieldTypes.LOOK_INVERT_X), pad.OnLookInvertXChanged),
+            SceneBuilder.OnChosen(b.Setting<SettingsField>(pad, ControlsSettingsManager.GamepadFieldTypes.MOVE_INVERT_Y), pad.OnMoveInvertYChanged),
+            SceneBuilder.OnChosen(b.Setting<SettingsField>(pad, ControlsSettingsManager.GamepadFieldTypes.MOVE_INVERT_X), pad.OnMoveInvertXChanged),
+            SceneBuilder.OnSelect(b.Setting<SettingsButton>(pad, ControlsSettingsManager.GamepadFieldTypes.RESET), pad.OnReset),
+        });
+
+        // Three postcards, and a row of their buttons in the collection.
+        string[] postcardNames = { "Pigeon", "Grandma", "Snow" };
+        Postcard[] postcards = SceneBuilder.Get<Postcard[]>(handler, "_postcards");
+        CollectionButton[] postcardButtons = gui.CollectionPanel.GetComponentsInChildren<CollectionButton>(true);
+        for (int i = 0; i < postcards.Length; i++)
+        {
+            postcards[i].Id = i + 1;
+            postcards[i].Name = postcardNames[i];
+            postcards[i].Prefab.name = postcardNames[i];
+            postcardButtons[i].CharacterId = i + 1;
+        }
 
         // The camera moves between panels named by each path: SOURCE_TO_TARGET.
         var transitions = new List<CameraTransition>();
@@ -59,7 +103,12 @@ public static class MainMenuScene
         }
         SceneBuilder.Set(gui, "_cameraTransitions", transitions.ToArray());
 
+        // The speedrun timer is kept across scenes, so it stands at the top of the scene, outside the menu.
+        SceneBuilder top = new SceneBuilder("SpeedrunManager");
+        top.Add<SpeedrunManager>();
+
         b.Activate();
+        top.Activate();
         return handler;
     }
 }

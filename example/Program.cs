@@ -34,6 +34,7 @@ public static class Program
             EngineLoop.Run(1f, _frame);
             PrintActivePanels();
         }
+        Console.WriteLine("Scenes requested: " + string.Join(", ", UnityEngine.SceneManagement.SceneManager.requestedScenes));
         EngineLoop.Reset();
     }
 

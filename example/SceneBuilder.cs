@@ -99,11 +99,13 @@ public class SceneBuilder
             int length;
             if ((array == null || array.Length == 0) && ArrayLengths.TryGetValue(key, out length))
                 array = Array.CreateInstance(type.GetElementType(), length);
-            if (array == null) return null;
+            if (array == null) array = Array.CreateInstance(type.GetElementType(), 0);
             for (int i = 0; i < array.Length; i++)
                 array.SetValue(Fill(type.GetElementType(), array.GetValue(i), key, name + "_" + i, owner, depth), i);
             return array;
         }
+        if (value == null && type == typeof(string)) return "";
+        if (value == null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
         if (value != null && !(value is Object))
         {
             if (Serializable(type)) Wire(value, owner, depth + 1);
@@ -169,6 +171,28 @@ public class SceneBuilder
                 typeof(UnityEngine.Events.UnityAction), panel, methods[i]));
         }
         Set(panel, field, buttons);
+    }
+
+    /// <summary>A settings row (a SettingsButton or SettingsField) under a panel, of the given type id.</summary>
+    public T Setting<T>(Component panel, object typeId) where T : MonoBehaviour
+    {
+        T row = Add<T>(typeId.ToString(), panel.transform);
+        Set(row, "_typeId", Convert.ToInt32(typeId));
+        return row;
+    }
+
+    /// <summary>Makes a settings button's select call the method, as the scene's persistent listener does.</summary>
+    public static SettingsButton OnSelect(SettingsButton button, UnityEngine.Events.UnityAction call)
+    {
+        Get<UnityEngine.Events.UnityEvent>(button, "_selectCallback_Serialized").AddPersistentListener(call);
+        return button;
+    }
+
+    /// <summary>Makes a settings field's next/previous call the method, as the scene's persistent listener does.</summary>
+    public static SettingsField OnChosen(SettingsField field, UnityEngine.Events.UnityAction<bool> call)
+    {
+        Get<SettingsField.BoolEvent>(field, "_onChosen_Serialized").AddPersistentListener(call);
+        return field;
     }
 
     /// <summary>A track for every music and sound id, each with a blank clip.</summary>

@@ -1022,6 +1022,8 @@ public class CreditsManager : MonoBehaviour
                 StartDialog(_grandmaId, DialogTypes.FINAL_GRANDMA_COLLECTION_NONE, ContinueFinalCutscene);
             else if (DataManager.GetVisitedAreasCount() > 1)
                 StartDialog(_grandmaId, DialogTypes.FINAL_GRANDMA_COLLECTION_WARNING, ContinueFinalCutscene);
+            else
+                ContinueFinalCutscene();
         }
     }
 
@@ -1063,7 +1065,7 @@ public class CreditsManager : MonoBehaviour
             case FinalCutscene.START_DIALOG_GRANDMA_COLLECTION:
                 InitCollectionDialog();
                 // OnCollectionDialogStart chains itself as the end callback and walks the postcard
-                // list. Only its final NONE or WARNING dialog advances the state.
+                // list. Only its last step (a NONE or WARNING dialog, or neither) advances the state.
                 OnCollectionDialogStart();
                 ContinueFinalCutscene();
                 break;

@@ -1,19 +1,14 @@
 using System.IO;
-using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 public class NewGameTests : GameTest
 {
-    /// <summary>The main menu after the logos, with the start hint's OK button calling the panel, as the
-    /// scene's persistent listener does.</summary>
+    /// <summary>The main menu after the logos.</summary>
     static MainMenuHandler MainMenu()
     {
         MainMenuHandler handler = MainMenuScene.Build();
-        StartGameHintPanel hint = handler.GUIHandler.StartGameHintPanel;
-        Get<UnityEvent>(Get<SettingsButton>(hint, "_okButton"), "_selectCallback_Serialized").AddPersistentListener(hint.OnOkClicked);
         Run(8f);
         return handler;
     }

@@ -5,7 +5,7 @@ public class PlayerTests : GameTest
 {
     /// <summary>The player as the game scene holds it, started as GameHandler starts it: the static
     /// managers it reads, its callbacks (hints go to panels not built here), Init, then unlocked.</summary>
-    static Player BuildPlayer()
+    static Player BuildPlayer(System.Action<SceneBuilder> addToScene = null)
     {
         DataManager.Init();
         InputManager.Init();
@@ -21,6 +21,9 @@ public class PlayerTests : GameTest
         b.ArrayLengths["Player._footprints_Particles"] = 1;
         b.ArrayLengths["Player._poses"] = 3;
         b.ArrayLengths["Player._movePoseIds"] = 2;
+        b.Siblings[typeof(AudioManager)] = new[] { typeof(RhythmHandler), typeof(AudioListener) };
+        b.Prefabs["AudioManager._sfx3D_Prefab"] = new[] { typeof(AudioSource) };
+        SceneBuilder.AudioTracks(b.Add<AudioManager>("AudioManager"));
         Player player = b.Add<Player>("Player");
         GameObject footprint = new GameObject("Footprint");
         footprint.SetActive(false);
@@ -28,6 +31,8 @@ public class PlayerTests : GameTest
         mark.AddComponent<MeshRenderer>();
         mark.transform.SetParent(footprint.transform, false);
         SceneBuilder.Set(player, "_footprintPrefab", footprint);
+        SceneBuilder.Set(player, "_visionMask", (LayerMask)1);
+        addToScene?.Invoke(b);
         b.Activate();
         // GameHandler starts the scene's one highlight, which the player shares.
         Get<ProductHighlight>(player, "_productHighlight").Init(b.Root);
@@ -112,5 +117,36 @@ public class PlayerTests : GameTest
 
         Assert.True(crouched < 0.9f);
         Assert.Equal(1f, player.transform.localScale.y, 3);
+    }
+
+    [Fact]
+    public void ActionOnABenchSeatsThePlayerWhoSlidesAlongItsPathWithRightInput()
+    {
+        Sitter bench = null;
+        Player player = BuildPlayer(b =>
+        {
+            // A bench 1 m ahead: a tagged body with a box, its seat path running along x.
+            bench = b.Add<Sitter>("Bench");
+            bench.transform.position = new Vector3(0, 0, 1);
+            bench.gameObject.AddComponent<Rigidbody>();
+            bench.gameObject.tag = "Sitter";
+            bench.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 1, 0.5f);
+            SceneBuilder.Set(bench.Path, "_points", new[] { new Vector3(-1, 0, 0.5f), new Vector3(-0.3f, 0, 0.5f), new Vector3(0.3f, 0, 0.5f), new Vector3(1, 0, 0.5f) });
+            SceneBuilder.Set(bench.Path, "_modes", new BezierControlPointMode[2]);
+        });
+        Run(Frame);
+
+        Tap(KeyCode.E);
+        Vector3 seated = player.GetPosition();
+        Input.PressKey(KeyCode.D);
+        Run(1f);
+        Input.ReleaseKey(KeyCode.D);
+        Vector3 slid = player.GetPosition();
+
+        Assert.Equal(1.5f, seated.z, 2);
+        Assert.Equal(0f, seated.x, 2);
+        Assert.Equal(1.5f, slid.z, 2);
+        Assert.InRange(slid.x, 0.3f, 0.7f);
+        Assert.True(Vector3.Dot(player.transform.forward, bench.Path.GetDirection(0.75f)) > 0.99f);
     }
 }

@@ -4,19 +4,16 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The main menu after the logos, and the way a player walks to a settings panel.</summary>
-public static class SettingsMenu
+static class SettingsMenu
 {
-    /// <summary>Builds the MainMenu scene; <paramref name="sceneData"/> adds what the scene holds beyond
-    /// MainMenuScene before the first frame.</summary>
-    public static MainMenuHandler Build(Action<MainMenuHandler> sceneData = null)
+    /// <summary>Builds the MainMenu scene and runs it past the logos.</summary>
+    public static MainMenuHandler Build()
     {
         MainMenuHandler handler = MainMenuScene.Build();
-        if (sceneData != null) sceneData(handler);
         EngineLoop.Run(8f, 1f / 60f);
         return handler;
     }
@@ -34,26 +31,6 @@ public static class SettingsMenu
         Tap(KeyCode.Return);
         for (int i = 0; i < settingsButton; i++) Tap(KeyCode.DownArrow);
         Tap(KeyCode.Return);
-    }
-
-    /// <summary>A button of a panel's list whose select calls the panel's method, as a persistent listener.</summary>
-    public static SettingsButton Button(Component panel, UnityAction onSelect, int typeId = 0)
-    {
-        SettingsButton button = new SceneBuilder("scene data").Add<SettingsButton>(onSelect.Method.Name);
-        SceneBuilder.Set(button, "_typeId", typeId);
-        SceneBuilder.Get<UnityEvent>(button, "_selectCallback_Serialized").AddPersistentListener(onSelect);
-        button.transform.SetParent(panel.transform, false);
-        return button;
-    }
-
-    /// <summary>A field of a panel whose next/previous calls the panel's method, as a persistent listener.</summary>
-    public static SettingsField Field(Component panel, UnityAction<bool> onChosen, int typeId = 0)
-    {
-        SettingsField field = new SceneBuilder("scene data").Add<SettingsField>(onChosen.Method.Name);
-        SceneBuilder.Set(field, "_typeId", typeId);
-        SceneBuilder.Get<SettingsField.BoolEvent>(field, "_onChosen_Serialized").AddPersistentListener(onChosen);
-        field.transform.SetParent(panel.transform, false);
-        return field;
     }
 }
 
@@ -198,21 +175,6 @@ public class ControlsSettingsTests : GameTest, IDisposable
         Dispose();
     }
 
-    /// <summary>The gamepad panel's rows, as the scene lists them, each calling the panel's method.</summary>
-    static void GamepadRows(MainMenuHandler handler)
-    {
-        GamepadSettingsPanel p = handler.GUIHandler.GamepadSettingsPanel;
-        SceneBuilder.Set(p, "_settingsFields", new MonoBehaviour[]
-        {
-            SettingsMenu.Field(p, p.OnLookSensitivityChanged, (int)ControlsSettingsManager.GamepadFieldTypes.LOOK_SENSITIVITY),
-            SettingsMenu.Field(p, p.OnLookInvertYChanged, (int)ControlsSettingsManager.GamepadFieldTypes.LOOK_INVERT_Y),
-            SettingsMenu.Field(p, p.OnLookInvertXChanged, (int)ControlsSettingsManager.GamepadFieldTypes.LOOK_INVERT_X),
-            SettingsMenu.Field(p, p.OnMoveInvertYChanged, (int)ControlsSettingsManager.GamepadFieldTypes.MOVE_INVERT_Y),
-            SettingsMenu.Field(p, p.OnMoveInvertXChanged, (int)ControlsSettingsManager.GamepadFieldTypes.MOVE_INVERT_X),
-            SettingsMenu.Button(p, p.OnReset, (int)ControlsSettingsManager.GamepadFieldTypes.RESET),
-        });
-    }
-
     static float LookY(string axis)
     {
         Input.SetAxis(axis, 1f);
@@ -259,7 +221,7 @@ public class ControlsSettingsTests : GameTest, IDisposable
     [Fact]
     public void GamepadLookSettingsReachInputManagerAndTheControlsFile()
     {
-        MainMenuHandler handler = SettingsMenu.Build(GamepadRows);
+        MainMenuHandler handler = SettingsMenu.Build();
         float before = LookY("Gamepad Look Y");
         SettingsMenu.Open(3);
         Tap(KeyCode.DownArrow);
@@ -275,6 +237,28 @@ public class ControlsSettingsTests : GameTest, IDisposable
         Assert.Equal(-before * 0.95f, LookY("Gamepad Look Y"), 4);
         Assert.Contains("\"Gamepad_Look_Sensitivity\":95", SavedFile("controls"));
         Assert.Contains("\"Gamepad_Look_IsInverted_Y\":true", SavedFile("controls"));
+    }
+
+    [Fact]
+    public void GamepadLookSensitivityStepsFromItsMinimumOntoTheGridOfFivesAndBackToOne()
+    {
+        DataManager.Init();
+        DataManager.SetControlsSettingsParameter(ref DataManager.ControlsSettings.Gamepad_Look_Sensitivity, 1);
+        Relaunch();
+        MainMenuHandler handler = SettingsMenu.Build();
+        SettingsMenu.Open(3);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.Return);
+        Text sensitivity = Get<Text>(Get<MonoBehaviour[]>(handler.GUIHandler.GamepadSettingsPanel, "_settingsFields")[0], "_optionText");
+        Assert.Equal("1%", sensitivity.text);
+
+        Tap(KeyCode.RightArrow);
+        Assert.Equal("5%", sensitivity.text);
+        Tap(KeyCode.LeftArrow);
+
+        Assert.Equal("1%", sensitivity.text);
+        Assert.Contains("\"Gamepad_Look_Sensitivity\":1,", SavedFile("controls"));
     }
 
     [Fact]
@@ -304,25 +288,10 @@ public class GameSettingsTests : GameTest
         typeof(GameSettingsManager).GetField("_isSpeedrunModeActive", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
     }
 
-    /// <summary>The speedrun timer object the menu keeps, and the game settings and reset panels' buttons and
-    /// fields with the panels' methods as their persistent listeners.</summary>
-    static void SceneData(MainMenuHandler handler)
-    {
-        SceneBuilder b = new SceneBuilder("speedrun");
-        b.Add<SpeedrunManager>();
-        b.Activate();
-        GameSettingsPanel game = handler.GUIHandler.GameSettingsPanel;
-        SceneBuilder.Get<UnityEvent>(Get<SettingsButton>(game, "_resetSaveData_Button"), "_selectCallback_Serialized").AddPersistentListener(game.OnDeleteSaveData_Clicked);
-        SceneBuilder.Get<SettingsField.BoolEvent>(Get<SettingsField>(game, "_speedrunMode_Field"), "_onChosen_Serialized").AddPersistentListener(next => game.OnSpeedrunMode_Chosen());
-        ResetSaveDataPanel reset = handler.GUIHandler.ResetSaveDataPanel;
-        SceneBuilder.Set(reset, "_confirmResetPopup_Buttons", new[] { SettingsMenu.Button(reset, reset.OnConfirmReset_Clicked), SettingsMenu.Button(reset, reset.OnCancelReset_Clicked) });
-        SceneBuilder.Set(reset, "_successResetPopup_Button", SettingsMenu.Button(reset, reset.OnSuccessReset_Clicked));
-    }
-
     [Fact]
     public void SpeedrunModeShowsAndHidesTheTimer()
     {
-        MainMenuHandler handler = SettingsMenu.Build(SceneData);
+        MainMenuHandler handler = SettingsMenu.Build();
         SettingsMenu.Open(0);
         SpeedrunTimerPanel timer = Get<SpeedrunTimerPanel>(SpeedrunManager.instance, "_speedrunTimerPanel");
         Assert.False(timer.IsActive);
@@ -347,7 +316,7 @@ public class GameSettingsTests : GameTest
         DataManager.AddReceivedPostcard(1);
         DataManager.CheckSavePlaySessionData();
         Relaunch();
-        MainMenuHandler handler = SettingsMenu.Build(SceneData);
+        MainMenuHandler handler = SettingsMenu.Build();
         SettingsMenu.Tap(KeyCode.DownArrow);
         SettingsMenu.Tap(KeyCode.DownArrow);
         SettingsMenu.Tap(KeyCode.Return);

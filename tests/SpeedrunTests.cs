@@ -27,6 +27,8 @@ public class SpeedrunTests : GameTest
         Stopwatch sw = Stopwatch.StartNew();
         while (!speedrun.IsPaused && sw.ElapsedMilliseconds < 2000) Thread.Sleep(5);
         Assert.True(speedrun.IsPaused);
+        // It pauses, then resets (paused at 0): a start pressed between the two would be undone.
+        Thread.Sleep(50);
     }
 
     [Fact]

@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.UI;
 using Xunit;
 
 public class VirtualKeyboardTests : GameTest
@@ -10,14 +8,10 @@ public class VirtualKeyboardTests : GameTest
     static MainMenuHandler OpenKeyboard()
     {
         MainMenuHandler handler = MainMenuScene.Build();
-        // The scene's persistent listeners of the keyboard's own keys.
-        KeyboardPanel keyboard = handler.GUIHandler.KeyboardPanel;
-        Get<UnityEvent>(Get<SettingsButton>(keyboard, "_button_Backspace"), "_selectCallback_Serialized").AddPersistentListener(keyboard.OnBackspace_Pressed);
-        Get<UnityEvent>(Get<SettingsButton>(keyboard, "_button_Accept"), "_selectCallback_Serialized").AddPersistentListener(keyboard.OnAccept_Pressed);
         Run(8f);
         Tap(KeyCode.Return);
         Tap(KeyCode.Tab);
-        Assert.True(keyboard.IsActive);
+        Assert.True(handler.GUIHandler.KeyboardPanel.IsActive);
         Assert.True(handler.GUIHandler.SetNamePanel.IsLocked);
         return handler;
     }
@@ -74,5 +68,22 @@ public class VirtualKeyboardTests : GameTest
 
         Assert.False(handler.GUIHandler.KeyboardPanel.IsActive);
         Assert.Equal("Boobo", Field(handler));
+    }
+
+    [Fact]
+    public void HeldStickMovesOneKeyPerPush()
+    {
+        MainMenuHandler handler = OpenKeyboard();
+
+        for (int push = 0; push < 2; push++)
+        {
+            Input.SetAxis("Gamepad Move X", 1f);
+            Run(1f);
+            Input.SetAxis("Gamepad Move X", 0f);
+            Run(Frame * 2);
+        }
+        Tap(KeyCode.JoystickButton0);   // A: accept
+
+        Assert.Equal("Boope", Field(handler));
     }
 }

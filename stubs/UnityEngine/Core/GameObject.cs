@@ -16,6 +16,14 @@ namespace UnityEngine
         string _tag = "Untagged";
 
         internal static IEnumerable<GameObject> All { get { return _all.ToArray(); } }
+        internal bool KeptOnLoad;
+
+        /// <summary>A scene replaces the loaded ones: every root object not kept goes at the end of the frame.</summary>
+        internal static void UnloadScenes()
+        {
+            foreach (GameObject go in _all.ToArray())
+                if (go._transform.parent == null && !go.KeptOnLoad) Destroy(go);
+        }
 
         public GameObject() : this("New Game Object") { }
 
@@ -186,7 +194,6 @@ namespace UnityEngine
         internal virtual void Attach(GameObject go)
         {
             _gameObject = go;
-            name = go.name;
         }
 
         public GameObject gameObject { get { return _gameObject; } }

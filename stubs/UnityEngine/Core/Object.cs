@@ -17,7 +17,16 @@ namespace UnityEngine
 
         internal static int NextId() { return ++_nextId; }
 
-        public string name { get { return _name; } set { _name = value ?? ""; } }
+        /// <summary>A component's name is its object's name, as in the engine.</summary>
+        public string name
+        {
+            get { return this is Component c && c.gameObject != null ? c.gameObject.name : _name; }
+            set
+            {
+                if (this is Component c && c.gameObject != null) c.gameObject.name = value;
+                else _name = value ?? "";
+            }
+        }
 
         public int GetInstanceID() { return _id; }
 
@@ -80,7 +89,12 @@ namespace UnityEngine
             else obj._destroyed = true;
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
+        /// <summary>Keeps the target's root object when another scene replaces the loaded ones.</summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go != null) go.transform.root.gameObject.KeptOnLoad = true;
+        }
 
         /// <summary>Every live component of the type on an object active in the hierarchy.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object

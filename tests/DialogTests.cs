@@ -1,0 +1,186 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class DialogTests : GameTest
+{
+    internal const int GrandmaId = 4;
+    const string AreaScene = "GrandmasArea";
+
+    /// <summary>The game scene with one start area, loaded by GameHandler as its scene: the area's
+    /// root "AreaManager" holding what <paramref name="fill"/> puts in it, in front of the player.</summary>
+    internal static GameHandler BuildWithArea(System.Action<SceneBuilder, AreaManager> fill, System.Action<GameHandler> beforeStart = null)
+    {
+        SceneManager.sceneContents[AreaScene] = () =>
+        {
+            SceneBuilder b = new SceneBuilder(AreaScene);
+            AreaManager area = b.Add<AreaManager>("AreaManager");
+            area.AreaId = (int)AreaManager.Areas.PARK_1;
+            area.AreaName = AreaScene;
+            fill(b, area);
+            area.transform.SetParent(null, false);
+            return new[] { area.gameObject };
+        };
+        return StoreGameScene.Build((b, h) =>
+        {
+            SceneBuilder.Set(h, "_areasToLoadAtStart", new[] { AreaScene });
+            // The player walks and sees what is in front of it.
+            h.Player.gameObject.AddComponent<CharacterController>();
+            h.Player.gameObject.AddComponent<Rigidbody>();
+            SceneBuilder.Set(h.Player, "_visionMask", (LayerMask)1);
+            SceneBuilder.Set(h.Player, "_poses", new[] { new GameObject("Idle"), new GameObject("Walk 1"), new GameObject("Walk 2") });
+            SceneBuilder.Set(h.Player, "_movePoseIds", new[] { 1, 2 });
+            DialogPanel panel = h.GUIHandler.DialogPanel;
+            SceneBuilder.Set(panel, "_bubbles", new[] { Bubble(b, panel.transform) });
+            beforeStart?.Invoke(h);
+        });
+    }
+
+    /// <summary>A text bubble as the dialog panel holds it: icons are images, the tail and body are
+    /// rendered meshes, the name labels have a font.</summary>
+    static TextBubble Bubble(SceneBuilder b, Transform panel)
+    {
+        TextBubble bubble = b.Add<TextBubble>("TextBubble", panel);
+        Get<RectTransform>(bubble, "_nextIconT").gameObject.AddComponent<UnityEngine.UI.Image>();
+        Get<RectTransform>(bubble, "_closeIconT").gameObject.AddComponent<UnityEngine.UI.Image>();
+        Get<MeshFilter>(bubble, "_tailMeshFilter").gameObject.AddComponent<MeshRenderer>();
+        Get<MeshFilter>(bubble, "_bubbleMeshFilter").gameObject.AddComponent<MeshRenderer>();
+        Get<BubbleNameText>(bubble, "_nameText").Text.font = new Font();
+        Get<BubbleNameText>(bubble, "_pronounsText").Text.font = new Font();
+        return bubble;
+    }
+
+    /// <summary>A quest-giver as an area scene holds her: one pose with a mesh, a tagged body to
+    /// aim at, her dialogs file and one quest.</summary>
+    internal static Character Grandma(SceneBuilder b, AreaManager area, params QuestGameEventObject[] quests)
+    {
+        b.ArrayLengths["Character._poses"] = 1;
+        b.ArrayLengths["Character._defaultPoseIds"] = 1;
+        Character c = b.Add<Character>("Grandma", area.transform);
+        SceneBuilder.Set(c, "_id", GrandmaId);
+        c.Name = "Grandma";
+        c.DialogsFilename = "grandma";
+        c.IsUpdatingStates = false;
+        c.transform.position = new Vector3(0, 0, 1.5f);
+        c.gameObject.tag = "Character";
+        c.gameObject.AddComponent<Rigidbody>();
+        c.gameObject.AddComponent<BoxCollider>().size = Vector3.one;
+        GameObject pose = Get<Pose[]>(c, "_poses")[0].GameObject;
+        pose.AddComponent<MeshRenderer>();
+        pose.AddComponent<MeshFilter>().mesh = new Mesh { vertices = new Vector3[3] };
+        SceneBuilder.Set(c, "_questObjects", quests);
+        area.Characters = new[] { c };
+        return c;
+    }
+
+    static QuestGameEventObject BringSomethingQuest()
+    {
+        QuestGameEventObject q = ScriptableObject.CreateInstance<QuestGameEventObject>();
+        q.GameEventType = GameEventTypes.QUEST_COMPLETED_SNOWBALL;
+        q.QuestType = DialogTypes.QUEST_1;
+        q.PreQuestType = DialogTypes.PRE_QUEST_1;
+        q.PostQuestType = DialogTypes.POST_QUEST_1;
+        q.QuestCompletedType = DialogTypes.QUEST_COMPLETED_1;
+        q.QuestCompletedGameEvent = GameEventTypes.NONE;
+        q.QuestGameEvent = GameEventTypes.INPROGRESS_QUEST_SNOWBALL;
+        q.QuestGameEventState = true;
+        q.QuestHasPostcard = false;
+        return q;
+    }
+
+    static string BubbleText(GameHandler h)
+    {
+        TextBubble bubble = Get<TextBubble[]>(h.GUIHandler.DialogPanel, "_bubbles")[0];
+        return Get<string>(bubble, "_text");
+    }
+
+    [Fact]
+    public void TalkingToAQuestGiverShowsHerQuestLinesInOrderAndSavesTheQuestGiven()
+    {
+        DataManager.Init();
+        DataManager.SetPlayerName("Boop");
+        GameHandler h = BuildWithArea((b, area) => Grandma(b, area, BringSomethingQuest()));
+        Run(1f);
+
+        Tap(KeyCode.E, 2f);
+        Assert.Equal("Please bring me something.", BubbleText(h));
+        Tap(KeyCode.E, 2f);
+        Assert.Equal("Thank you.", BubbleText(h));
+        Tap(KeyCode.E, 2f);
+
+        Assert.False(Get<bool>(h, "_isDialog"));
+        Assert.True(GameEventsManager.CheckIfEventHappened(GameEventTypes.INPROGRESS_QUEST_SNOWBALL));
+        Relaunch();
+        DataManager.Init();
+        Assert.True(DataManager.CheckIfQuestGameEventActivated(GrandmaId, 0));
+        Assert.False(DataManager.CheckIfQuestGameEventCompleted(GrandmaId, 0));
+    }
+
+    static GameHandler BuildGrandmasArea()
+    {
+        GameHandler h = BuildWithArea((b, area) => Grandma(b, area, BringSomethingQuest()));
+        Run(1f);
+        return h;
+    }
+
+    /// <summary>Talks to the one in front with ACTION and reads each line until the talk ends.</summary>
+    static List<string> Talk(GameHandler h)
+    {
+        List<string> lines = new List<string>();
+        for (int i = 0; i < 10; i++)
+        {
+            Tap(KeyCode.E, 2f);
+            if (!Get<bool>(h, "_isDialog")) return lines;
+            lines.Add(BubbleText(h));
+        }
+        return lines;
+    }
+
+    [Fact]
+    public void AContinuedGameKeepsTheQuestGivenAndItsEventLetsGrandmaCompleteIt()
+    {
+        DataManager.Init();
+        DataManager.SetPlayerName("Boop");
+        Talk(BuildGrandmasArea());
+        Relaunch();
+        DataManager.Init();
+
+        GameHandler h = BuildGrandmasArea();
+        Assert.Equal(new[] { "Not now." }, Talk(h));
+        GameEventsManager.SetEventHappened(GameEventTypes.QUEST_COMPLETED_SNOWBALL, true);
+        Assert.Equal(new[] { "You did it." }, Talk(h));
+        Assert.Equal(new[] { "Thanks again." }, Talk(h));
+
+        Relaunch();
+        DataManager.Init();
+        Assert.True(DataManager.CheckIfQuestGameEventCompleted(GrandmaId, 0));
+    }
+
+    [Fact]
+    public void ActionOnAnInterestObjectShowsItsDescriptionsInTurn()
+    {
+        GameHandler h = BuildWithArea((b, area) =>
+        {
+            InterestObject door = b.Add<InterestObject>("RestroomDoor", area.transform);
+            SceneBuilder.Set(door, "_type", DialogTypes.INTEREST_RESTROOMDOOR);
+            SceneBuilder.Set(door, "_name", "Door");
+            door.transform.position = new Vector3(0, 0, 1.5f);
+            door.gameObject.tag = "Object";
+            door.gameObject.AddComponent<Rigidbody>();
+            door.gameObject.AddComponent<BoxCollider>().size = Vector3.one;
+        });
+        Run(1f);
+
+        List<string> shown = new List<string>();
+        for (int i = 0; i < 3; i++)
+        {
+            Tap(KeyCode.E, 2f);
+            shown.Add(BubbleText(h));
+            Tap(KeyCode.E, 2f);
+            Assert.False(Get<bool>(h, "_isDialog"));
+        }
+
+        Assert.Equal(new[] { "A closed door.", "It stays closed.", "A closed door." }, shown);
+    }
+}
