@@ -95,28 +95,6 @@ public class DialogTests : GameTest
         return Get<string>(bubble, "_text");
     }
 
-    [Fact]
-    public void TalkingToAQuestGiverShowsHerQuestLinesInOrderAndSavesTheQuestGiven()
-    {
-        DataManager.Init();
-        DataManager.SetPlayerName("Boop");
-        GameHandler h = BuildWithArea((b, area) => Grandma(b, area, BringSomethingQuest()));
-        Run(1f);
-
-        Tap(KeyCode.E, 2f);
-        Assert.Equal("Please bring me something.", BubbleText(h));
-        Tap(KeyCode.E, 2f);
-        Assert.Equal("Thank you.", BubbleText(h));
-        Tap(KeyCode.E, 2f);
-
-        Assert.False(Get<bool>(h, "_isDialog"));
-        Assert.True(GameEventsManager.CheckIfEventHappened(GameEventTypes.INPROGRESS_QUEST_SNOWBALL));
-        Relaunch();
-        DataManager.Init();
-        Assert.True(DataManager.CheckIfQuestGameEventActivated(GrandmaId, 0));
-        Assert.False(DataManager.CheckIfQuestGameEventCompleted(GrandmaId, 0));
-    }
-
     static GameHandler BuildGrandmasArea()
     {
         GameHandler h = BuildWithArea((b, area) => Grandma(b, area, BringSomethingQuest()));
@@ -135,6 +113,21 @@ public class DialogTests : GameTest
             lines.Add(BubbleText(h));
         }
         return lines;
+    }
+
+    [Fact]
+    public void TalkingToAQuestGiverShowsHerQuestLinesInOrderAndSavesTheQuestGiven()
+    {
+        DataManager.Init();
+        DataManager.SetPlayerName("Boop");
+
+        Assert.Equal(new[] { "Please bring me something.", "Thank you." }, Talk(BuildGrandmasArea()));
+
+        Assert.True(GameEventsManager.CheckIfEventHappened(GameEventTypes.INPROGRESS_QUEST_SNOWBALL));
+        Relaunch();
+        DataManager.Init();
+        Assert.True(DataManager.CheckIfQuestGameEventActivated(GrandmaId, 0));
+        Assert.False(DataManager.CheckIfQuestGameEventCompleted(GrandmaId, 0));
     }
 
     [Fact]

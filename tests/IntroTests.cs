@@ -41,7 +41,6 @@ public class IntroTests : GameTest
         {
             handler.IsIntroEnabled = true;
             Scenery(handler.IntroManager);
-            Get<RichText>(handler.GUIHandler.IntroDialogPanel, "_textField").gameObject.AddComponent<CanvasRenderer>();
         });
         IntroManager intro = h.IntroManager;
         Assert.True(intro.IsActive);

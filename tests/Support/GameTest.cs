@@ -1,6 +1,7 @@
 // Test support: each test starts the game afresh, as a new launch would: its own save folder, a reset
 // engine stand-in, and the game's static managers uninitialised.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -22,20 +23,27 @@ public abstract class GameTest : IDisposable
         Relaunch();
     }
 
+    /// <summary>The game's static fields as a new launch has them, read before any test runs the game.</summary>
+    static readonly List<(FieldInfo Field, object Value)> _launchStatics = ReadStatics();
+
+    static List<(FieldInfo, object)> ReadStatics()
+    {
+        var statics = new List<(FieldInfo, object)>();
+        foreach (Type t in typeof(DataManager).Assembly.GetTypes())
+        {
+            if (t.ContainsGenericParameters) continue;
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!f.IsLiteral && !f.IsInitOnly) statics.Add((f, f.GetValue(null)));
+        }
+        return statics;
+    }
+
     /// <summary>Ends the running game and clears what a new launch would not have: every object, and
-    /// the static managers' state. The save folder stays.</summary>
+    /// the game's static fields back at their launch values. The save folder stays.</summary>
     protected static void Relaunch()
     {
         EngineLoop.Reset();
-        foreach (Type t in typeof(DataManager).Assembly.GetTypes())
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (f.FieldType == typeof(bool) && !f.IsLiteral && !f.IsInitOnly
-                    && (f.Name == "IsInitialized" || f.Name == "_isInitialized" || f.Name == "_isGameLaunched"))
-                    f.SetValue(null, false);
-            }
-        }
+        foreach (var (field, value) in _launchStatics) field.SetValue(null, value);
     }
 
     public void Dispose()
