@@ -44,7 +44,7 @@ public static class Program
         foreach (Panel panel in UnityEngine.Object.FindObjectsOfType<Panel>())
         {
             if (panel.Canvas == null || !panel.IsActive) continue;
-            string[] texts = panel.GetComponentsInChildren<Text>(true).Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)).ToArray();
+            string[] texts = panel.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)).ToArray();
             Console.WriteLine("[" + panel.GetType().Name + "] " + string.Join(" | ", texts));
         }
     }
