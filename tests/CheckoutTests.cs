@@ -57,32 +57,6 @@ public class CheckoutTests : GameTest
         return store;
     }
 
-    /// <summary>The player's body and the dialog panel's text bubbles, a few for the speakers at once.</summary>
-    static void PlayerAndBubbles(SceneBuilder b, GameHandler h)
-    {
-        h.Player.gameObject.AddComponent<CharacterController>();
-        GameObject[] poses = new GameObject[3];
-        for (int i = 0; i < poses.Length; i++)
-        {
-            poses[i] = new GameObject("Pose " + i);
-            poses[i].transform.SetParent(h.Player.transform, false);
-        }
-        SceneBuilder.Set(h.Player, "_poses", poses);
-        SceneBuilder.Set(h.Player, "_movePoseIds", new[] { 1, 2 });
-        DialogPanel panel = h.GUIHandler.DialogPanel;
-        b.Siblings[typeof(BubbleNameText)] = new[] { typeof(CanvasRenderer) };
-        b.Siblings[typeof(MeshFilter)] = new[] { typeof(MeshRenderer) };
-        TextBubble[] bubbles = { b.Add<TextBubble>("Bubble 1", panel.transform), b.Add<TextBubble>("Bubble 2", panel.transform), b.Add<TextBubble>("Bubble 3", panel.transform) };
-        foreach (TextBubble bubble in bubbles)
-        {
-            Get<RectTransform>(bubble, "_nextIconT").gameObject.AddComponent<UnityEngine.UI.Image>();
-            Get<RectTransform>(bubble, "_closeIconT").gameObject.AddComponent<UnityEngine.UI.Image>();
-            foreach (UnityEngine.UI.Text text in bubble.GetComponentsInChildren<UnityEngine.UI.Text>(true))
-                text.font = new Font();
-        }
-        SceneBuilder.Set(panel, "_bubbles", bubbles);
-    }
-
     static void SetCharacter(Character c, int id, string name, string dialogs)
     {
         SceneBuilder.Set(c, "_id", id);
@@ -159,7 +133,7 @@ public class CheckoutTests : GameTest
     [Fact]
     public void CheckoutScansTheBasketShowsTheReceiptAndOpensTheCredits()
     {
-        GameHandler h = StoreGameScene.Build(PlayerAndBubbles);
+        GameHandler h = GameScene.Build();
         StoreArea store = BuildStore(h);
         Product discounted = ProductsManager.Products.Find(p => p.id == 101), plain = ProductsManager.Products.Find(p => p.id == 0);
         discounted.IsDiscounted = true;
@@ -188,7 +162,7 @@ public class CheckoutTests : GameTest
     [Fact]
     public void AnItemInTheBasketIsHandedBackAndLeftOffTheReceipt()
     {
-        GameHandler h = StoreGameScene.Build(PlayerAndBubbles);
+        GameHandler h = GameScene.Build();
         StoreArea store = BuildStore(h);
         InventoryItem item = Take(h, 2003);
         Take(h, 101);
@@ -210,7 +184,7 @@ public class CheckoutTests : GameTest
     [InlineData(new[] { 2003 }, DialogTypes.NO_PRODUCTS)]
     public void WithoutProductsTheCashierSendsThePlayerBackAndTheCheckoutStaysClosed(int[] basket, DialogTypes said)
     {
-        GameHandler h = StoreGameScene.Build(PlayerAndBubbles);
+        GameHandler h = GameScene.Build();
         StoreArea store = BuildStore(h);
         foreach (int id in basket) Take(h, id);
 

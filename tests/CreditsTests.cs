@@ -14,7 +14,7 @@ public class CreditsTests : GameTest
     /// object but those kept by DontDestroyOnLoad.</summary>
     static void LeaveStore(params int[] productIds)
     {
-        GameHandler h = StoreGameScene.Build();
+        GameHandler h = GameScene.Build();
         // The grandma's Character.Init, when the store area loads, records her and loads her lines.
         DataManager.SetCharacterData(GrandmaId, "Grandma", "she/her");
         DialogManager.LoadDialogs(GrandmaId, "grandma");

@@ -1,55 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class DialogTests : GameTest
 {
     internal const int GrandmaId = 4;
-    const string AreaScene = "GrandmasArea";
-
-    /// <summary>The game scene with one start area, loaded by GameHandler as its scene: the area's
-    /// root "AreaManager" holding what <paramref name="fill"/> puts in it, in front of the player.</summary>
-    internal static GameHandler BuildWithArea(System.Action<SceneBuilder, AreaManager> fill, System.Action<GameHandler> beforeStart = null)
-    {
-        SceneManager.sceneContents[AreaScene] = () =>
-        {
-            SceneBuilder b = new SceneBuilder(AreaScene);
-            AreaManager area = b.Add<AreaManager>("AreaManager");
-            area.AreaId = (int)AreaManager.Areas.PARK_1;
-            area.AreaName = AreaScene;
-            fill(b, area);
-            area.transform.SetParent(null, false);
-            return new[] { area.gameObject };
-        };
-        return StoreGameScene.Build((b, h) =>
-        {
-            SceneBuilder.Set(h, "_areasToLoadAtStart", new[] { AreaScene });
-            // The player walks and sees what is in front of it.
-            h.Player.gameObject.AddComponent<CharacterController>();
-            h.Player.gameObject.AddComponent<Rigidbody>();
-            SceneBuilder.Set(h.Player, "_visionMask", (LayerMask)1);
-            SceneBuilder.Set(h.Player, "_poses", new[] { new GameObject("Idle"), new GameObject("Walk 1"), new GameObject("Walk 2") });
-            SceneBuilder.Set(h.Player, "_movePoseIds", new[] { 1, 2 });
-            DialogPanel panel = h.GUIHandler.DialogPanel;
-            SceneBuilder.Set(panel, "_bubbles", new[] { Bubble(b, panel.transform) });
-            beforeStart?.Invoke(h);
-        });
-    }
-
-    /// <summary>A text bubble as the dialog panel holds it: icons are images, the tail and body are
-    /// rendered meshes, the name labels have a font.</summary>
-    static TextBubble Bubble(SceneBuilder b, Transform panel)
-    {
-        TextBubble bubble = b.Add<TextBubble>("TextBubble", panel);
-        Get<RectTransform>(bubble, "_nextIconT").gameObject.AddComponent<UnityEngine.UI.Image>();
-        Get<RectTransform>(bubble, "_closeIconT").gameObject.AddComponent<UnityEngine.UI.Image>();
-        Get<MeshFilter>(bubble, "_tailMeshFilter").gameObject.AddComponent<MeshRenderer>();
-        Get<MeshFilter>(bubble, "_bubbleMeshFilter").gameObject.AddComponent<MeshRenderer>();
-        Get<BubbleNameText>(bubble, "_nameText").Text.font = new Font();
-        Get<BubbleNameText>(bubble, "_pronounsText").Text.font = new Font();
-        return bubble;
-    }
 
     /// <summary>A quest-giver as an area scene holds her: one pose with a mesh, a tagged body to
     /// aim at, her dialogs file and one quest.</summary>
@@ -97,7 +52,7 @@ public class DialogTests : GameTest
 
     static GameHandler BuildGrandmasArea()
     {
-        GameHandler h = BuildWithArea((b, area) => Grandma(b, area, BringSomethingQuest()));
+        GameHandler h = GameScene.Build((b, area) => Grandma(b, area, BringSomethingQuest()));
         Run(1f);
         return h;
     }
@@ -153,7 +108,7 @@ public class DialogTests : GameTest
     [Fact]
     public void ActionOnAnInterestObjectShowsItsDescriptionsInTurn()
     {
-        GameHandler h = BuildWithArea((b, area) =>
+        GameHandler h = GameScene.Build((b, area) =>
         {
             InterestObject door = b.Add<InterestObject>("RestroomDoor", area.transform);
             SceneBuilder.Set(door, "_type", DialogTypes.INTEREST_RESTROOMDOOR);

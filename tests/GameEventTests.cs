@@ -73,7 +73,7 @@ public class GameEventTests : GameTest
 
     static GameHandler BuildPaintingScene()
     {
-        GameHandler h = DialogTests.BuildWithArea((b, area) => PaintingChair(b, area));
+        GameHandler h = GameScene.Build((b, area) => PaintingChair(b, area));
         GameEventsManager.SetEventHappened(GameEventTypes.INPROGRESS_QUEST_PAINTING, true);
         Run(1f);
         return h;
@@ -118,7 +118,7 @@ public class GameEventTests : GameTest
     public void PaperCupsMakeTheSixQuestPotsBloomAndTheLastCompletesTheBloomQuestSaved()
     {
         FlowerPot[] pots = new FlowerPot[6];
-        GameHandler h = DialogTests.BuildWithArea((b, area) =>
+        GameHandler h = GameScene.Build((b, area) =>
         {
             for (int i = 0; i < pots.Length; i++)
             {
@@ -127,7 +127,7 @@ public class GameEventTests : GameTest
                 SceneBuilder.Set(pots[i], "_isQuestObject", true);
                 SceneBuilder.Set(pots[i], "_bloomEventType", GameEventTypes.QUEST_BLOOM_GROW_FLOWER_1 + i);
             }
-        }, handler => SceneBuilder.Set(handler.ParticleManager, "_counterSprites", new Sprite[6]));
+        });
         Run(1f);
         GameObject cup = new GameObject("PaperCup") { tag = "PaperCup" };
         Rigidbody snowball = new GameObject("Snowball").AddComponent<Rigidbody>();

@@ -8,40 +8,12 @@ public class IntroTests : GameTest
 
     static string State(IntroManager intro, string field) { return Get<object>(intro, field).ToString(); }
 
-    /// <summary>The intro's scenery as the scene holds it: one element in each background row, road,
-    /// grass and city strip, and a car sound.</summary>
-    static void Scenery(IntroManager intro)
-    {
-        System.Type element = typeof(IntroManager).GetNestedType("BackgroundElement", System.Reflection.BindingFlags.NonPublic);
-        foreach (string row in new[] { "R1", "R2", "R3" })
-        {
-            System.Array elements = System.Array.CreateInstance(element, 1);
-            elements.SetValue(System.Activator.CreateInstance(element, true), 0);
-            SceneBuilder.Set(intro, "_bgElements_" + row, elements);
-            SceneBuilder.Set(intro, "_bgElements_" + row + "_Ts", new[] { Part(intro, row).transform });
-        }
-        foreach (string strip in new[] { "_bgRoad_Ts", "_bgGrass_Ts", "_bgCity_Ts" })
-            SceneBuilder.Set(intro, strip, new[] { Part(intro, strip).transform });
-        SceneBuilder.Set(intro, "_car_Sounds", new[] { intro.gameObject.AddComponent<AudioSource>() });
-    }
-
-    static SpriteRenderer Part(IntroManager intro, string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(intro.transform, false);
-        return go.AddComponent<SpriteRenderer>();
-    }
-
     [Fact]
     public void IntroOfANewGameShowsGrandmasLinesAndRunsToItsEnd()
     {
         DataManager.Init();
         DataManager.SetPlayerName("Boop");
-        GameHandler h = DialogTests.BuildWithArea((b, area) => DialogTests.Grandma(b, area), handler =>
-        {
-            handler.IsIntroEnabled = true;
-            Scenery(handler.IntroManager);
-        });
+        GameHandler h = GameScene.Build((b, area) => DialogTests.Grandma(b, area), isIntroEnabled: true);
         IntroManager intro = h.IntroManager;
         Assert.True(intro.IsActive);
 

@@ -1,79 +1,14 @@
-using System;
 using UnityEngine;
 using Xunit;
 
 public class InventoryTests : GameTest
 {
-    /// <summary>The player and the inventory as GameHandler starts them (its Start needs the whole
-    /// game scene): the inventory with its panel, the player with GameHandler's own item callbacks.</summary>
-    static Player BuildPlayerWithInventory(out InventoryManager inventory, Action<SceneBuilder> addToScene)
-    {
-        DataManager.Init();
-        InputManager.Init();
-        VideoSettingsManager.Init();
-        ControlsSettingsManager.Init();
-        GameEventsManager.Init();
-        LightingManager.Init();
-        ObjectManager.Init(new GameObject("Products").transform, new GameObject("Items").transform, new GameObject("Characters").transform);
-        SceneBuilder b = new SceneBuilder("GameScene");
-        b.Siblings[typeof(AudioManager)] = new[] { typeof(RhythmHandler), typeof(AudioListener) };
-        b.Prefabs["AudioManager._sfx3D_Prefab"] = new[] { typeof(AudioSource) };
-        b.Siblings[typeof(Player)] = new[] { typeof(CharacterController), typeof(Rigidbody) };
-        b.Siblings[typeof(PlayerCamera)] = new[] { typeof(Camera) };
-        b.Siblings[typeof(PlayerRightHand)] = new[] { typeof(SphereCollider) };
-        b.Siblings[typeof(ProductHighlight)] = new[] { typeof(MeshFilter), typeof(MeshRenderer) };
-        b.ArrayLengths["Player._footprints_Particles"] = 1;
-        b.ArrayLengths["Player._poses"] = 3;
-        b.ArrayLengths["Player._movePoseIds"] = 2;
-        b.ArrayLengths["InventoryPanel._inventorySlots"] = 7;
-        b.ArrayLengths["ParticleManager._particlePrefabs"] = 1;
-        b.Prefabs["ParticlePrefab.Prefab"] = new[] { typeof(ParticleSystem), typeof(Particles) };
-        SceneBuilder.AudioTracks(b.Add<AudioManager>("AudioManager"));
-        ParticleManager particles = b.Add<ParticleManager>("ParticleManager");
-        SceneBuilder.Get<ParticleManager.ParticlePrefab[]>(particles, "_particlePrefabs")[0].Type = ParticleManager.ParticleType.MUNCH;
-        GameHandler handler = b.Add<GameHandler>("GameHandler");
-        // The handler itself does not start here; what it refers to stands in the scene on its own.
-        foreach (Component part in new Component[] { handler.Player, handler.InventoryManager, handler.GUIHandler.InventoryPanel })
-            part.transform.SetParent(b.Root, false);
-        handler.gameObject.SetActive(false);
-        Player player = handler.Player;
-        inventory = handler.InventoryManager;
-        GameObject footprint = new GameObject("Footprint");
-        footprint.SetActive(false);
-        GameObject mark = new GameObject("Mark");
-        mark.AddComponent<MeshRenderer>();
-        mark.transform.SetParent(footprint.transform, false);
-        SceneBuilder.Set(player, "_footprintPrefab", footprint);
-        SceneBuilder.Set(player, "_visionMask", (LayerMask)1);
-        addToScene(b);
-        b.Activate();
-
-        Get<ProductHighlight>(player, "_productHighlight").Init(b.Root);
-        particles.Init();
-        handler.GUIHandler.InventoryPanel.Init();
-        player.OnShowHintUse = (text, pos) => { };
-        player.OnHideHintUse = () => { };
-        player.OnItemTaken = Callback<Action<InventoryItem, Vector3>>(handler, "OnItemTaken");
-        player.OnItemThrown = Callback<Action<Vector3>>(handler, "OnItemThrown");
-        player.OnItemShown = Callback<Action<bool>>(handler, "OnItemShown");
-        player.Init();
-        inventory.Init(handler.GUIHandler.InventoryPanel, Callback<Action<InventoryItem>>(handler, "OnSlotChosen"), player.OnGiveHeldItem);
-        player.UnlockCamera();
-        player.UnlockMovement();
-        return player;
-    }
-
-    static T Callback<T>(GameHandler handler, string method) where T : Delegate
-    {
-        return (T)Delegate.CreateDelegate(typeof(T), handler, method);
-    }
-
-    /// <summary>An apple on a shelf: a tagged body with a box and two eat stages, each a mesh.</summary>
-    static EatableItem Apple(SceneBuilder b, Vector3 pos, int id = 2014, int leftoverId = 2016)
+    /// <summary>An apple on a shelf of the start area, before the player: a tagged body with a box and two eat stages, each a mesh.</summary>
+    static EatableItem Apple(SceneBuilder b, AreaManager area, Vector3 pos, int id = 2014, int leftoverId = 2016)
     {
         b.ArrayLengths["EatableItem._eatStateObjects"] = 2;
         b.ArrayLengths["EatableItem._outlineRenderers"] = 2;
-        EatableItem apple = b.Add<EatableItem>("Apple");
+        EatableItem apple = b.Add<EatableItem>("Apple", area.transform);
         apple.Id = id;
         SceneBuilder.Set(apple, "_leftoverId", leftoverId);
         apple.transform.position = pos;
@@ -92,7 +27,8 @@ public class InventoryTests : GameTest
     public void ActionTakesAnAppleIntoTheChosenSlotSavedAndBitingTurnsItIntoItsLeftover()
     {
         EatableItem apple = null;
-        Player player = BuildPlayerWithInventory(out InventoryManager inventory, b => apple = Apple(b, new Vector3(0, 0, 1)));
+        GameHandler h = GameScene.Build((b, area) => apple = Apple(b, area, new Vector3(0, 0, 1)));
+        InventoryManager inventory = h.InventoryManager;
         Run(Frame);
 
         Tap(KeyCode.E);
@@ -112,11 +48,12 @@ public class InventoryTests : GameTest
     public void ASecondItemGoesToTheNextFreeSlotAndTheKeysSwitchShowAndThrow()
     {
         EatableItem apple = null, pear = null;
-        BuildPlayerWithInventory(out InventoryManager inventory, b =>
+        GameHandler h = GameScene.Build((b, area) =>
         {
-            apple = Apple(b, new Vector3(0, 0, 1));
-            pear = Apple(b, new Vector3(0, 0, 1.3f), 2013, 2017);
+            apple = Apple(b, area, new Vector3(0, 0, 1));
+            pear = Apple(b, area, new Vector3(0, 0, 1.3f), 2013, 2017);
         });
+        InventoryManager inventory = h.InventoryManager;
         Run(Frame);
 
         Tap(KeyCode.E);

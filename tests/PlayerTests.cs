@@ -3,45 +3,11 @@ using Xunit;
 
 public class PlayerTests : GameTest
 {
-    /// <summary>The player as the game scene holds it, started as GameHandler starts it: the static
-    /// managers it reads, its callbacks (hints go to panels not built here), Init, then unlocked.</summary>
-    static Player BuildPlayer(System.Action<SceneBuilder> addToScene = null)
+    /// <summary>The game scene's player, started by GameHandler in a start area holding what
+    /// <paramref name="fillStartArea"/> puts there.</summary>
+    static Player BuildPlayer(System.Action<SceneBuilder, AreaManager> fillStartArea = null)
     {
-        DataManager.Init();
-        InputManager.Init();
-        VideoSettingsManager.Init();
-        ControlsSettingsManager.Init();
-        GameEventsManager.Init();
-        ObjectManager.Init(new GameObject("Products").transform, new GameObject("Items").transform, new GameObject("Characters").transform);
-        SceneBuilder b = new SceneBuilder("GameScene");
-        b.Siblings[typeof(Player)] = new[] { typeof(CharacterController), typeof(Rigidbody) };
-        b.Siblings[typeof(PlayerCamera)] = new[] { typeof(Camera) };
-        b.Siblings[typeof(PlayerRightHand)] = new[] { typeof(SphereCollider) };
-        b.Siblings[typeof(ProductHighlight)] = new[] { typeof(MeshFilter), typeof(MeshRenderer) };
-        b.ArrayLengths["Player._footprints_Particles"] = 1;
-        b.ArrayLengths["Player._poses"] = 3;
-        b.ArrayLengths["Player._movePoseIds"] = 2;
-        b.Siblings[typeof(AudioManager)] = new[] { typeof(RhythmHandler), typeof(AudioListener) };
-        b.Prefabs["AudioManager._sfx3D_Prefab"] = new[] { typeof(AudioSource) };
-        SceneBuilder.AudioTracks(b.Add<AudioManager>("AudioManager"));
-        Player player = b.Add<Player>("Player");
-        GameObject footprint = new GameObject("Footprint");
-        footprint.SetActive(false);
-        GameObject mark = new GameObject("Mark");
-        mark.AddComponent<MeshRenderer>();
-        mark.transform.SetParent(footprint.transform, false);
-        SceneBuilder.Set(player, "_footprintPrefab", footprint);
-        SceneBuilder.Set(player, "_visionMask", (LayerMask)1);
-        addToScene?.Invoke(b);
-        b.Activate();
-        // GameHandler starts the scene's one highlight, which the player shares.
-        Get<ProductHighlight>(player, "_productHighlight").Init(b.Root);
-        player.OnShowHintUse = (text, pos) => { };
-        player.OnHideHintUse = () => { };
-        player.Init();
-        player.UnlockCamera();
-        player.UnlockMovement();
-        return player;
+        return GameScene.Build(fillStartArea ?? ((b, area) => { })).Player;
     }
 
     static float Yaw(Transform t)
@@ -92,16 +58,11 @@ public class PlayerTests : GameTest
         Player player = BuildPlayer();
         DataManager.SetMouseInvertY(true);
         ControlsSettingsManager.Init();
-        try
-        {
-            Input.SetAxis("Mouse Y", 1f);
-            EngineLoop.Step(Frame);
-            Assert.True(Pitch(player.HeadT) < -0.5f);
-        }
-        finally
-        {
-            InputManager.SetMouseInvertY(false);
-        }
+
+        Input.SetAxis("Mouse Y", 1f);
+        EngineLoop.Step(Frame);
+
+        Assert.True(Pitch(player.HeadT) < -0.5f);
     }
 
     [Fact]
@@ -123,10 +84,10 @@ public class PlayerTests : GameTest
     public void ActionOnABenchSeatsThePlayerWhoSlidesAlongItsPathWithRightInput()
     {
         Sitter bench = null;
-        Player player = BuildPlayer(b =>
+        Player player = BuildPlayer((b, area) =>
         {
             // A bench 1 m ahead: a tagged body with a box, its seat path running along x.
-            bench = b.Add<Sitter>("Bench");
+            bench = b.Add<Sitter>("Bench", area.transform);
             bench.transform.position = new Vector3(0, 0, 1);
             bench.gameObject.AddComponent<Rigidbody>();
             bench.gameObject.tag = "Sitter";

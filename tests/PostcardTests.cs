@@ -7,7 +7,7 @@ public class PostcardTests : GameTest
     public void AGivenPostcardIsShownAndKeptInProgressAndPlaySession()
     {
         DataManager.Init();
-        GameHandler h = StoreGameScene.Build();
+        GameHandler h = GameScene.Build();
         DialogManager.IsGivingPostcard = true;
         DialogManager.PostcardToGiveId = 4;
 

@@ -161,20 +161,8 @@ public class VideoSettingsTests : GameTest
     }
 }
 
-public class ControlsSettingsTests : GameTest, IDisposable
+public class ControlsSettingsTests : GameTest
 {
-    /// <summary>InputManager keeps its settings in statics, which a new process starts at their defaults;
-    /// they go back there for the tests that follow.</summary>
-    void IDisposable.Dispose()
-    {
-        InputManager.SetMouseSensitivity(100);
-        InputManager.SetMouseInvertY(false);
-        InputManager.SetGamepadLookSensitivity(100);
-        InputManager.SetGamepadLookInvertY(false);
-        InputManager.SetKeyboardToggle_Run(false);
-        Dispose();
-    }
-
     static float LookY(string axis)
     {
         Input.SetAxis(axis, 1f);
@@ -272,7 +260,6 @@ public class ControlsSettingsTests : GameTest, IDisposable
         float inverted = LookY("Mouse Y");
 
         Relaunch();
-        InputManager.SetMouseInvertY(false); // as a new process starts
         SettingsMenu.Build();
 
         Assert.True(inverted < 0);
@@ -282,12 +269,6 @@ public class ControlsSettingsTests : GameTest, IDisposable
 
 public class GameSettingsTests : GameTest
 {
-    public GameSettingsTests()
-    {
-        // A new launch starts with speedrun mode off.
-        typeof(GameSettingsManager).GetField("_isSpeedrunModeActive", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-    }
-
     [Fact]
     public void SpeedrunModeShowsAndHidesTheTimer()
     {

@@ -14,18 +14,24 @@ public class TelephoneTests : GameTest
         return (Dialog)typeof(DialogManager).GetField("_curDialog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
     }
 
+    /// <summary>Calls one of TelephoneManager's event methods, as the delegate it hands out would.</summary>
+    static void Call(string method, params object[] args)
+    {
+        typeof(TelephoneManager).GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
+    }
+
     /// <summary>The game scene with a telephone in it, picked up and dialled through its panel.</summary>
     static GameHandler Dial(string number, bool modem)
     {
         Telephone phone = null;
-        GameHandler h = StoreGameScene.Build((b, g) =>
+        GameHandler h = GameScene.Build(beforeActivate: (b, g) =>
         {
             g.ModemManager.IsWorking = modem;
             phone = b.Add<Telephone>();
         });
         TelephoneManager.ShowTelephoneUI(phone);
-        foreach (char digit in number) StoreGameScene.Call(typeof(TelephoneManager), "OnNumberPressed", digit - '0');
-        StoreGameScene.Call(typeof(TelephoneManager), "OnCallNumber");
+        foreach (char digit in number) Call("OnNumberPressed", digit - '0');
+        Call("OnCallNumber");
         Run(3f);
         // A call through the modem waits for the server's answer, which comes in real time.
         Stopwatch wait = Stopwatch.StartNew();
