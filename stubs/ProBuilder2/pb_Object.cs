@@ -164,7 +164,7 @@ namespace ProBuilder2.Common
             {
                 if (_defaultMaterial == null)
                 {
-                    _defaultMaterial = new Material(Shader.Find("Default"));
+                    _defaultMaterial = new Material(new Shader("Default"));
                 }
                 return _defaultMaterial;
             }

@@ -47,20 +47,13 @@ namespace UnityEngine
 
         public static Vector2 mouseScrollDelta { get { return new Vector2(0, GetAxisRaw("Mouse ScrollWheel")); } }
 
-        public static bool anyKey { get { return _held.Count > 0; } }
-        public static bool anyKeyDown { get { return _down.Count > 0; } }
-
         public static bool GetKey(KeyCode key) { return _held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
 
-        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
-        public static bool GetButton(string buttonName) { return Any(buttonName, _held); }
         public static bool GetButtonDown(string buttonName) { return Any(buttonName, _down); }
-        public static bool GetButtonUp(string buttonName) { return Any(buttonName, _up); }
 
         static bool Any(string buttonName, HashSet<KeyCode> set)
         {
@@ -75,7 +68,7 @@ namespace UnityEngine
         /// other axis is the value last set.</summary>
         public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
 
-        public static float GetAxisRaw(string axisName)
+        internal static float GetAxisRaw(string axisName)
         {
             float v;
             _axes.TryGetValue(axisName, out v);

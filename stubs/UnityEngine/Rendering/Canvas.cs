@@ -59,7 +59,6 @@ namespace UnityEngine
             _textures[0] = texture;
         }
 
-        public Material GetMaterial(int index) { return _materials[index]; }
 
         public void SetMesh(Mesh mesh) { _mesh = mesh; }
     }
@@ -75,7 +74,7 @@ namespace UnityEngine
         {
             get
             {
-                if (_material == null) _material = new Material(Shader.Find("UI/Default Font"));
+                if (_material == null) _material = new Material(new Shader("UI/Default Font"));
                 return _material;
             }
             set { _material = value; }

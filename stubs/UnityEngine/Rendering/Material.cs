@@ -1,26 +1,16 @@
 // Engine stand-in: Material, MaterialPropertyBlock and Shader. A material keeps the colours, floats,
-// vectors and textures set on it by name; nothing is drawn. Global shader vectors are kept by name.
+// vectors and textures set on it by name; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Shader : Object
     {
-        static readonly Dictionary<string, Vector4> _globalVectors = new Dictionary<string, Vector4>();
-
         internal Shader(string shaderName) { name = shaderName; }
 
         public bool isSupported { get { return true; } }
 
-        public static Shader Find(string name) { return new Shader(name); }
-
-        public static void SetGlobalVector(string name, Vector4 value) { _globalVectors[name] = value; }
-
-        public static Vector4 GetGlobalVector(string name)
-        {
-            Vector4 value;
-            return _globalVectors.TryGetValue(name, out value) ? value : new Vector4(0f, 0f, 0f, 0f);
-        }
+        public static void SetGlobalVector(string name, Vector4 value) { }
     }
 
     public class Material : Object
@@ -82,19 +72,7 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { _floats[name] = value; }
 
-        public float GetFloat(string name)
-        {
-            float value;
-            return _floats.TryGetValue(name, out value) ? value : 0f;
-        }
-
         public void SetVector(string name, Vector4 value) { _vectors[name] = value; }
-
-        public Vector4 GetVector(string name)
-        {
-            Vector4 value;
-            return _vectors.TryGetValue(name, out value) ? value : new Vector4(0f, 0f, 0f, 0f);
-        }
 
         public void SetTexture(string name, Texture value) { _textures[name] = value; }
 
@@ -116,24 +94,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { Colors[name] = value; }
         public void SetFloat(string name, float value) { Floats[name] = value; }
         public void SetVector(string name, Vector4 value) { Vectors[name] = value; }
-
-        public Color GetColor(string name)
-        {
-            Color value;
-            return Colors.TryGetValue(name, out value) ? value : new Color(0f, 0f, 0f, 0f);
-        }
-
-        public float GetFloat(string name)
-        {
-            float value;
-            return Floats.TryGetValue(name, out value) ? value : 0f;
-        }
-
-        public Vector4 GetVector(string name)
-        {
-            Vector4 value;
-            return Vectors.TryGetValue(name, out value) ? value : new Vector4(0f, 0f, 0f, 0f);
-        }
 
         public void Clear()
         {

@@ -19,7 +19,7 @@ namespace UnityEngine.UI
             get
             {
                 if (_material != null) return _material;
-                if (_defaultMaterial == null) _defaultMaterial = new Material(Shader.Find("UI/Default"));
+                if (_defaultMaterial == null) _defaultMaterial = new Material(new Shader("UI/Default"));
                 return _defaultMaterial;
             }
             set { _material = value; }
