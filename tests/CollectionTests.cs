@@ -4,14 +4,6 @@ using Xunit;
 
 public class CollectionTests : GameTest
 {
-    /// <summary>The MainMenu scene (three postcards of ids 1-3: Pigeon, Grandma, Snow), reaching the main menu.</summary>
-    static MainMenuHandler MainMenu()
-    {
-        MainMenuHandler handler = MainMenuScene.Build();
-        Run(8f);
-        return handler;
-    }
-
     /// <summary>Main menu: Collection (second from the end, with or without Continue), then the
     /// collection menu's first or second entry.</summary>
     static void OpenCollectionMenuEntry(int entry)

@@ -7,8 +7,7 @@ public class KeyMappingTests : GameTest
     /// <summary>From the main menu: Settings, Controls, Key mapping; the reset button is chosen.</summary>
     static MainMenuHandler OpenKeyMapping()
     {
-        MainMenuHandler handler = MainMenuScene.Build();
-        Run(8f);
+        MainMenuHandler handler = MainMenu();
         Tap(KeyCode.DownArrow);
         Tap(KeyCode.Return);
         for (int i = 0; i < 3; i++) Tap(KeyCode.DownArrow);

@@ -31,8 +31,7 @@ public class MainMenuTests : GameTest
         DataManager.CheckSavePlaySessionData();
         Relaunch();
 
-        MainMenuHandler handler = MainMenuScene.Build();
-        Run(8f);
+        MainMenuHandler handler = MainMenu();
 
         Assert.Equal("Continue", Get<UnityEngine.UI.Text>(ShownButtons(handler)[0], "_text").text);
     }

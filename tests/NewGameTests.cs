@@ -5,14 +5,6 @@ using Xunit;
 
 public class NewGameTests : GameTest
 {
-    /// <summary>The main menu after the logos.</summary>
-    static MainMenuHandler MainMenu()
-    {
-        MainMenuHandler handler = MainMenuScene.Build();
-        Run(8f);
-        return handler;
-    }
-
     [Fact]
     public void NewGameSavesTheTypedNameAndLoadsTheGameScene()
     {

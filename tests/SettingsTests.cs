@@ -7,30 +7,16 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The main menu after the logos, and the way a player walks to a settings panel.</summary>
+/// <summary>The way a player walks from the main menu to a settings panel.</summary>
 static class SettingsMenu
 {
-    /// <summary>Builds the MainMenu scene and runs it past the logos.</summary>
-    public static MainMenuHandler Build()
-    {
-        MainMenuHandler handler = MainMenuScene.Build();
-        EngineLoop.Run(8f, 1f / 60f);
-        return handler;
-    }
-
-    public static void Tap(KeyCode key, float seconds = 1f)
-    {
-        Input.TapKey(key);
-        EngineLoop.Run(seconds, 1f / 60f);
-    }
-
     /// <summary>Main menu: Start, Settings (no saved session); settings: Game, Video, Audio, Controls, Credits.</summary>
     public static void Open(int settingsButton)
     {
-        Tap(KeyCode.DownArrow);
-        Tap(KeyCode.Return);
-        for (int i = 0; i < settingsButton; i++) Tap(KeyCode.DownArrow);
-        Tap(KeyCode.Return);
+        GameTest.Tap(KeyCode.DownArrow);
+        GameTest.Tap(KeyCode.Return);
+        for (int i = 0; i < settingsButton; i++) GameTest.Tap(KeyCode.DownArrow);
+        GameTest.Tap(KeyCode.Return);
     }
 }
 
@@ -41,7 +27,7 @@ public class AudioSettingsTests : GameTest
     [Fact]
     public void LoweringVolumesOnThePanelReachesEverySourceAndTheAudioFile()
     {
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         SettingsMenu.Open(2);
         AudioSettingsPanel panel = handler.GUIHandler.AudioSettingsPanel;
         Assert.True(panel.IsActive);
@@ -69,7 +55,7 @@ public class AudioSettingsTests : GameTest
         DataManager.SetVolume(AudioSettingsManager.VolumeTypes.SFX, 3);
         Relaunch();
 
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         Assert.All(Get<Array>(AudioManager.instance, "_sfx3DSources").Cast<object>(), s => Assert.Equal(0.03f, SourceVolume(s), 3));
         SettingsMenu.Open(2);
         Tap(KeyCode.RightArrow);
@@ -90,7 +76,7 @@ public class VideoSettingsTests : GameTest
     [Fact]
     public void VideoPanelChangesResolutionWindowModeWalkAnimationAimAndFov()
     {
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         SettingsMenu.Open(1);
         VideoSettingsPanel panel = handler.GUIHandler.VideoSettingsPanel;
         Assert.Equal("1920x1080", Get<Text>(panel, "_resolutionText").text);
@@ -128,7 +114,7 @@ public class VideoSettingsTests : GameTest
         DataManager.SetScreenWindowedMode(true);
         Relaunch();
 
-        SettingsMenu.Build();
+        MainMenu();
 
         Assert.Equal(new[] { 1920, 1080 }, new[] { Screen.width, Screen.height });
         Assert.False(Screen.fullScreen);
@@ -142,7 +128,7 @@ public class VideoSettingsTests : GameTest
         DataManager.SetScreenWindowedMode(true);
         DataManager.SetFOV(75);
         Relaunch();
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         SettingsMenu.Open(1);
 
         Tap(KeyCode.UpArrow);
@@ -174,7 +160,7 @@ public class ControlsSettingsTests : GameTest
     [Fact]
     public void MouseInvertYAndSensitivityReachInputManagerAndTheControlsFile()
     {
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         float before = LookY("Mouse Y");
         SettingsMenu.Open(3);
         Tap(KeyCode.Return);
@@ -194,7 +180,7 @@ public class ControlsSettingsTests : GameTest
     [Fact]
     public void KeyboardToggleRunReachesInputManagerAndTheControlsFile()
     {
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         SettingsMenu.Open(3);
         Tap(KeyCode.DownArrow);
         Tap(KeyCode.Return);
@@ -209,7 +195,7 @@ public class ControlsSettingsTests : GameTest
     [Fact]
     public void GamepadLookSettingsReachInputManagerAndTheControlsFile()
     {
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         float before = LookY("Gamepad Look Y");
         SettingsMenu.Open(3);
         Tap(KeyCode.DownArrow);
@@ -233,7 +219,7 @@ public class ControlsSettingsTests : GameTest
         DataManager.Init();
         DataManager.SetControlsSettingsParameter(ref DataManager.ControlsSettings.Gamepad_Look_Sensitivity, 1);
         Relaunch();
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         SettingsMenu.Open(3);
         Tap(KeyCode.DownArrow);
         Tap(KeyCode.DownArrow);
@@ -252,7 +238,7 @@ public class ControlsSettingsTests : GameTest
     [Fact]
     public void SavedControlsAreAppliedToInputManagerAtTheNextLaunch()
     {
-        SettingsMenu.Build();
+        MainMenu();
         SettingsMenu.Open(3);
         Tap(KeyCode.Return);
         Tap(KeyCode.DownArrow);
@@ -260,7 +246,7 @@ public class ControlsSettingsTests : GameTest
         float inverted = LookY("Mouse Y");
 
         Relaunch();
-        SettingsMenu.Build();
+        MainMenu();
 
         Assert.True(inverted < 0);
         Assert.Equal(inverted, LookY("Mouse Y"));
@@ -272,7 +258,7 @@ public class GameSettingsTests : GameTest
     [Fact]
     public void SpeedrunModeShowsAndHidesTheTimer()
     {
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         SettingsMenu.Open(0);
         SpeedrunTimerPanel timer = Get<SpeedrunTimerPanel>(SpeedrunManager.instance, "_speedrunTimerPanel");
         Assert.False(timer.IsActive);
@@ -297,11 +283,11 @@ public class GameSettingsTests : GameTest
         DataManager.AddReceivedPostcard(1);
         DataManager.CheckSavePlaySessionData();
         Relaunch();
-        MainMenuHandler handler = SettingsMenu.Build();
-        SettingsMenu.Tap(KeyCode.DownArrow);
-        SettingsMenu.Tap(KeyCode.DownArrow);
-        SettingsMenu.Tap(KeyCode.Return);
-        SettingsMenu.Tap(KeyCode.Return);
+        MainMenuHandler handler = MainMenu();
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.Return);
+        Tap(KeyCode.Return);
 
         Tap(KeyCode.Return);
         Assert.True(handler.GUIHandler.ResetSaveDataPanel.IsActive);
@@ -325,7 +311,7 @@ public class CreditsSettingsTests : GameTest
     [Fact]
     public void CreditsPanelListsTheLinesOfTheCreditsFile()
     {
-        MainMenuHandler handler = SettingsMenu.Build();
+        MainMenuHandler handler = MainMenu();
         SettingsMenu.Open(4);
         CreditsSettingsPanel panel = handler.GUIHandler.CreditsSettingsPanel;
         Assert.True(panel.IsActive);

@@ -7,8 +7,7 @@ public class VirtualKeyboardTests : GameTest
     /// on-screen keyboard opened with KEYBOARD.</summary>
     static MainMenuHandler OpenKeyboard()
     {
-        MainMenuHandler handler = MainMenuScene.Build();
-        Run(8f);
+        MainMenuHandler handler = MainMenu();
         Tap(KeyCode.Return);
         Tap(KeyCode.Tab);
         Assert.True(handler.GUIHandler.KeyboardPanel.IsActive);

@@ -52,13 +52,21 @@ public abstract class GameTest : IDisposable
         try { Directory.Delete(SaveDir, true); } catch (IOException) { }
     }
 
-    protected static void Run(float seconds) { EngineLoop.Run(seconds, Frame); }
+    internal static void Run(float seconds) { EngineLoop.Run(seconds, Frame); }
 
     /// <summary>Presses a key for a frame, then lets the game run on.</summary>
-    protected static void Tap(KeyCode key, float seconds = 1f)
+    internal static void Tap(KeyCode key, float seconds = 1f)
     {
         Input.TapKey(key);
         Run(seconds);
+    }
+
+    /// <summary>The MainMenu scene, run past the logo sequence to the main menu.</summary>
+    internal static MainMenuHandler MainMenu()
+    {
+        MainMenuHandler handler = MainMenuScene.Build();
+        Run(8f);
+        return handler;
     }
 
     protected string SavedFile(string name) { return File.ReadAllText(Path.Combine(SaveDir, name)); }
