@@ -18,8 +18,7 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        internal bool Completed = true;
-        internal virtual bool IsDone { get { return Completed; } }
+        internal virtual bool IsDone { get { return true; } }
         public bool isDone { get { return IsDone; } }
     }
 

@@ -82,9 +82,7 @@ namespace UnityEngine
         /// other assets (prefabs, art) don't exist here, so null.</summary>
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
-
-        public static Object Load(string path, Type type)
+        static Object Load(string path, Type type)
         {
             if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
             string full = Path.Combine(Folder, path);
@@ -130,14 +128,10 @@ namespace UnityEngine
     {
         public static bool developerConsoleVisible { get; set; }
 
-        /// <summary>Every logged line, for the code that steps the loop to read.</summary>
-        public static event Action<string> logged;
-
         static void Write(string prefix, object message)
         {
             string text = prefix + (message == null ? "Null" : message.ToString());
             Console.WriteLine(text);
-            logged?.Invoke(text);
         }
 
         public static void Log(object message) { Write("", message); }

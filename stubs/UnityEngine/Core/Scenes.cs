@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
     {
         internal string _name;
         public string name { get { return _name; } }
-        public bool isLoaded { get { return SceneManager._loaded.Contains(_name); } }
 
         public void GetRootGameObjects(List<GameObject> rootGameObjects)
         {
@@ -25,7 +24,6 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        internal static readonly List<string> _loaded = new List<string>();
         static readonly List<string> _requested = new List<string>();
         internal static readonly Dictionary<string, GameObject[]> _roots = new Dictionary<string, GameObject[]>();
 
@@ -46,7 +44,6 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation UnloadSceneAsync(string sceneName)
         {
-            _loaded.Remove(sceneName);
             GameObject[] roots;
             if (_roots.TryGetValue(sceneName, out roots))
                 foreach (GameObject go in roots) Object.Destroy(go);
@@ -58,12 +55,7 @@ namespace UnityEngine.SceneManagement
 
         static void Load(string sceneName, LoadSceneMode mode)
         {
-            if (mode == LoadSceneMode.Single)
-            {
-                _loaded.Clear();
-                GameObject.UnloadScenes();
-            }
-            _loaded.Add(sceneName);
+            if (mode == LoadSceneMode.Single) GameObject.UnloadScenes();
             _requested.Add(sceneName);
             System.Func<GameObject[]> build;
             if (sceneContents.TryGetValue(sceneName, out build)) _roots[sceneName] = build();
@@ -71,7 +63,6 @@ namespace UnityEngine.SceneManagement
 
         internal static void Reset()
         {
-            _loaded.Clear();
             _requested.Clear();
             _roots.Clear();
             sceneContents.Clear();
