@@ -16,6 +16,10 @@ public class TestHandler : MonoBehaviour
     {
         // Initialisation order for a standalone test scene. The curves below are assigned to
         // static fields, so they apply to every Character.
+        if (!DataManager.IsInitialized)
+        {
+            DataManager.Init();
+        }
         ObjectManager.Init(null, null, null);
         LightingManager.Init();
         GameEventsManager.Init();
