@@ -41,6 +41,9 @@ public static class MainMenuScene
         b.ArrayLengths["ResetSaveDataPanel._confirmResetPopup_Buttons"] = 2;
 
         SceneBuilder.AudioTracks(b.Add<AudioManager>("AudioManager"));
+        // The postcard view stands ahead of the other panels, so the collection beneath it reads a press
+        // before it: closing the view shows the collection at once, which must not take that press too.
+        b.Add<GetPostcardPanel>("GetPostcardPanel");
         GUIHandler_MainMenu gui = b.Add<GUIHandler_MainMenu>("GUI");
         MainMenuHandler handler = b.Add<MainMenuHandler>("MainMenuHandler");
 

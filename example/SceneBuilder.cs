@@ -125,8 +125,9 @@ public class SceneBuilder
         }
         if (typeof(Component).IsAssignableFrom(type))
         {
+            // A field of the plain Panel type stands for a panel of its own (each such panel is named by its field).
             foreach (var pair in _shared)
-                if (type.IsAssignableFrom(pair.Key) && IsShared(type)) return pair.Value;
+                if (type.IsAssignableFrom(pair.Key) && IsShared(type) && type != typeof(Panel)) return pair.Value;
             if (type.IsAbstract) return null;
             return Add(type, name, owner, depth + 1);
         }

@@ -25,9 +25,6 @@ public static class GameSettingsManager
         // input.
         _gameSettingsPanel.Lock(true);
         _resetSaveDataPanel.Show();
-        // Unlocks at the end of the frame, so the press that opened it does not also confirm.
-        _resetSaveDataPanel.Lock();
-        _resetSaveDataPanel.Unlock_EndFrame();
     }
     private static void OnCloseConfirmResetDataPanel()
     {

@@ -7,20 +7,12 @@ public class StoreTests : GameTest
 
     static string Text(Panel panel, string field) { return Get<UnityEngine.UI.Text>(panel, field).text; }
 
-    /// <summary>The game scene with the player after the GUI: the engine leaves the order of scripts'
-    /// updates open, and the price panel must read ACTION before the player, or the press that opens it
-    /// also closes it (GameHandler.OnHidePrice skips the player's next frame for the press that closes it).</summary>
-    static GameHandler BuildScene(System.Action<SceneBuilder, AreaManager> fillStartArea)
-    {
-        return GameScene.Build(fillStartArea, (b, h) => h.Player.transform.SetParent(b.Root, false));
-    }
-
     /// <summary>A shelf's price-tag place before the player, with its ids asset and one joint, given its tag
     /// from the store's price-tag prefab (an outlined tag with a box tagged PriceTag) as the store does at Init.</summary>
     static GameHandler PriceTagShelf(int productId)
     {
         PriceTagPlace place = null;
-        GameHandler h = BuildScene((b, area) =>
+        GameHandler h = GameScene.Build((b, area) =>
         {
             b.ArrayLengths["PriceTagPlace.PriceTagJoints"] = 1;
             place = b.Add<PriceTagPlace>("PriceTagPlace", area.transform);
@@ -74,7 +66,7 @@ public class StoreTests : GameTest
     [Fact]
     public void ActionOnTheScannerWithAProductInHandShowsItsNameAndPrice()
     {
-        GameHandler h = BuildScene((b, area) =>
+        GameHandler h = GameScene.Build((b, area) =>
         {
             ProductItem cheese = b.Add<ProductItem>("Cheese", area.transform);
             cheese.Id = CheeseId;

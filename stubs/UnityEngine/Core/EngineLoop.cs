@@ -2,6 +2,11 @@
 // it themselves with a given time step. Each frame: Start for scripts that have not started, FixedUpdate
 // at the fixed time step, Update, coroutines, LateUpdate, end-of-frame coroutines, then the objects given
 // to Destroy are destroyed and the frame's key presses and releases are cleared.
+// The engine leaves the order of scripts within a message open; here Start runs in the order the scripts
+// awoke and the per-frame messages in the reverse order, the last script to awake first, as the engine
+// commonly runs a scene's scripts. The game's frame guards were made for that order: a scene's panels are
+// held beneath the objects that use them, a pop-up beneath the panel that opens it, so a panel reads a
+// press before the script that opens it on that press, and a pop-up before the panel beneath it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -70,7 +75,9 @@ namespace UnityEngine
 
         static void SendAll(string message)
         {
-            foreach (MonoBehaviour mb in _behaviours.ToArray())
+            MonoBehaviour[] behaviours = _behaviours.ToArray();
+            System.Array.Reverse(behaviours);
+            foreach (MonoBehaviour mb in behaviours)
                 if (mb.IsRunning && mb.Started && mb.HasMessage(message)) mb.Send(message);
         }
 
