@@ -13,17 +13,21 @@ public class NewGameTests : GameTest
         Tap(KeyCode.Return);
         Assert.True(handler.GUIHandler.SetNamePanel.IsActive);
         // The engine's input field takes the typed letters; an empty name is not taken.
-        handler.GUIHandler.SetNamePanel.InputField.text = "";
+        for (int i = 0; i < "Boop".Length; i++) Tap(KeyCode.Backspace, Frame);
         Tap(KeyCode.Return);
         Assert.False(handler.GUIHandler.StartGameHintPanel.IsActive);
-        handler.GUIHandler.SetNamePanel.InputField.text = "Ada";
+        Input.PressKey(KeyCode.LeftShift);
+        Tap(KeyCode.A, Frame);
+        Input.ReleaseKey(KeyCode.LeftShift);
+        Tap(KeyCode.D, Frame);
+        Tap(KeyCode.A, Frame);
         Tap(KeyCode.Return);
         Assert.True(handler.GUIHandler.StartGameHintPanel.IsActive);
         Tap(KeyCode.Return, 2f);
         Assert.DoesNotContain("GameScene", SceneManager.requestedScenes);
         Run(1.1f);
 
-        Assert.Contains("\"Ada\"", SavedFile("progress"));
+        Assert.Contains("\"PlayerName\":\"Ada\"", SavedFile("progress"));
         Assert.Equal(new[] { "GameScene" }, SceneManager.requestedScenes);
     }
 
