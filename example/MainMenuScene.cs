@@ -106,12 +106,9 @@ public static class MainMenuScene
         }
         SceneBuilder.Set(gui, "_cameraTransitions", transitions.ToArray());
 
-        // The speedrun timer is kept across scenes, so it stands at the top of the scene, outside the menu.
-        SceneBuilder top = new SceneBuilder("SpeedrunManager");
-        top.Add<SpeedrunManager>();
-
+        // The speedrun timer is kept across scenes: it stands at the top of the scene, outside the menu.
+        b.Add<SpeedrunManager>();
         b.Activate();
-        top.Activate();
         return handler;
     }
 }

@@ -2,8 +2,8 @@
 // is made with the component a script names, and every serialized reference a scene would have filled in
 // and that the code leaves empty is filled the plainest way: a component on a child object, a blank
 // placeholder for art, a linear curve. Objects that stand once in a scene (panels, handlers, managers)
-// are shared by all that refer to them. The scene is built inactive, then activated, so that Awake runs
-// after every reference is set, as in a loaded scene.
+// are shared by all that refer to them. The scene's root objects are built inactive, then activated in
+// the order they were added, so that Awake runs after every reference is set, as in a loaded scene.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -16,8 +16,7 @@ public class SceneBuilder
     readonly Dictionary<Type, Component> _shared = new Dictionary<Type, Component>();
     readonly Transform _prefabs;
 
-    /// <summary>The scene's root; inactive until Activate.</summary>
-    public readonly Transform Root;
+    readonly List<GameObject> _roots = new List<GameObject>();
 
     /// <summary>How many elements an empty serialized array of components or [Serializable] classes gets,
     /// by declaring type and field name (none when absent).</summary>
@@ -35,8 +34,6 @@ public class SceneBuilder
 
     public SceneBuilder(string sceneName)
     {
-        Root = new GameObject(sceneName).transform;
-        Root.gameObject.SetActive(false);
         // Prefabs are assets, not scene objects: they sit under an object that is never active.
         GameObject prefabs = new GameObject(sceneName + " prefabs");
         prefabs.SetActive(false);
@@ -45,14 +42,25 @@ public class SceneBuilder
 
     public T Add<T>(string name = null, Transform parent = null) where T : Component
     {
-        return (T)Add(typeof(T), name ?? typeof(T).Name, parent ?? Root, 0);
+        return (T)Add(typeof(T), name ?? typeof(T).Name, parent, 0);
     }
 
-    public void Activate() { Root.gameObject.SetActive(true); }
+    /// <summary>The scene's root objects, as added; inactive until Activate.</summary>
+    public IReadOnlyList<GameObject> Roots { get { return _roots; } }
+
+    public void Activate()
+    {
+        foreach (GameObject root in _roots) root.SetActive(true);
+    }
 
     Component Add(Type type, string name, Transform parent, int depth)
     {
         GameObject go = new GameObject(name);
+        if (parent == null)
+        {
+            go.SetActive(false);
+            _roots.Add(go);
+        }
         go.AddComponent<RectTransform>();
         go.transform.SetParent(parent, false);
         if (typeof(Panel).IsAssignableFrom(type)) go.AddComponent<Canvas>();
@@ -167,7 +175,7 @@ public class SceneBuilder
         for (int i = 0; i < methods.Length; i++)
         {
             buttons[i] = (T)Add(typeof(T), methods[i], panel.transform, 1);
-            Get<UnityEngine.UI.Text>(buttons[i], "_text").text = methods[i].Substring(2, methods[i].Length - 9);
+            Get<UnityEngine.UI.Text>(buttons[i], "_text").text = methods[i].Substring(2, methods[i].Length - 9).TrimEnd('_');
             buttons[i].OnClick.AddPersistentListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(
                 typeof(UnityEngine.Events.UnityAction), panel, methods[i]));
         }

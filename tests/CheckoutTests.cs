@@ -6,79 +6,15 @@ using Xunit;
 
 public class CheckoutTests : GameTest
 {
-    // Taras stands at the till in the outro only when his postcard was received: not here, so he is not built.
-    const int CashierId = 5, GrandmaId = 4, TarasId = 30;
+    const int CashierId = 5;
 
-    /// <summary>The store as its area scene holds it, loaded and started as GameHandler loads an area:
-    /// the cashier and the grandma, the checkout trigger, the till screen with seven rows, the bag and
-    /// the outro paths.</summary>
-    static StoreArea BuildStore(GameHandler h)
+    /// <summary>The GameScene with the store as its start area, loaded and started.</summary>
+    static StoreArea Store(out GameHandler h)
     {
-        SceneBuilder b = new SceneBuilder("StoreArea");
-        b.ArrayLengths["Character._poses"] = 3;
-        b.ArrayLengths["AreaManager.Characters"] = 2;
-        b.ArrayLengths["StoreArea._playerOutroNavPaths"] = 2;
-        b.ArrayLengths["StoreArea._grandmaOutroNavPaths"] = 2;
-        b.ArrayLengths["StoreArea._playerOutroCurves"] = 2;
-        b.ArrayLengths["StoreArea._grandmaOutroCurves"] = 2;
-        foreach (string f in new[] { "_checkout_Names", "_checkout_Prices", "_checkout_PriceIcons" })
-            b.ArrayLengths["StoreScreen." + f] = 7;
-        b.ArrayLengths["StoreScreen._dandelions_Transforms"] = 3;
-        b.ArrayLengths["StoreScreen._tk_Sprites"] = 3;
-        StoreArea store = b.Add<StoreArea>("AreaManager");
-        store.AreaId = 2;
-        store.AreaLighting = null;
-        store.AreaMusic = null;
-        store.AreaAABBs = new AABB_Box[0];
-        SceneBuilder.Set(store, "_productPlaces", new ProductPlace[0]);
-        SceneBuilder.Set(store, "_priceTagPlaces", new PriceTagPlace[0]);
-        SceneBuilder.Set(store, "_cashierId", CashierId);
-        SceneBuilder.Set(store, "_grandmaId", GrandmaId);
-        SceneBuilder.Set(store, "_tarasId", TarasId);
-        SetCharacter(store.Characters[0], CashierId, "Cashier", "cashier");
-        SetCharacter(store.Characters[1], GrandmaId, "Grandma", "grandma");
-        Get<GameObject>(store, "_bag").AddComponent<Animation>();
-        CheckoutTrigger trigger = b.Add<CheckoutTrigger>("CheckoutTrigger", store.transform);
-        trigger.gameObject.SetActive(false);
-        SceneBuilder.Set(store, "_checkoutTrigger", trigger);
-        foreach (NavPath path in store.GetComponentsInChildren<NavPath>(true))
-        {
-            SceneBuilder.Set(path, "_points", new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0), new Vector3(3, 0, 0) });
-            SceneBuilder.Set(path, "_modes", new BezierControlPointMode[2]);
-        }
-        b.Activate();
-        Run(Frame);
-
-        store.Init(h, Handler<int>(h, "OnStartDialog"), Handler<DialogLine, float, float, bool>(h, "OnStartAmbientTalk"),
-            Handler<int, bool>(h, "OnEndAmbientTalk"), Handler<int, GameEventTypes, bool>(h, "OnStartReactionTalk"), Handler<int, bool>(h, "OnEndReactionTalk"));
-        Get<System.Collections.Generic.List<AreaManager>>(h, "_loadedAreas").Add(store);
-        SceneBuilder.Set(h, "_curArea", store);
-        SceneBuilder.Set(h, "_outroCharacterId", CashierId);
-        return store;
+        h = GameScene.Build(GameScene.Store, false);
+        Run(1f);
+        return (StoreArea)Get<AreaManager>(h, "_curArea");
     }
-
-    static void SetCharacter(Character c, int id, string name, string dialogs)
-    {
-        SceneBuilder.Set(c, "_id", id);
-        c.Name = name;
-        c.DialogsFilename = dialogs;
-        SceneBuilder.Set(c, "_defaultPoseIds", new[] { 0 });
-        SceneBuilder.Set(c, "_movingPoseIds", new[] { 1 });
-        SceneBuilder.Set(c, "_questObjects", new QuestGameEventObject[0]);
-        SceneBuilder.Set(c, "_dialogGivenItems", new GameEventsManager.DialogGivenItem[0]);
-        SceneBuilder.Set(c, "_reactionaryGameEventObjects", new GameEventObject[0]);
-        SceneBuilder.Set(c, "_dialogGameEventObjects", new GameEventObject[0]);
-        foreach (Pose pose in Get<Pose[]>(c, "_poses"))
-        {
-            pose.GameObject.AddComponent<MeshFilter>();
-            pose.GameObject.AddComponent<MeshRenderer>();
-        }
-    }
-
-    static Action<T> Handler<T>(GameHandler h, string m) { return (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), h, typeof(GameHandler).GetMethod(m, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(T) }, null)); }
-    static Action<T1, T2> Handler<T1, T2>(GameHandler h, string m) { return (Action<T1, T2>)Delegate.CreateDelegate(typeof(Action<T1, T2>), h, m); }
-    static Action<T1, T2, T3> Handler<T1, T2, T3>(GameHandler h, string m) { return (Action<T1, T2, T3>)Delegate.CreateDelegate(typeof(Action<T1, T2, T3>), h, m); }
-    static Action<T1, T2, T3, T4> Handler<T1, T2, T3, T4>(GameHandler h, string m) { return (Action<T1, T2, T3, T4>)Delegate.CreateDelegate(typeof(Action<T1, T2, T3, T4>), h, m); }
 
     /// <summary>A product (id below 2000) or an item lying in the store, as the player picks it up.</summary>
     static InventoryItem Take(GameHandler h, int id)
@@ -133,8 +69,8 @@ public class CheckoutTests : GameTest
     [Fact]
     public void CheckoutScansTheBasketShowsTheReceiptAndOpensTheCredits()
     {
-        GameHandler h = GameScene.Build();
-        StoreArea store = BuildStore(h);
+        GameHandler h;
+        StoreArea store = Store(out h);
         Product discounted = ProductsManager.Products.Find(p => p.id == 101), plain = ProductsManager.Products.Find(p => p.id == 0);
         discounted.IsDiscounted = true;
         discounted.NewPrice = discounted.price - 1;
@@ -162,8 +98,8 @@ public class CheckoutTests : GameTest
     [Fact]
     public void AnItemInTheBasketIsHandedBackAndLeftOffTheReceipt()
     {
-        GameHandler h = GameScene.Build();
-        StoreArea store = BuildStore(h);
+        GameHandler h;
+        StoreArea store = Store(out h);
         InventoryItem item = Take(h, 2003);
         Take(h, 101);
 
@@ -184,8 +120,8 @@ public class CheckoutTests : GameTest
     [InlineData(new[] { 2003 }, DialogTypes.NO_PRODUCTS)]
     public void WithoutProductsTheCashierSendsThePlayerBackAndTheCheckoutStaysClosed(int[] basket, DialogTypes said)
     {
-        GameHandler h = GameScene.Build();
-        StoreArea store = BuildStore(h);
+        GameHandler h;
+        StoreArea store = Store(out h);
         foreach (int id in basket) Take(h, id);
 
         GameEventsManager.OnTriggerEntered_Outro(true);

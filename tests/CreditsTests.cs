@@ -6,15 +6,15 @@ using Xunit;
 
 public class CreditsTests : GameTest
 {
-    const int GrandmaId = 4, RecipePostcardId = 50;
+    const int GrandmaId = 4;
 
     /// <summary>The end of a game as the store's outro leaves it: the GameScene running with the grandma
     /// met (her character loaded in the store area), screenshots taken along the way, the bagged products
     /// scanned, then GameHandler.LoadCredits and the switch to the Credits scene, which destroys every
-    /// object but those kept by DontDestroyOnLoad.</summary>
-    static void LeaveStore(params int[] productIds)
+    /// object but those kept by DontDestroyOnLoad. Returns the Credits scene's manager.</summary>
+    static CreditsManager LeaveStore(params int[] productIds)
     {
-        GameHandler h = GameScene.Build();
+        GameHandler h = Game();
         // The grandma's Character.Init, when the store area loads, records her and loads her lines.
         DataManager.SetCharacterData(GrandmaId, "Grandma", "she/her");
         DialogManager.LoadDialogs(GrandmaId, "grandma");
@@ -30,42 +30,8 @@ public class CreditsTests : GameTest
             bag[i].Id = productIds[i];
             ProductsManager.AddPurchasedProduct(productIds[i]);
         }
-        Transform gameScene = h.transform.root;
         h.LoadCredits(bag);
-        Run(Frame);
-        ScreenshotManager.instance.transform.SetParent(null, false);
-        Object.DestroyImmediate(gameScene.gameObject);
-    }
-
-    static CreditsManager BuildCredits()
-    {
-        SceneBuilder b = new SceneBuilder("Credits");
-        b.Siblings[typeof(AudioManager)] = new[] { typeof(RhythmHandler), typeof(AudioListener) };
-        b.Prefabs["AudioManager._sfx3D_Prefab"] = new[] { typeof(AudioSource) };
-        b.Prefabs["KeyMappingPanel._kmKeyBindingField_Prefab"] = new[] { typeof(KeyBindingField) };
-        b.Prefabs["KeyMappingPanel._gpKeyBindingField_Prefab"] = new[] { typeof(KeyBindingField) };
-        b.Prefabs["PhonebookPanel._phonebookField_Prefab"] = new[] { typeof(PhonebookField) };
-        b.Prefabs["CreditsSettingsPanel._creditsField_Prefab"] = new[] { typeof(CreditsField) };
-        b.ArrayLengths["KeyBindingField._keyBindingOptions"] = 2;
-        SceneBuilder.AudioTracks(b.Add<AudioManager>("AudioManager"));
-        // The two figures start before the manager sets them moving.
-        CreditsCharacter child = b.Add<CreditsCharacter>("Child"), grandma = b.Add<CreditsCharacter>("Grandma");
-        CreditsManager m = b.Add<CreditsManager>("CreditsManager");
-        Object.DestroyImmediate(Get<CreditsCharacter>(m, "_child").gameObject);
-        Object.DestroyImmediate(Get<CreditsCharacter>(m, "_grandma").gameObject);
-        SceneBuilder.Set(m, "_child", child);
-        SceneBuilder.Set(m, "_grandma", grandma);
-        foreach (string f in new[] { "_charsSuperEndPath", "_charsOrdinaryPath" })
-        {
-            NavPath path = Get<NavPath>(m, f);
-            SceneBuilder.Set(path, "_points", new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0), new Vector3(3, 0, 0) });
-            SceneBuilder.Set(path, "_modes", new BezierControlPointMode[2]);
-        }
-        Postcard recipe = Get<Postcard>(m, "_recipePostcard");
-        recipe.Id = RecipePostcardId;
-        recipe.Name = "Recipe";
-        b.Activate();
-        return m;
+        return Object.FindObjectsOfType<CreditsManager>()[0];
     }
 
     /// <summary>Lets the scene run, pressing ACTION now and then as a player reading the lines would;
@@ -92,9 +58,8 @@ public class CreditsTests : GameTest
 
     static List<string> FinalCutscene(System.Action session, params int[] productIds)
     {
-        LeaveStore(productIds);
+        CreditsManager m = LeaveStore(productIds);
         session?.Invoke();
-        CreditsManager m = BuildCredits();
         Run(Frame);
         return PlayThrough(m, () => m.GUIHandler.CreditsPanel.IsActive);
     }
@@ -102,9 +67,8 @@ public class CreditsTests : GameTest
     [Fact]
     public void FoodFromTheStoreGetsTheGoodOutroThenTheCreditsReturnToTheMainMenu()
     {
-        LeaveStore(2, 101, 3);
+        CreditsManager m = LeaveStore(2, 101, 3);
 
-        CreditsManager m = BuildCredits();
         List<string> lines = PlayThrough(m);
 
         Assert.Equal("We are home.", lines[0]);
@@ -117,13 +81,12 @@ public class CreditsTests : GameTest
     [Fact]
     public void TheWholeVinegretSetGivesTheSuperEndingAndItsRecipePostcardAndNoOtherRecipe()
     {
-        LeaveStore(2, 3, 21, 305, 311, 312, 705);
+        CreditsManager m = LeaveStore(2, 3, 21, 305, 311, 312, 705);
 
-        CreditsManager m = BuildCredits();
         List<string> lines = PlayThrough(m);
 
         Assert.Equal(new[] { "Recipe one.", "Thank you so much." }, lines.Skip(lines.IndexOf("All food.") + 1));
-        Assert.True(DataManager.CheckIfPostcardReceived_Current(RecipePostcardId));
+        Assert.True(DataManager.CheckIfPostcardReceived(CreditsScene.RecipePostcardId));
         Assert.Equal("MainMenu", SceneManager.requestedScenes.Last());
     }
 

@@ -52,7 +52,7 @@ public class DialogTests : GameTest
 
     static GameHandler BuildGrandmasArea()
     {
-        GameHandler h = GameScene.Build((b, area) => Grandma(b, area, BringSomethingQuest()));
+        GameHandler h = Game((b, area) => Grandma(b, area, BringSomethingQuest()));
         Run(1f);
         return h;
     }
@@ -108,7 +108,7 @@ public class DialogTests : GameTest
     [Fact]
     public void ActionOnAnInterestObjectShowsItsDescriptionsInTurn()
     {
-        GameHandler h = GameScene.Build((b, area) =>
+        GameHandler h = Game((b, area) =>
         {
             InterestObject door = b.Add<InterestObject>("RestroomDoor", area.transform);
             SceneBuilder.Set(door, "_type", DialogTypes.INTEREST_RESTROOMDOOR);

@@ -73,7 +73,7 @@ public class GameEventTests : GameTest
 
     static GameHandler BuildPaintingScene()
     {
-        GameHandler h = GameScene.Build((b, area) => PaintingChair(b, area));
+        GameHandler h = Game((b, area) => PaintingChair(b, area));
         GameEventsManager.SetEventHappened(GameEventTypes.INPROGRESS_QUEST_PAINTING, true);
         Run(1f);
         return h;
@@ -118,7 +118,7 @@ public class GameEventTests : GameTest
     public void PaperCupsMakeTheSixQuestPotsBloomAndTheLastCompletesTheBloomQuestSaved()
     {
         FlowerPot[] pots = new FlowerPot[6];
-        GameHandler h = GameScene.Build((b, area) =>
+        GameHandler h = Game((b, area) =>
         {
             for (int i = 0; i < pots.Length; i++)
             {

@@ -13,7 +13,7 @@ public class IntroTests : GameTest
     {
         DataManager.Init();
         DataManager.SetPlayerName("Boop");
-        GameHandler h = GameScene.Build((b, area) => DialogTests.Grandma(b, area), isIntroEnabled: true);
+        GameHandler h = Game((b, area) => DialogTests.Grandma(b, area), isIntroEnabled: true);
         IntroManager intro = h.IntroManager;
         Assert.True(intro.IsActive);
 

@@ -27,7 +27,7 @@ public class InventoryTests : GameTest
     public void ActionTakesAnAppleIntoTheChosenSlotSavedAndBitingTurnsItIntoItsLeftover()
     {
         EatableItem apple = null;
-        GameHandler h = GameScene.Build((b, area) => apple = Apple(b, area, new Vector3(0, 0, 1)));
+        GameHandler h = Game((b, area) => apple = Apple(b, area, new Vector3(0, 0, 1)));
         InventoryManager inventory = h.InventoryManager;
         Run(Frame);
 
@@ -48,7 +48,7 @@ public class InventoryTests : GameTest
     public void ASecondItemGoesToTheNextFreeSlotAndTheKeysSwitchShowAndThrow()
     {
         EatableItem apple = null, pear = null;
-        GameHandler h = GameScene.Build((b, area) =>
+        GameHandler h = Game((b, area) =>
         {
             apple = Apple(b, area, new Vector3(0, 0, 1));
             pear = Apple(b, area, new Vector3(0, 0, 1.3f), 2013, 2017);

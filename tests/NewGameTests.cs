@@ -28,7 +28,9 @@ public class NewGameTests : GameTest
         Run(1.1f);
 
         Assert.Contains("\"PlayerName\":\"Ada\"", SavedFile("progress"));
-        Assert.Equal(new[] { "GameScene" }, SceneManager.requestedScenes);
+        // The GameScene is loaded and started: a new game plays the intro.
+        Assert.Equal("GameScene", SceneManager.requestedScenes[0]);
+        Assert.True(GameHandler.instance.IntroManager.IsActive);
     }
 
     static void SaveSession(string name)
@@ -48,7 +50,7 @@ public class NewGameTests : GameTest
 
         Tap(KeyCode.Return, 3.1f);
 
-        Assert.Equal(new[] { "GameScene" }, SceneManager.requestedScenes);
+        Assert.Equal("GameScene", SceneManager.requestedScenes[0]);
         Assert.True(File.Exists(Path.Combine(SaveDir, "playsession")));
         Assert.True(DataManager.PlaySession.IsActive);
         Assert.Contains(1, DataManager.PlaySession.CurReceivedPostcardsIds);
@@ -66,9 +68,9 @@ public class NewGameTests : GameTest
         Assert.Equal("Ada", Get<UnityEngine.UI.Text>(handler.GUIHandler.ConfirmNamePanel, "_nameText").text);
         Tap(KeyCode.Return, 3.1f);
 
-        Assert.Equal(new[] { "GameScene" }, SceneManager.requestedScenes);
-        Assert.False(File.Exists(Path.Combine(SaveDir, "playsession")));
-        Assert.False(DataManager.PlaySession.IsActive);
+        // The GameScene starts a new session, without the saved one's postcard.
+        Assert.Equal("GameScene", SceneManager.requestedScenes[0]);
+        Assert.DoesNotContain(1, DataManager.PlaySession.CurReceivedPostcardsIds);
         Assert.Equal("Ada", DataManager.Progress.PlayerName);
     }
 }

@@ -6,8 +6,12 @@ public class PauseMenuTests : GameTest
     [Fact]
     public void PauseMenuShowsTheControlsAndQuittingReturnsToTheMainMenu()
     {
-        // One start area (a plain area scene) and the intro off.
-        GameHandler handler = GameScene.Build((b, area) => { });
+        // A saved session with a postcard; one start area (a plain area scene) and the intro off.
+        DataManager.Init();
+        DataManager.AddReceivedPostcard(1);
+        DataManager.CheckSavePlaySessionData();
+        Relaunch();
+        GameHandler handler = Game((b, area) => { });
         Run(6f);
         InputManager.SetKeyMapping(InputManager.Action.ITEM_SHOW, (int)KeyCode.Q, -1, -1);
 
@@ -32,7 +36,11 @@ public class PauseMenuTests : GameTest
 
         Run(2.5f);
 
+        // The MainMenu scene is loaded in the game's place, and past its logos offers to continue.
         Assert.Contains("MainMenu", UnityEngine.SceneManagement.SceneManager.requestedScenes);
         Assert.False(handler);
+        Run(8f);
+        MainMenuHandler menu = Object.FindObjectsOfType<MainMenuHandler>()[0];
+        Assert.Equal("Continue", Get<UnityEngine.UI.Text>(Get<PauseMenuButton[]>(menu.GUIHandler.MainMenuPanel, "_buttons")[0], "_text").text);
     }
 }

@@ -7,7 +7,7 @@ public class PlayerTests : GameTest
     /// <paramref name="fillStartArea"/> puts there.</summary>
     static Player BuildPlayer(System.Action<SceneBuilder, AreaManager> fillStartArea = null)
     {
-        return GameScene.Build(fillStartArea ?? ((b, area) => { })).Player;
+        return Game(fillStartArea ?? ((b, area) => { })).Player;
     }
 
     static float Yaw(Transform t)

@@ -7,7 +7,7 @@ public class PostcardTests : GameTest
     public void AGivenPostcardIsShownAndKeptInProgressAndPlaySession()
     {
         DataManager.Init();
-        GameHandler h = GameScene.Build();
+        GameHandler h = Game();
         DialogManager.IsGivingPostcard = true;
         DialogManager.PostcardToGiveId = 4;
 

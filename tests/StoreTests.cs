@@ -12,7 +12,7 @@ public class StoreTests : GameTest
     static GameHandler PriceTagShelf(int productId)
     {
         PriceTagPlace place = null;
-        GameHandler h = GameScene.Build((b, area) =>
+        GameHandler h = Game((b, area) =>
         {
             b.ArrayLengths["PriceTagPlace.PriceTagJoints"] = 1;
             place = b.Add<PriceTagPlace>("PriceTagPlace", area.transform);
@@ -20,7 +20,9 @@ public class StoreTests : GameTest
             place.ProductIds = ScriptableObject.CreateInstance<PriceTagsIds>();
             place.ProductIds.PriceTagsProductsIds = new[] { productId };
         });
-        GameObject prefab = new SceneBuilder("Prefabs").Add<PriceTag>("PriceTag").gameObject;
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        GameObject prefab = new SceneBuilder("Prefabs").Add<PriceTag>("PriceTag", prefabs.transform).gameObject;
         prefab.tag = "PriceTag";
         prefab.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
         place.Init(prefab);
@@ -66,7 +68,7 @@ public class StoreTests : GameTest
     [Fact]
     public void ActionOnTheScannerWithAProductInHandShowsItsNameAndPrice()
     {
-        GameHandler h = GameScene.Build((b, area) =>
+        GameHandler h = Game((b, area) =>
         {
             ProductItem cheese = b.Add<ProductItem>("Cheese", area.transform);
             cheese.Id = CheeseId;

@@ -24,7 +24,7 @@ public class TelephoneTests : GameTest
     static GameHandler Dial(string number, bool modem)
     {
         Telephone phone = null;
-        GameHandler h = GameScene.Build(beforeActivate: (b, g) =>
+        GameHandler h = Game(beforeActivate: (b, g) =>
         {
             g.ModemManager.IsWorking = modem;
             phone = b.Add<Telephone>();

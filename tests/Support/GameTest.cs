@@ -44,6 +44,7 @@ public abstract class GameTest : IDisposable
     {
         EngineLoop.Reset();
         foreach (var (field, value) in _launchStatics) field.SetValue(null, value);
+        Program.RegisterScenes();
     }
 
     public void Dispose()
@@ -66,6 +67,35 @@ public abstract class GameTest : IDisposable
     {
         MainMenuHandler handler = MainMenuScene.Build();
         Run(8f);
+        return handler;
+    }
+
+    /// <summary>The GameScene, run for its first frames.
+    /// With <paramref name="fillStartArea"/>, GameHandler loads one start area: a scene whose root
+    /// "AreaManager" holds a plain area around the start (the player stands at its origin, facing +z) and
+    /// what fillStartArea puts in it. Without, no area scene is loaded and the player stands in a plain area
+    /// of the scene itself.
+    /// <paramref name="beforeActivate"/> adds to the scene before it starts; <paramref name="isIntroEnabled"/> plays
+    /// the intro before the start area.</summary>
+    internal static GameHandler Game(Action<SceneBuilder, AreaManager> fillStartArea = null,
+        Action<SceneBuilder, GameHandler> beforeActivate = null, bool isIntroEnabled = false)
+    {
+        AreaManager plainArea = null;
+        GameHandler handler = GameScene.Build(fillStartArea == null ? null : b =>
+        {
+            AreaManager area = b.Add<AreaManager>("AreaManager");
+            area.AreaId = (int)AreaManager.Areas.PARK_1;
+            area.AreaName = GameScene.StartAreaScene;
+            area.AreaAABBs = new[] { new AABB_Box { MinPoint = new Vector3(-50, -50, -50), MaxPoint = new Vector3(50, 50, 50) } };
+            fillStartArea(b, area);
+            return area;
+        }, isIntroEnabled, (b, h) =>
+        {
+            beforeActivate?.Invoke(b, h);
+            if (fillStartArea == null) plainArea = b.Add<AreaManager>("AreaManager");
+        });
+        Run(0.1f);
+        if (plainArea != null) SceneBuilder.Set(handler, "_curArea", plainArea);
         return handler;
     }
 

@@ -1,6 +1,7 @@
-// Test support: the GameScene as it holds GameHandler's objects (the handler with its player, GUI and
-// managers), built with SceneBuilder, with blank placeholders for art. Areas are scenes of their own:
-// a test may give one start area, which GameHandler then loads as it loads an area.
+// The engine's part for the GameScene: the objects it holds for GameHandler (the handler with its player,
+// GUI and managers), built with SceneBuilder, with blank placeholders for art. Areas are scenes of their
+// own, loaded by GameHandler by name: the start area's scene is given with the GameScene. The start's
+// GameScene plays as a new game does: the intro, then the store.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,18 +10,23 @@ using Object = UnityEngine.Object;
 
 public static class GameScene
 {
-    /// <summary>The scene name of the start area a test gives.</summary>
+    /// <summary>The scene name of the start area.</summary>
     public const string StartAreaScene = "StartArea";
 
-    /// <summary>Builds the scene, activates it and runs its first frames.
-    /// With <paramref name="fillStartArea"/>, GameHandler loads one start area: a scene whose root
-    /// "AreaManager" holds a plain area around the start (the player stands at its origin, facing +z) and
-    /// what fillStartArea puts in it. Without, no area scene is loaded and the player stands in a plain area
-    /// of the scene itself.
-    /// <paramref name="beforeActivate"/> adds to the scene before it starts; <paramref name="isIntroEnabled"/> plays
-    /// the intro before the start area.</summary>
-    public static GameHandler Build(Action<SceneBuilder, AreaManager> fillStartArea = null,
-        Action<SceneBuilder, GameHandler> beforeActivate = null, bool isIntroEnabled = false)
+    const int _cashierId = 5, _grandmaId = 4, _tarasId = 30;
+
+    /// <summary>The start's GameScene: the intro on, and the store as its start area.</summary>
+    public static GameObject[] Load()
+    {
+        return new[] { Build(Store, true).gameObject };
+    }
+
+    /// <summary>Builds the scene and activates it; its first frames then run Start. GameHandler loads one
+    /// start area, the scene StartAreaScene, whose root "AreaManager" <paramref name="startArea"/> makes
+    /// (none when null). <paramref name="beforeActivate"/> adds to the scene before it starts;
+    /// <paramref name="isIntroEnabled"/> plays the intro before the start area.</summary>
+    public static GameHandler Build(Func<SceneBuilder, AreaManager> startArea, bool isIntroEnabled,
+        Action<SceneBuilder, GameHandler> beforeActivate = null)
     {
         SceneBuilder b = new SceneBuilder("GameScene");
         b.Siblings[typeof(AudioManager)] = new[] { typeof(RhythmHandler), typeof(AudioListener) };
@@ -28,6 +34,7 @@ public static class GameScene
         b.Siblings[typeof(PlayerCamera)] = new[] { typeof(Camera) };
         b.Siblings[typeof(PlayerRightHand)] = new[] { typeof(SphereCollider) };
         b.Siblings[typeof(ProductHighlight)] = new[] { typeof(MeshFilter), typeof(MeshRenderer) };
+        b.Siblings[typeof(PauseMenuItem)] = new[] { typeof(Rigidbody) };
         b.Prefabs["AudioManager._sfx3D_Prefab"] = new[] { typeof(AudioSource) };
         b.Prefabs["Player._footprintPrefab"] = Type.EmptyTypes;
         b.Prefabs["VoidBackground._birdSkyPrefab"] = new[] { typeof(Animator) };
@@ -56,6 +63,8 @@ public static class GameScene
         b.Add<SpeedrunManager>("SpeedrunManager");
         GameHandler handler = b.Add<GameHandler>("GameHandler");
         handler.IsIntroEnabled = isIntroEnabled;
+        // The cashier ends the game: talking to her after the outro trigger starts the checkout.
+        SceneBuilder.Set(handler, "_outroCharacterId", _cashierId);
 
         // One player and one product outline in the scene, referred to by all.
         Object.DestroyImmediate(SceneBuilder.Get<Player>(handler.EnvironmentManager, "_player").gameObject);
@@ -103,27 +112,77 @@ public static class GameScene
         IntroScenery(handler.IntroManager);
 
         beforeActivate?.Invoke(b, handler);
-        AreaManager plainArea = null;
-        if (fillStartArea != null)
+        if (startArea != null)
         {
             SceneBuilder.Set(handler, "_areasToLoadAtStart", new[] { StartAreaScene });
             SceneManager.sceneContents[StartAreaScene] = () =>
             {
                 SceneBuilder areaScene = new SceneBuilder(StartAreaScene);
-                AreaManager area = areaScene.Add<AreaManager>("AreaManager");
-                area.AreaId = (int)AreaManager.Areas.PARK_1;
-                area.AreaName = StartAreaScene;
-                area.AreaAABBs = new[] { new AABB_Box { MinPoint = new Vector3(-50, -50, -50), MaxPoint = new Vector3(50, 50, 50) } };
-                fillStartArea(areaScene, area);
-                area.transform.SetParent(null, false);
-                return new[] { area.gameObject };
+                startArea(areaScene);
+                areaScene.Activate();
+                return System.Linq.Enumerable.ToArray(areaScene.Roots);
             };
         }
-        else plainArea = b.Add<AreaManager>("AreaManager");
         b.Activate();
-        EngineLoop.Run(0.1f, 1f / 60f);
-        if (plainArea != null) SceneBuilder.Set(handler, "_curArea", plainArea);
         return handler;
+    }
+
+    /// <summary>The store as its area scene holds it, around the start: the grandma, who speaks the intro, and
+    /// the cashier, with their dialogs; the checkout trigger, the till screen with seven rows, the bag, and
+    /// the intro and outro paths.</summary>
+    public static AreaManager Store(SceneBuilder b)
+    {
+        b.ArrayLengths["Character._poses"] = 3;
+        b.ArrayLengths["AreaManager.Characters"] = 2;
+        foreach (string f in new[] { "_introNavPaths", "_introNavPathCurves", "_playerOutroNavPaths", "_grandmaOutroNavPaths", "_playerOutroCurves", "_grandmaOutroCurves" })
+            b.ArrayLengths["StoreArea." + f] = 2;
+        foreach (string f in new[] { "_checkout_Names", "_checkout_Prices", "_checkout_PriceIcons" })
+            b.ArrayLengths["StoreScreen." + f] = 7;
+        b.ArrayLengths["StoreScreen._dandelions_Transforms"] = 3;
+        b.ArrayLengths["StoreScreen._tk_Sprites"] = 3;
+        StoreArea store = b.Add<StoreArea>("AreaManager");
+        store.AreaId = (int)AreaManager.Areas.STORE;
+        store.AreaName = StartAreaScene;
+        store.AreaLighting = null;
+        store.AreaMusic = null;
+        store.AreaAABBs = new[] { new AABB_Box { MinPoint = new Vector3(-50, -50, -50), MaxPoint = new Vector3(50, 50, 50) } };
+        SceneBuilder.Set(store, "_productPlaces", new ProductPlace[0]);
+        SceneBuilder.Set(store, "_priceTagPlaces", new PriceTagPlace[0]);
+        SceneBuilder.Set(store, "_introCharacterId", _grandmaId);
+        SceneBuilder.Set(store, "_cashierId", _cashierId);
+        SceneBuilder.Set(store, "_grandmaId", _grandmaId);
+        // Taras stands at the till in the outro only when his postcard was received; he is not in the store.
+        SceneBuilder.Set(store, "_tarasId", _tarasId);
+        Character(store.Characters[0], _cashierId, "Cashier", "cashier");
+        Character(store.Characters[1], _grandmaId, "Grandma", "grandma");
+        SceneBuilder.Get<GameObject>(store, "_bag").AddComponent<Animation>();
+        CheckoutTrigger trigger = b.Add<CheckoutTrigger>("CheckoutTrigger", store.transform);
+        trigger.gameObject.SetActive(false);
+        SceneBuilder.Set(store, "_checkoutTrigger", trigger);
+        foreach (NavPath path in store.GetComponentsInChildren<NavPath>(true))
+        {
+            SceneBuilder.Set(path, "_points", new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0), new Vector3(3, 0, 0) });
+            SceneBuilder.Set(path, "_modes", new BezierControlPointMode[2]);
+        }
+        return store;
+    }
+
+    static void Character(Character c, int id, string name, string dialogs)
+    {
+        SceneBuilder.Set(c, "_id", id);
+        c.Name = name;
+        c.DialogsFilename = dialogs;
+        SceneBuilder.Set(c, "_defaultPoseIds", new[] { 0 });
+        SceneBuilder.Set(c, "_movingPoseIds", new[] { 1 });
+        SceneBuilder.Set(c, "_questObjects", new QuestGameEventObject[0]);
+        SceneBuilder.Set(c, "_dialogGivenItems", new GameEventsManager.DialogGivenItem[0]);
+        SceneBuilder.Set(c, "_reactionaryGameEventObjects", new GameEventObject[0]);
+        SceneBuilder.Set(c, "_dialogGameEventObjects", new GameEventObject[0]);
+        foreach (Pose pose in SceneBuilder.Get<Pose[]>(c, "_poses"))
+        {
+            pose.GameObject.AddComponent<MeshFilter>();
+            pose.GameObject.AddComponent<MeshRenderer>();
+        }
     }
 
     /// <summary>A text bubble as the dialog panel holds it: icons are images, the tail and body are
