@@ -10,8 +10,8 @@ public class CheckoutTests : GameTest
     const int CashierId = 5, GrandmaId = 4, TarasId = 30;
 
     /// <summary>The store as its area scene holds it, loaded and started as GameHandler loads an area:
-    /// the cashier and the grandma, the checkout trigger, the till screen with seven rows, the bag and
-    /// the outro paths.</summary>
+    /// the cashier and the grandma, the checkout trigger and zone, the till screen with seven rows, the bag
+    /// and the outro paths. It holds the player, who can walk once GameHandler has loaded a start area.</summary>
     static StoreArea BuildStore(GameHandler h)
     {
         SceneBuilder b = new SceneBuilder("StoreArea");
@@ -29,7 +29,7 @@ public class CheckoutTests : GameTest
         store.AreaId = 2;
         store.AreaLighting = null;
         store.AreaMusic = null;
-        store.AreaAABBs = new AABB_Box[0];
+        store.AreaAABBs = new[] { new AABB_Box { MinPoint = new Vector3(-10, -10, -10), MaxPoint = new Vector3(10, 10, 10) } };
         SceneBuilder.Set(store, "_productPlaces", new ProductPlace[0]);
         SceneBuilder.Set(store, "_priceTagPlaces", new PriceTagPlace[0]);
         SceneBuilder.Set(store, "_cashierId", CashierId);
@@ -41,6 +41,10 @@ public class CheckoutTests : GameTest
         CheckoutTrigger trigger = b.Add<CheckoutTrigger>("CheckoutTrigger", store.transform);
         trigger.gameObject.SetActive(false);
         SceneBuilder.Set(store, "_checkoutTrigger", trigger);
+        // The checkout zone, a step before the player.
+        TriggerOutro zone = b.Add<TriggerOutro>("TriggerOutro", store.transform);
+        zone.transform.position = new Vector3(0, 0, 1.5f);
+        zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
         foreach (NavPath path in store.GetComponentsInChildren<NavPath>(true))
         {
             SceneBuilder.Set(path, "_points", new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0), new Vector3(3, 0, 0) });
@@ -111,10 +115,18 @@ public class CheckoutTests : GameTest
 
     static UsableObject CheckoutTrigger(StoreArea store) { return Get<UsableObject>(store, "_checkoutTrigger"); }
 
-    /// <summary>With the outro trigger passed, the player talks to the cashier and reads the lines.</summary>
+    /// <summary>The player walks into the checkout zone.</summary>
+    static void EnterCheckoutZone()
+    {
+        Input.PressKey(KeyCode.W);
+        Run(0.5f);
+        Input.ReleaseKey(KeyCode.W);
+    }
+
+    /// <summary>In the checkout zone, the player talks to the cashier and reads the lines.</summary>
     static void TalkToCashier(StoreArea store)
     {
-        GameEventsManager.OnTriggerEntered_Outro(true);
+        EnterCheckoutZone();
         store.GetCharacter(CashierId).Use();
         PlayThrough(() => CheckoutTrigger(store).gameObject.activeSelf, 5f);
     }
@@ -133,7 +145,7 @@ public class CheckoutTests : GameTest
     [Fact]
     public void CheckoutScansTheBasketShowsTheReceiptAndOpensTheCredits()
     {
-        GameHandler h = GameScene.Build();
+        GameHandler h = GameScene.Build((b, area) => { });
         StoreArea store = BuildStore(h);
         Product discounted = ProductsManager.Products.Find(p => p.id == 101), plain = ProductsManager.Products.Find(p => p.id == 0);
         discounted.IsDiscounted = true;
@@ -162,7 +174,7 @@ public class CheckoutTests : GameTest
     [Fact]
     public void AnItemInTheBasketIsHandedBackAndLeftOffTheReceipt()
     {
-        GameHandler h = GameScene.Build();
+        GameHandler h = GameScene.Build((b, area) => { });
         StoreArea store = BuildStore(h);
         InventoryItem item = Take(h, 2003);
         Take(h, 101);
@@ -184,11 +196,11 @@ public class CheckoutTests : GameTest
     [InlineData(new[] { 2003 }, DialogTypes.NO_PRODUCTS)]
     public void WithoutProductsTheCashierSendsThePlayerBackAndTheCheckoutStaysClosed(int[] basket, DialogTypes said)
     {
-        GameHandler h = GameScene.Build();
+        GameHandler h = GameScene.Build((b, area) => { });
         StoreArea store = BuildStore(h);
         foreach (int id in basket) Take(h, id);
 
-        GameEventsManager.OnTriggerEntered_Outro(true);
+        EnterCheckoutZone();
         store.GetCharacter(CashierId).Use();
         Dialog dialog = (Dialog)typeof(DialogManager).GetField("_curDialog", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
         PlayThrough(() => false, 3f);

@@ -10,30 +10,92 @@ public class GameEventTests : GameTest
         GameEventsManager.Init();
     }
 
-    /// <summary>A sculpture as an area scene holds it: its own events, a whole and a broken model.</summary>
-    static SnowSculpture BuildSculpture()
+    /// <summary>A sculpture of an area scene 3 m before the player, with its own events, a whole and a
+    /// broken model: a body with a box on layer 8, which thrown things meet.</summary>
+    static SnowSculpture Sculpture(SceneBuilder b, AreaManager area)
     {
-        SceneBuilder b = new SceneBuilder("Park1");
-        SnowSculpture sculpture = b.Add<SnowSculpture>("SnowSculpture");
+        SnowSculpture sculpture = b.Add<SnowSculpture>("SnowSculpture", area.transform);
+        Target(sculpture, 3);
         SceneBuilder.Set(sculpture, "_useEvent", GameEventTypes.NONE);
         SceneBuilder.Set(sculpture, "_brokenEvent", GameEventTypes.QUEST_COMPLETED_SNOWBALL);
         Get<GameObject>(sculpture, "_brokenSculpture").SetActive(false);
-        b.Activate();
         return sculpture;
     }
 
-    [Fact]
-    public void SnowballHitsOnTheSculptureCountTheQuestAndBreakItSavedInThePlaySession()
+    static void Target(Component target, float z)
     {
-        StartGameEvents();
-        GameEventsManager.SetEventHappened(GameEventTypes.INPROGRESS_QUEST_SNOWBALL, true);
-        SnowSculpture sculpture = BuildSculpture();
+        target.transform.position = new Vector3(0, 0, z);
+        target.gameObject.layer = 8;
+        target.gameObject.AddComponent<Rigidbody>();
+        target.gameObject.AddComponent<BoxCollider>();
+    }
 
-        for (int hit = 0; hit < 4; hit++) sculpture.OnHit(null);
+    /// <summary>A snowball lying 0.9 m before the player: a tagged body with its sphere, whose flight
+    /// meets layer 8.</summary>
+    static void Snowball(SceneBuilder b, AreaManager area)
+    {
+        Snowball ball = b.Add<Snowball>("Snowball", area.transform);
+        Item(ball, 0.9f);
+        ball.gameObject.tag = "Item";
+        Get<SphereCollider>(ball, "_meshCollider").radius = 0.25f;
+        SceneBuilder.Set(ball, "_colMask", (LayerMask)(1 << 8));
+    }
+
+    /// <summary>A paper cup lying 1 m before the player: a body tagged PaperCup with its box tagged Item,
+    /// whose flight meets layer 8.</summary>
+    static void PaperCup(SceneBuilder b, AreaManager area)
+    {
+        PaperCup cup = b.Add<PaperCup>("PaperCup", area.transform);
+        Item(cup, 1f);
+        cup.gameObject.tag = "PaperCup";
+        BoxCollider box = Get<BoxCollider>(cup, "_meshCollider");
+        box.size = Vector3.one * 0.5f;
+        box.gameObject.tag = "Item";
+        SceneBuilder.Set(cup, "_throwMask", (LayerMask)(1 << 8));
+    }
+
+    static void Item(InventoryItem item, float z)
+    {
+        item.Id = 2003;
+        item.transform.position = new Vector3(0, 0, z);
+        item.gameObject.AddComponent<Rigidbody>();
+        Get<MeshFilter>(item, "_meshFilter").mesh = new Mesh { vertices = new Vector3[3] };
+    }
+
+    /// <summary>The game scene around a start area; its one particle effect is water, which thrown snowballs
+    /// and cups break into.</summary>
+    static void BuildThrowScene(System.Action<SceneBuilder, AreaManager> fillStartArea)
+    {
+        GameScene.Build(fillStartArea, (b, h) =>
+            Get<ParticleManager.ParticlePrefab[]>(h.ParticleManager, "_particlePrefabs")[0].Type = ParticleManager.ParticleType.WATER);
+    }
+
+    /// <summary>ACTION takes the nearest thing lying before the player; holding the throw key a while and
+    /// letting go throws it.</summary>
+    static void TakeAndThrow()
+    {
+        Tap(KeyCode.E);
+        Input.PressKey(KeyCode.G);
+        Run(0.3f);
+        Input.ReleaseKey(KeyCode.G);
+        Run(1f);
+    }
+
+    [Fact]
+    public void SnowballsThrownAtTheSculptureCountTheQuestAndBreakItSavedInThePlaySession()
+    {
+        SnowSculpture sculpture = null;
+        BuildThrowScene((b, area) =>
+        {
+            sculpture = Sculpture(b, area);
+            for (int i = 0; i < 5; i++) Snowball(b, area);
+        });
+        GameEventsManager.SetEventHappened(GameEventTypes.INPROGRESS_QUEST_SNOWBALL, true);
+
+        for (int hit = 0; hit < 4; hit++) TakeAndThrow();
         Assert.True(GameEventsManager.CheckIfEventHappened(GameEventTypes.QUEST_SNOWBALL_HIT_4));
         Assert.False(GameEventsManager.CheckIfEventHappened(GameEventTypes.QUEST_COMPLETED_SNOWBALL));
-        sculpture.OnHit(null);
-        DataManager.CheckSavePlaySessionData();
+        TakeAndThrow();
 
         Assert.True(GameEventsManager.CheckIfEventHappened(GameEventTypes.QUEST_COMPLETED_SNOWBALL));
         Assert.False(Get<GameObject>(sculpture, "_defSculpture").activeSelf);
@@ -48,11 +110,16 @@ public class GameEventTests : GameTest
     [Fact]
     public void HitsBeforeTheQuestIsGivenCountNothing()
     {
-        StartGameEvents();
-        SnowSculpture sculpture = BuildSculpture();
+        SnowSculpture sculpture = null;
+        BuildThrowScene((b, area) =>
+        {
+            sculpture = Sculpture(b, area);
+            Snowball(b, area);
+        });
 
-        sculpture.OnHit(null);
+        TakeAndThrow();
 
+        Assert.Empty(Object.FindObjectsOfType<Snowball>());
         Assert.False(GameEventsManager.CheckIfEventHappened(GameEventTypes.QUEST_SNOWBALL_HIT_1));
         Assert.True(Get<GameObject>(sculpture, "_defSculpture").activeSelf);
     }
@@ -115,33 +182,28 @@ public class GameEventTests : GameTest
     }
 
     [Fact]
-    public void PaperCupsMakeTheSixQuestPotsBloomAndTheLastCompletesTheBloomQuestSaved()
+    public void APaperCupThrownAtTheLastQuestPotMakesItBloomAndCompletesTheBloomQuestSaved()
     {
-        FlowerPot[] pots = new FlowerPot[6];
-        GameHandler h = GameScene.Build((b, area) =>
+        FlowerPot pot = null;
+        BuildThrowScene((b, area) =>
         {
-            for (int i = 0; i < pots.Length; i++)
-            {
-                pots[i] = b.Add<FlowerPot>("FlowerPot", area.transform);
-                pots[i].transform.position = new Vector3(i, 0, 3);
-                SceneBuilder.Set(pots[i], "_isQuestObject", true);
-                SceneBuilder.Set(pots[i], "_bloomEventType", GameEventTypes.QUEST_BLOOM_GROW_FLOWER_1 + i);
-            }
+            pot = b.Add<FlowerPot>("FlowerPot", area.transform);
+            Target(pot, 3);
+            SceneBuilder.Set(pot, "_isQuestObject", true);
+            SceneBuilder.Set(pot, "_bloomEventType", GameEventTypes.QUEST_BLOOM_GROW_FLOWER_6);
+            Snowball(b, area);
+            PaperCup(b, area);
         });
-        Run(1f);
-        GameObject cup = new GameObject("PaperCup") { tag = "PaperCup" };
-        Rigidbody snowball = new GameObject("Snowball").AddComponent<Rigidbody>();
+        // The other five quest pots bloomed before.
+        for (int i = 0; i < 5; i++) GameEventsManager.SetEventHappened(GameEventTypes.QUEST_BLOOM_GROW_FLOWER_1 + i, true);
 
-        pots[0].OnHit(snowball);
-        Assert.False(GameEventsManager.CheckIfEventHappened(GameEventTypes.QUEST_BLOOM_GROW_FLOWER_1));
-        for (int i = 0; i < 5; i++) pots[i].OnHit(cup.AddComponent<Rigidbody>());
+        TakeAndThrow();
+        Assert.False(GameEventsManager.CheckIfEventHappened(GameEventTypes.QUEST_BLOOM_GROW_FLOWER_6));
+        TakeAndThrow();
         Run(1f);
-        Assert.Equal(1f, Get<Transform>(pots[0], "_flowerT").localScale.x, 3);
-        Assert.Equal(0f, Get<Transform>(pots[0], "_dryT").localScale.x, 3);
-        Assert.False(GameEventsManager.CheckIfEventHappened(GameEventTypes.QUEST_COMPLETED_BLOOM));
-        pots[5].OnHit(cup.GetComponent<Rigidbody>());
-        Run(0.1f);
 
+        Assert.Equal(1f, Get<Transform>(pot, "_flowerT").localScale.x, 3);
+        Assert.Equal(0f, Get<Transform>(pot, "_dryT").localScale.x, 3);
         Assert.True(GameEventsManager.CheckIfEventHappened(GameEventTypes.QUEST_COMPLETED_BLOOM));
         Relaunch();
         StartGameEvents();

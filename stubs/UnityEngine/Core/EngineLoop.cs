@@ -1,7 +1,8 @@
 // Engine stand-in: the frame loop. The engine's player loop is not here, so tests and the example step
 // it themselves with a given time step. Each frame: Start for scripts that have not started, FixedUpdate
-// at the fixed time step, Update, coroutines, LateUpdate, end-of-frame coroutines, then the objects given
-// to Destroy are destroyed and the frame's key presses and releases are cleared.
+// and the physics step at the fixed time step, the trigger messages, Update, coroutines, LateUpdate,
+// end-of-frame coroutines, then the objects given to Destroy are destroyed and the frame's key presses and
+// releases are cleared.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -47,8 +48,10 @@ namespace UnityEngine
                 _fixedTime += Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 SendAll("FixedUpdate");
+                Physics.Simulate(Time.fixedDeltaTime);
                 Time.deltaTime = deltaTime;
             }
+            Physics.SendTriggers();
             SendAll("Update");
             foreach (MonoBehaviour mb in _behaviours.ToArray())
                 foreach (Coroutine c in mb.Coroutines.ToArray())

@@ -1,6 +1,7 @@
 // Engine stand-in: MonoBehaviour. The engine's messages (Awake, OnEnable, Start, Update, FixedUpdate,
-// LateUpdate, OnDisable, OnDestroy, OnApplicationFocus) are found by name, public or not, and sent in the
-// engine's order by EngineLoop; an exception in one script's message is logged and the rest go on.
+// LateUpdate, OnDisable, OnDestroy, OnApplicationFocus, OnTriggerEnter/Exit) are found by name, public or
+// not, and sent in the engine's order by EngineLoop and Physics; an exception in one script's message is
+// logged and the rest go on.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -23,7 +24,7 @@ namespace UnityEngine
                 for (Type t = key.Item1; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
                     foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (m.Name == key.Item2 && !m.IsAbstract && m.GetParameters().Length == (key.Item2 == "OnApplicationFocus" ? 1 : 0)) return m;
+                        if (m.Name == key.Item2 && !m.IsAbstract && m.GetParameters().Length == (key.Item2 is "OnApplicationFocus" or "OnTriggerEnter" or "OnTriggerExit" ? 1 : 0)) return m;
                 }
                 return null;
             });

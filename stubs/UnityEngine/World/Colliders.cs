@@ -1,5 +1,7 @@
-// Part of the engine stand-in: colliders and the character controller. They keep their shape settings; the
-// controller moves its transform by the whole motion, since nothing can block it.
+// Part of the engine stand-in: colliders and the character controller. They keep their shape settings, and
+// their bounds (the world box around the shape; a point for a bare Collider) are what Physics meets; the
+// controller's box is its radius wide and its height tall around its position, and it moves its transform by
+// the whole motion, since nothing can block it.
 namespace UnityEngine
 {
     public class Collider : Component
@@ -83,6 +85,11 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float skinWidth { get; set; } = 0.08f;
         public float slopeLimit { get; set; } = 45f;
+
+        internal override Bounds WorldBounds()
+        {
+            return BoxAround(Vector3.zero, new Vector3(radius * 2f, height, radius * 2f));
+        }
 
         /// <summary>True when the last Move went downwards.</summary>
         public bool isGrounded

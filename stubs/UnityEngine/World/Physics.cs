@@ -1,6 +1,13 @@
-// Part of the engine stand-in: physics queries. The stand-in has no physics world: RaycastNonAlloc meets the
-// world boxes around the enabled colliders (a ray starting inside one does not meet it, as in the engine);
-// every other query hits nothing (casts return false, the other NonAlloc variants fill no entries and return 0).
+// Part of the engine stand-in: physics. The world is the axis-aligned boxes of the enabled colliders (see
+// Collider.bounds). RaycastNonAlloc, SphereCastNonAlloc, BoxCastNonAlloc and BoxCast meet the boxes on the
+// given layers that the ray, or the sphere's or turned box's box swept along it, enters (a cast starting
+// inside a box does not meet it); OverlapBoxNonAlloc and OverlapSphereNonAlloc find the boxes on the given
+// layers that touch the query's box; the bool Raycast overloads hit nothing. Once a fixed step a
+// non-kinematic Rigidbody that moves falls under gravity and moves by its velocity (one at rest stays, as
+// on a floor); once a frame a collider whose box starts or stops touching a trigger's box sends both
+// OnTriggerEnter or OnTriggerExit, if either has a Rigidbody and not the same one. Nothing collides.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public static class Physics
@@ -23,11 +30,15 @@ namespace UnityEngine
             return false;
         }
 
+        /// <summary>The nearest collider that the turned box meets.</summary>
         public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo,
             Quaternion orientation, float maxDistance, int layerMask)
         {
             hitInfo = default;
-            return false;
+            foreach (RaycastHit hit in Cast(center, Box(Vector3.zero, halfExtents, orientation).extents, direction,
+                maxDistance, layerMask))
+                if (hitInfo.collider == null || hit.distance < hitInfo.distance) hitInfo = hit;
+            return hitInfo.collider != null;
         }
 
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask)
@@ -38,17 +49,65 @@ namespace UnityEngine
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance,
             int layerMask)
         {
+            return Fill(Cast(origin, Vector3.zero, direction, maxDistance, layerMask), results);
+        }
+
+        /// <summary>Sweeps a box of the given extents (zero for a ray) from origin: the colliders whose boxes it
+        /// enters within maxDistance, with where its centre is then.</summary>
+        static IEnumerable<RaycastHit> Cast(Vector3 origin, Vector3 extents, Vector3 direction, float maxDistance,
+            int layerMask)
+        {
             Vector3 dir = direction.normalized;
+            foreach (Collider c in Colliders(layerMask))
+            {
+                Bounds box = c.bounds;
+                box.extents += extents;
+                float distance;
+                if (Enters(box, origin, dir, out distance) && distance <= maxDistance)
+                    yield return new RaycastHit { collider = c, point = origin + dir * distance, distance = distance };
+            }
+        }
+
+        static int Fill<T>(IEnumerable<T> found, T[] results)
+        {
             int count = 0;
-            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            foreach (T item in found)
             {
                 if (count == results.Length) break;
-                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                float distance;
-                if (!Enters(c.bounds, origin, dir, out distance) || distance > maxDistance) continue;
-                results[count++] = new RaycastHit { collider = c, point = origin + dir * distance, distance = distance };
+                results[count++] = item;
             }
             return count;
+        }
+
+        static IEnumerable<Collider> Colliders(int layerMask)
+        {
+            foreach (Collider c in Active<Collider>())
+                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0) yield return c;
+        }
+
+        /// <summary>The components of a type on active objects (FindObjectsOfType, testing activity last).</summary>
+        static IEnumerable<T> Active<T>()
+        {
+            foreach (GameObject go in GameObject.All)
+                foreach (Component c in go.Components)
+                    if (c is T t && go.activeInHierarchy) yield return t;
+        }
+
+        /// <summary>The axis-aligned box around a box of the given half extents turned by orientation.</summary>
+        static Bounds Box(Vector3 center, Vector3 halfExtents, Quaternion orientation)
+        {
+            Bounds box = new Bounds(center, Vector3.zero);
+            for (int i = 0; i < 8; i++)
+                box.Encapsulate(center + orientation * Vector3.Scale(halfExtents,
+                    new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1)));
+            return box;
+        }
+
+        static bool Touch(Bounds a, Bounds b)
+        {
+            for (int axis = 0; axis < 3; axis++)
+                if (Axis(a.min, axis) > Axis(b.max, axis) || Axis(b.min, axis) > Axis(a.max, axis)) return false;
+            return true;
         }
 
         /// <summary>Where a ray from outside a box enters it (slab test).</summary>
@@ -76,34 +135,79 @@ namespace UnityEngine
         public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance,
             int layerMask)
         {
-            return 0;
+            return SphereCastNonAlloc(ray.origin, radius, ray.direction, results, maxDistance, layerMask);
         }
 
         public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results,
             float maxDistance, int layerMask)
         {
-            return 0;
+            return Fill(Cast(origin, Vector3.one * radius, direction, maxDistance, layerMask), results);
         }
 
         public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results,
             Quaternion orientation, float maxDistance, int layerMask)
         {
-            return 0;
+            return Fill(Cast(center, Box(Vector3.zero, halfExtents, orientation).extents, direction, maxDistance,
+                layerMask), results);
         }
 
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results,
             Quaternion orientation, int mask)
         {
-            return 0;
+            return Overlap(Box(center, halfExtents, orientation), results, mask);
         }
 
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask)
         {
-            return 0;
+            return Overlap(new Bounds(position, Vector3.one * (radius * 2f)), results, layerMask);
+        }
+
+        static int Overlap(Bounds box, Collider[] results, int layerMask)
+        {
+            return Fill(System.Linq.Enumerable.Where(Colliders(layerMask), c => Touch(c.bounds, box)), results);
+        }
+
+        /// <summary>One fixed step of the bodies.</summary>
+        internal static void Simulate(float step)
+        {
+            foreach (Rigidbody body in Active<Rigidbody>())
+            {
+                if (body.isKinematic || body.velocity == Vector3.zero) continue;
+                body.velocity += gravity * step;
+                body.position += body.velocity * step;
+            }
+        }
+
+        static HashSet<(Collider, Collider)> _touching = new HashSet<(Collider, Collider)>();
+
+        /// <summary>Once a frame: the trigger messages. A collider disabled, deactivated or destroyed inside a
+        /// trigger sends no OnTriggerExit, as in the engine.</summary>
+        internal static void SendTriggers()
+        {
+            Collider[] all = System.Linq.Enumerable.ToArray(Colliders(~0));
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < all.Length; i++)
+                for (int j = 0; all[i].isTrigger && j < all.Length; j++)
+                    if ((!all[j].isTrigger || j > i) && Touch(all[i].bounds, all[j].bounds)
+                        && all[i].attachedRigidbody != all[j].attachedRigidbody) now.Add((all[i], all[j]));
+            foreach (var pair in now)
+                if (!_touching.Contains(pair)) Send(pair, "OnTriggerEnter");
+            foreach (var pair in _touching)
+                if (!now.Contains(pair) && System.Array.IndexOf(all, pair.Item1) >= 0
+                    && System.Array.IndexOf(all, pair.Item2) >= 0) Send(pair, "OnTriggerExit");
+            _touching = now;
+        }
+
+        static void Send((Collider, Collider) pair, string message)
+        {
+            foreach (Component c in pair.Item1.gameObject.Components.ToArray())
+                (c as MonoBehaviour)?.Send(message, pair.Item2);
+            foreach (Component c in pair.Item2.gameObject.Components.ToArray())
+                (c as MonoBehaviour)?.Send(message, pair.Item1);
         }
     }
 
-    /// <summary>What a physics query hit (filled by RaycastNonAlloc).</summary>
+    /// <summary>What a physics query hit.</summary>
     public struct RaycastHit
     {
         public Collider collider { get; set; }

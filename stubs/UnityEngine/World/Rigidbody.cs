@@ -1,5 +1,5 @@
-// Part of the engine stand-in: Rigidbody. No simulation runs; it keeps its state, forces change the
-// velocity, and position is the transform's position.
+// Part of the engine stand-in: Rigidbody. It keeps its state, forces change the velocity, position is the
+// transform's position, and Physics moves a non-kinematic one that has a velocity at the fixed time step.
 namespace UnityEngine
 {
     public class Rigidbody : Component
