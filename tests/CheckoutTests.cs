@@ -8,10 +8,18 @@ public class CheckoutTests : GameTest
 {
     const int CashierId = 5;
 
-    /// <summary>The GameScene with the store as its start area, loaded and started.</summary>
+    /// <summary>The GameScene with the store as its start area, loaded and started, and the checkout zone a
+    /// step before the player.</summary>
     static StoreArea Store(out GameHandler h)
     {
-        h = GameScene.Build(GameScene.Store, false);
+        h = GameScene.Build(b =>
+        {
+            AreaManager store = GameScene.Store(b);
+            TriggerOutro zone = b.Add<TriggerOutro>("TriggerOutro", store.transform);
+            zone.transform.position = new Vector3(0, 0, 1.5f);
+            zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            return store;
+        }, false);
         Run(1f);
         return (StoreArea)Get<AreaManager>(h, "_curArea");
     }
@@ -47,10 +55,18 @@ public class CheckoutTests : GameTest
 
     static UsableObject CheckoutTrigger(StoreArea store) { return Get<UsableObject>(store, "_checkoutTrigger"); }
 
-    /// <summary>With the outro trigger passed, the player talks to the cashier and reads the lines.</summary>
+    /// <summary>The player walks into the checkout zone.</summary>
+    static void EnterCheckoutZone()
+    {
+        Input.PressKey(KeyCode.W);
+        Run(0.5f);
+        Input.ReleaseKey(KeyCode.W);
+    }
+
+    /// <summary>In the checkout zone, the player talks to the cashier and reads the lines.</summary>
     static void TalkToCashier(StoreArea store)
     {
-        GameEventsManager.OnTriggerEntered_Outro(true);
+        EnterCheckoutZone();
         store.GetCharacter(CashierId).Use();
         PlayThrough(() => CheckoutTrigger(store).gameObject.activeSelf, 5f);
     }
@@ -124,7 +140,7 @@ public class CheckoutTests : GameTest
         StoreArea store = Store(out h);
         foreach (int id in basket) Take(h, id);
 
-        GameEventsManager.OnTriggerEntered_Outro(true);
+        EnterCheckoutZone();
         store.GetCharacter(CashierId).Use();
         Dialog dialog = (Dialog)typeof(DialogManager).GetField("_curDialog", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
         PlayThrough(() => false, 3f);
