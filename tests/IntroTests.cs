@@ -13,7 +13,8 @@ public class IntroTests : GameTest
     {
         DataManager.Init();
         DataManager.SetPlayerName("Boop");
-        GameHandler h = Game((b, area) => DialogTests.Grandma(b, area), isIntroEnabled: true);
+        GameHandler h = GameScene.Build(GameScene.Store, true);
+        Run(0.1f);
         IntroManager intro = h.IntroManager;
         Assert.True(intro.IsActive);
 
