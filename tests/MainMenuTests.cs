@@ -25,11 +25,7 @@ public class MainMenuTests : GameTest
     [Fact]
     public void MainMenuOffersContinueWhenASessionIsSaved()
     {
-        DataManager.Init();
-        DataManager.SetPlayerName("Ada");
-        DataManager.AddReceivedPostcard(1);
-        DataManager.CheckSavePlaySessionData();
-        Relaunch();
+        SaveSession("Ada");
 
         MainMenuHandler handler = MainMenu();
 

@@ -33,15 +33,6 @@ public class NewGameTests : GameTest
         Assert.True(GameHandler.instance.IntroManager.IsActive);
     }
 
-    static void SaveSession(string name)
-    {
-        DataManager.Init();
-        DataManager.SetPlayerName(name);
-        DataManager.AddReceivedPostcard(1);
-        DataManager.CheckSavePlaySessionData();
-        Relaunch();
-    }
-
     [Fact]
     public void ContinueLoadsTheGameSceneAndKeepsTheSavedSession()
     {

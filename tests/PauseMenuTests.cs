@@ -7,10 +7,7 @@ public class PauseMenuTests : GameTest
     public void PauseMenuShowsTheControlsAndQuittingReturnsToTheMainMenu()
     {
         // A saved session with a postcard; one start area (a plain area scene) and the intro off.
-        DataManager.Init();
-        DataManager.AddReceivedPostcard(1);
-        DataManager.CheckSavePlaySessionData();
-        Relaunch();
+        SaveSession("Ada");
         GameHandler handler = Game((b, area) => { });
         Run(6f);
         InputManager.SetKeyMapping(InputManager.Action.ITEM_SHOW, (int)KeyCode.Q, -1, -1);

@@ -278,11 +278,7 @@ public class GameSettingsTests : GameTest
     [Fact]
     public void ResetSaveDataDeletesProgressAndSessionAndTheMenuOffersStartAgain()
     {
-        DataManager.Init();
-        DataManager.SetPlayerName("Ada");
-        DataManager.AddReceivedPostcard(1);
-        DataManager.CheckSavePlaySessionData();
-        Relaunch();
+        SaveSession("Ada");
         MainMenuHandler handler = MainMenu();
         Tap(KeyCode.DownArrow);
         Tap(KeyCode.DownArrow);

@@ -62,6 +62,16 @@ public abstract class GameTest : IDisposable
         Run(seconds);
     }
 
+    /// <summary>A saved game of the given player, holding postcard 1, then a new launch.</summary>
+    internal static void SaveSession(string name)
+    {
+        DataManager.Init();
+        DataManager.SetPlayerName(name);
+        DataManager.AddReceivedPostcard(1);
+        DataManager.CheckSavePlaySessionData();
+        Relaunch();
+    }
+
     /// <summary>The MainMenu scene, run past the logo sequence to the main menu.</summary>
     internal static MainMenuHandler MainMenu()
     {
