@@ -101,9 +101,8 @@ namespace UnityEngine
         {
             var list = new List<T>();
             foreach (GameObject go in GameObject.All)
-                if (go.activeInHierarchy)
-                    foreach (Component c in go.Components)
-                        if (c is T t) list.Add(t);
+                foreach (Component c in go.Components)
+                    if (c is T t && go.activeInHierarchy) list.Add(t);
             return list.ToArray();
         }
     }

@@ -81,16 +81,8 @@ namespace UnityEngine
 
         static IEnumerable<Collider> Colliders(int layerMask)
         {
-            foreach (Collider c in Active<Collider>())
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
                 if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0) yield return c;
-        }
-
-        /// <summary>The components of a type on active objects (FindObjectsOfType, testing activity last).</summary>
-        static IEnumerable<T> Active<T>()
-        {
-            foreach (GameObject go in GameObject.All)
-                foreach (Component c in go.Components)
-                    if (c is T t && go.activeInHierarchy) yield return t;
         }
 
         /// <summary>The axis-aligned box around a box of the given half extents turned by orientation.</summary>
@@ -170,7 +162,7 @@ namespace UnityEngine
         /// <summary>One fixed step of the bodies.</summary>
         internal static void Simulate(float step)
         {
-            foreach (Rigidbody body in Active<Rigidbody>())
+            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
             {
                 if (body.isKinematic || body.velocity == Vector3.zero) continue;
                 body.velocity += gravity * step;
