@@ -17,8 +17,8 @@ public class AABB_Box
     private float _maxPointF;
 
     /// <summary>
-    /// Runs before serialized MinPoint and MaxPoint are set, so Center and Size are computed from
-    /// zero points and never refreshed afterwards.
+    /// Runs before serialized MinPoint and MaxPoint are set; Center and Size are recomputed from
+    /// the current points whenever they are read.
     /// </summary>
     public AABB_Box()
     {
@@ -37,6 +37,7 @@ public class AABB_Box
     {
         get
         {
+            _center = (MinPoint + MaxPoint) * 0.5f;
             return _center;
         }
     }
@@ -45,6 +46,7 @@ public class AABB_Box
     {
         get
         {
+            _size = MaxPoint - MinPoint;
             return _size;
         }
     }
@@ -52,7 +54,7 @@ public class AABB_Box
     public void OnDrawGizmos()
     {
         Gizmos.color = _gizmosColor;
-        Gizmos.DrawWireCube(_center, _size);
+        Gizmos.DrawWireCube(Center, Size);
     }
 
     /// <summary>
