@@ -69,6 +69,7 @@ public class AudioManager : MonoBehaviour
         private AudioSource _source;
 
         private Single _t;
+        private Single _muteT = 1f;
 
         private Single _fadeTime;
         private Single _muteTime;
@@ -119,12 +120,12 @@ public class AudioManager : MonoBehaviour
 
         public void Deactivate()
         {
-            if (_source != null)
+            if ((object)_source != null)
             {
                 // Unload clip
                 Resources.UnloadAsset(Clip);
 
-                GameObject.Destroy(_source.gameObject);
+                if (_source != null) GameObject.Destroy(_source.gameObject);
                 _source = null;
                 MusicVolumeUpdated_Event -= OnUpdateVolume;
 
@@ -149,6 +150,9 @@ public class AudioManager : MonoBehaviour
             {
                 _t = 1;
                 _fadeTime = 0;
+                _isFadeIn = false;
+                _isFadeOut = false;
+                _isStopping = false;
 
                 _source.volume = (_musicVolume * _masterMuteVolume * _muteVolume);
             }
@@ -211,7 +215,7 @@ public class AudioManager : MonoBehaviour
         {
             if (muteTime == 0)
             {
-                _t = 1;
+                _muteT = 1;
                 _muteTime = 0;
 
                 _muteVolume = 1;
@@ -222,9 +226,9 @@ public class AudioManager : MonoBehaviour
             {
                 if (_isMuteIn) return;
 
-                if (_muteTime != 0 && _t != 0)
+                if (_muteTime != 0 && _muteT != 0)
                 {
-                    _t = _t * (muteTime / _muteTime);
+                    _muteT = _muteT * (muteTime / _muteTime);
                 }
 
                 _muteTime = muteTime;
@@ -238,7 +242,7 @@ public class AudioManager : MonoBehaviour
         {
             if (muteTime == 0)
             {
-                _t = 0;
+                _muteT = 0;
                 _muteTime = 0;
 
                 _muteVolume = 0;
@@ -249,9 +253,9 @@ public class AudioManager : MonoBehaviour
             {
                 if (_isMuteOut) return;
 
-                if (_muteTime != 0 && _t != 1)
+                if (_muteTime != 0 && _muteT != 1)
                 {
-                    _t = _t * (muteTime / _muteTime);
+                    _muteT = _muteT * (muteTime / _muteTime);
                 }
 
                 _muteTime = muteTime;
@@ -311,29 +315,29 @@ public class AudioManager : MonoBehaviour
         {
             // A zero _muteTime never gets here, because Mute and Unmute handle zero without
             // setting the flags.
-            _t += Time.deltaTime / _muteTime;
+            _muteT += Time.deltaTime / _muteTime;
 
-            if (_t >= 1)
+            if (_muteT >= 1)
             {
-                _t = 1;
+                _muteT = 1;
                 _isMuteIn = false;
             }
 
-            _muteVolume = _fadeCurve.Evaluate(_t);
+            _muteVolume = _fadeCurve.Evaluate(_muteT);
             _source.volume = (_musicVolume * _masterMuteVolume * _muteVolume);
         }
 
         private void OnMuteOut()
         {
-            _t -= Time.deltaTime / _muteTime;
+            _muteT -= Time.deltaTime / _muteTime;
 
-            if (_t <= 0)
+            if (_muteT <= 0)
             {
-                _t = 0;
+                _muteT = 0;
                 _isMuteOut = false;
             }
 
-            _muteVolume = _fadeCurve.Evaluate(_t);
+            _muteVolume = _fadeCurve.Evaluate(_muteT);
             _source.volume = (_musicVolume * _masterMuteVolume * _muteVolume);
         }
 
@@ -477,6 +481,14 @@ public class AudioManager : MonoBehaviour
         for (Int32 i = 0; i < _musicTracks.Length; i++)
         {
             _musicTracks[i].Update();
+        }
+    }
+
+    private void OnDestroy()
+    {
+        for (Int32 i = 0; i < _musicTracks.Length; i++)
+        {
+            _musicTracks[i].Deactivate();
         }
     }
 

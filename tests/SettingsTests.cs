@@ -69,6 +69,23 @@ public class AudioSettingsTests : GameTest
         Assert.Contains("\"SFXVolume\":0", SavedFile("audio"));
         Assert.All(Get<AudioSource[]>(AudioManager.instance, "_sfxSources"), s => Assert.Equal(0f, s.volume));
     }
+
+    [Fact]
+    public void MusicPlayedAgainAtOnceDuringItsFadeOutKeepsPlayingAtFullVolume()
+    {
+        MainMenu();
+        AudioManager audio = AudioManager.instance;
+        int music = Get<Dictionary<int, int>>(audio, "_musicTrackIds")[(int)MUSIC.MAIN_MENU];
+        AudioSource source = Get<AudioSource>(Get<Array>(audio, "_musicTracks").GetValue(music), "_source");
+
+        audio.StopMusic(MUSIC.MAIN_MENU, 1.5f);
+        Run(0.5f);
+        audio.PlayMusic(MUSIC.MAIN_MENU);
+        Run(2f);
+
+        Assert.True(source.isPlaying);
+        Assert.Equal(AudioManager.MasterVolume * AudioManager.MusicVolume, source.volume, 3);
+    }
 }
 
 public class VideoSettingsTests : GameTest
