@@ -2027,7 +2027,8 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
             for (int i = 0; i < _dialogGameEvents.Length; i++)
             {
                 Debug.Log("TELL: GAME_EVENTS: " + _dialogGameEvents[i].HasHappened + "; " + (DialogManager.GetEventDialogCount(_id, (int)_dialogGameEvents[i].GameEventObject.GameEventType) > 0));
-                if (_dialogGameEvents[i].HasHappened && DialogManager.GetEventDialogCount(_id, (int)_dialogGameEvents[i].GameEventObject.GameEventType) > 0)
+                if (_dialogGameEvents[i].HasHappened && DialogManager.GetEventDialogCount(_id, (int)_dialogGameEvents[i].GameEventObject.GameEventType) > 0 &&
+                    !(GameEventsManager.DialogGivenItems[_id].ContainsKey((int)_dialogGameEvents[i].GameEventObject.GameEventType) && !GameEventsManager.DialogGivenItems[_id][(int)_dialogGameEvents[i].GameEventObject.GameEventType].IsGiven))
                 {
                     Debug.Log("TELL: GAME_EVENTS");
 
@@ -2134,9 +2135,11 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
     /// </summary>
     public virtual void StartReact(int lookAtId, int poseId, int emoId, Vector3 lookAtPos)
     {
+        _initialTurnAngle = _transform.localEulerAngles.y;
+        _curTurnAngle = 0f;
+
         if (lookAtId >= -1)
         {
-            _initialTurnAngle = _transform.localEulerAngles.y;
             Vector3 dir = (lookAtPos - _transform.position).normalized;
             _curTurnAngle = Vector3.SignedAngle(_transform.forward, dir, Vector3.up);
         }

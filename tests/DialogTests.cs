@@ -106,6 +106,30 @@ public class DialogTests : GameTest
     }
 
     [Fact]
+    public void AfterItsEventGrandmaGivesTheItemOfHerEventDialogOnce()
+    {
+        DataManager.Init();
+        DataManager.SetPlayerName("Boop");
+        GameHandler h = Game((b, area) =>
+        {
+            Character grandma = Grandma(b, area);
+            GameEventObject kidsGone = ScriptableObject.CreateInstance<GameEventObject>();
+            kidsGone.GameEventType = GameEventTypes.PARK_KIDS_GONE;
+            kidsGone.TriggerGameEvent = GameEventTypes.NONE;
+            SceneBuilder.Set(grandma, "_dialogGameEventObjects", new[] { kidsGone });
+            GameObject apple = InventoryTests.Apple(b, area, new Vector3(20, 0, 20)).gameObject;
+            SceneBuilder.Set(grandma, "_dialogGivenItems", new[] { new GameEventsManager.DialogGivenItem { GameEventType = GameEventTypes.PARK_KIDS_GONE, GivenItemPrefab = apple } });
+        });
+        Run(1f);
+        GameEventsManager.SetEventHappened(GameEventTypes.PARK_KIDS_GONE, true);
+
+        Assert.Equal(new[] { "The kids left this. Take it." }, Talk(h));
+        Assert.Equal(2014, h.InventoryManager.GetInHandItemId());
+        Assert.True(GameEventsManager.DialogGivenItems[GrandmaId][(int)GameEventTypes.PARK_KIDS_GONE].IsGiven);
+        Assert.Equal(new[] { "Hello, Boop.", "Nice day." }, Talk(h));
+    }
+
+    [Fact]
     public void ActionOnAnInterestObjectShowsItsDescriptionsInTurn()
     {
         GameHandler h = Game((b, area) =>

@@ -4,7 +4,7 @@ using Xunit;
 public class InventoryTests : GameTest
 {
     /// <summary>An apple on a shelf of the start area, before the player: a tagged body with a box and two eat stages, each a mesh.</summary>
-    static EatableItem Apple(SceneBuilder b, AreaManager area, Vector3 pos, int id = 2014, int leftoverId = 2016)
+    internal static EatableItem Apple(SceneBuilder b, AreaManager area, Vector3 pos, int id = 2014, int leftoverId = 2016)
     {
         b.ArrayLengths["EatableItem._eatStateObjects"] = 2;
         b.ArrayLengths["EatableItem._outlineRenderers"] = 2;
