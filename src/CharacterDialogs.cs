@@ -156,6 +156,10 @@ public class CharacterDialogs
             {
                 RandomizeDialog(dialogTypeId);
             }
+            if (_randomIds[dialogTypeId].Count == 0)
+            {
+                return dialog;
+            }
             int i = _randomIds[dialogTypeId][0];
             dialog = _dialogs[_dialogsIds[dialogTypeId][i]];
             // Removes by value, which here is also the first element, so each shuffled position is
@@ -240,7 +244,7 @@ public class CharacterDialogs
                 _dialogsIds[singleDialogs[i].DialogTypeId].RemoveAt(singleDialogs[i].DialogId);
                 return _dialogs[id];
             }
-            else if (_dialogsIds.ContainsKey(2))
+            else if (_dialogsIds.ContainsKey(2) && _dialogsIds[2].Count > 0)
             {
                 dialogTypeId = 2;
                 id = _dialogsIds[2][UnityEngine.Random.Range(0, _dialogsIds[2].Count)];
