@@ -109,6 +109,7 @@ public class CollectionButton : MonoBehaviour {
     }
 
     public void SetUnlocked(bool state) {
+        _isUnlocked = state;
         if (state) {
             _bg.color = _unlockedBgColor;
             _unknownMark.enabled = false;
