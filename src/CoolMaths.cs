@@ -101,9 +101,8 @@ public static class CoolMaths
     }
 
     /// <summary>
-    /// Approximates length as a polyline of pointsCount-1 chords. Since steps go up to
-    /// (pointsCount-1)/pointsCount, the last segment before t=1 is left out. With pointsCount 4 it
-    /// samples t = 0, 0.25, 0.5, 0.75.
+    /// Approximates length as a polyline of pointsCount-1 chords. Steps go from t=0 up to t=1 in
+    /// increments of 1/(pointsCount-1). With pointsCount 4 it samples t = 0, 1/3, 2/3, 1.
     /// </summary>
     public static float GetBezierLength(int pointsCount, Vector2 p0, Vector2 p1, Vector2 p2, Vector2 p3)
     {
@@ -111,8 +110,8 @@ public static class CoolMaths
         for (int i = 0; i < pointsCount - 1; i++)
         {
             // The Vector2 control points convert implicitly to Vector3 with z = 0.
-            EvaluateBezierPosition((float)i / (float)pointsCount, p0, p1, p2, p3, ref _pos_1);
-            EvaluateBezierPosition((float)(i + 1) / (float)pointsCount, p0, p1, p2, p3, ref _pos_2);
+            EvaluateBezierPosition((float)i / (float)(pointsCount - 1), p0, p1, p2, p3, ref _pos_1);
+            EvaluateBezierPosition((float)(i + 1) / (float)(pointsCount - 1), p0, p1, p2, p3, ref _pos_2);
 
             length += Vector3.Distance(_pos_1, _pos_2);
         }
