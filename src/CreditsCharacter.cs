@@ -73,6 +73,10 @@ public class CreditsCharacter : MonoBehaviour
         }
         this._transform.localRotation =
             Quaternion.Euler(this._turnAngle * this._turnCurve.Evaluate(this._turnT) * Vector3.up) * this._initialRotation;
+        if (!this._isTurning)
+        {
+            this._initialRotation = this._transform.localRotation;
+        }
     }
 
     private void OnMove()
@@ -123,8 +127,8 @@ public class CreditsCharacter : MonoBehaviour
 
     public void Turn(float angle, float time)
     {
-        // The turn is relative to the current rotation, which also becomes the base for later
-        // swaying.
+        // The turn is relative to the current rotation; the turned rotation becomes the base for
+        // later swaying.
         this._initialRotation = this._transform.localRotation;
         this._turnT = 0.0f;
         this._turnTime = time;
