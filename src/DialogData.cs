@@ -35,6 +35,7 @@ public class Dialog
     public Dialog(Dialog d)
     {
         id = d.id;
+        char_id = d.char_id;
         type_id = d.type_id;
         lines = new List<DialogLine>(d.lines.Count);
         DialogLine line;
@@ -122,6 +123,12 @@ public class DialogLine
         look_at_id = line.look_at_id;
         pose_id = line.pose_id;
         emo_id  = line.emo_id;
+        IsWhisper = line.IsWhisper;
+        SFX = line.SFX;
+        CustomName = line.CustomName;
+        CustomPronouns = line.CustomPronouns;
+        IsRegenerative = line.IsRegenerative;
+        Text_Old = line.Text_Old;
     }
 }
 
