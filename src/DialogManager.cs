@@ -274,7 +274,13 @@ public static class DialogManager
             _curDialog = CharacterDialogsData[charId].GetDialog_Random(dialogTypeId);
         }
 
-        // GetDialog may return null when nothing is left, and this loop would then throw.
+        // GetDialog may return null when nothing is left; -1 is returned then, as in the
+        // consecutive overload.
+        if (_curDialog == null)
+        {
+            return -1;
+        }
+
         for (int i = 0; i < _curDialog.lines.Count; i++)
         {
             FormatLine(ref _curDialog.lines, i);
