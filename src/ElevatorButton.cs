@@ -102,22 +102,30 @@ public class ElevatorButton : UsableObject, IHittable
 
     private void OnClean()
     {
+        bool isFinished = true;
         for (int i = 0; i < _dirt_Ts.Length; i++)
         {
             _dirt_Ts[i] += Time.deltaTime / _cleanTime;
             if (_dirt_Ts[i] >= 1)
             {
                 _dirt_Ts[i] = 1;
-
-                _isCleaning = false;
-                _isDirty = false;
-
-                // Once clean, blocking returns to the last value asked for through SetBlocked.
-                _isHintBlocked = _shouldBeBlocked;
-                _isUseBlocked = _shouldBeBlocked;
+            }
+            else
+            {
+                isFinished = false;
             }
 
             _dirt_Transforms[i].localScale = _dirt_HideCurve.Evaluate(_dirt_Ts[i]) * Vector3.one;
+        }
+
+        if (isFinished)
+        {
+            _isCleaning = false;
+            _isDirty = false;
+
+            // Once clean, blocking returns to the last value asked for through SetBlocked.
+            _isHintBlocked = _shouldBeBlocked;
+            _isUseBlocked = _shouldBeBlocked;
         }
     }
 
