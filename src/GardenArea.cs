@@ -215,7 +215,11 @@ public class GardenArea : AreaManager
         {
             // Destroy is deferred to the end of the frame, so LoadBalls below can still read these
             // balls' components.
-            Destroy(_balls[i]);
+            int ballId = _balls[i].GetComponent<InventoryItem>().Id;
+            if (ObjectManager.CheckIfItemExists(ballId) || InventoryManager.instance.CheckIfItemExists(ballId))
+            {
+                Destroy(_balls[i]);
+            }
         }
 
         for (int i = 0; i < _flowerPots.Length; i++)
