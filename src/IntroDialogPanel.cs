@@ -221,7 +221,9 @@ public class IntroDialogPanel : Panel
 		}
 		else
 		{
+			_isShowingSkipIntro = false;
 			_skip_Bg.enabled = false;
+			_skip_Text.Clear();
 		}
 	}
 
