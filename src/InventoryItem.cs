@@ -451,6 +451,8 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
                     _landEvent.Invoke();
                 }
 
+                _prevPos = _rPos;
+
                 return;
             }
 
@@ -478,6 +480,10 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
             {
                 _landEvent.Invoke();
             }
+        }
+        else
+        {
+            _prevPos = _rPos;
         }
     }
 
