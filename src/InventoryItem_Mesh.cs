@@ -37,6 +37,9 @@ public class InventoryItem_Mesh : InventoryItem {
 	protected override void OnDestroy() {
 		base.OnDestroy();
 		LightingManager.RemoveLightingListener(_lightingUpdatedHandler, _lightingAreasUpdatedHandler);
+		if (_mesh != null) {
+			Destroy(_mesh);
+		}
 	}
 
 	public override void Init() {
