@@ -135,6 +135,7 @@ public class KeyboardPanel : Panel
                     else
                         _curColumnId = _lastColumnId;
                 }
+                if (_curColumnId >= _buttons[_curRowId].Count) _curColumnId = _buttons[_curRowId].Count - 1;
                 _buttons[_curRowId][_curColumnId].SetState(true);
             }
             else if (dir.x < 0f)
@@ -166,6 +167,7 @@ public class KeyboardPanel : Panel
                     else
                         _curColumnId = _lastColumnId;
                 }
+                if (_curColumnId >= _buttons[_curRowId].Count) _curColumnId = _buttons[_curRowId].Count - 1;
                 _buttons[_curRowId][_curColumnId].SetState(true);
             }
             else if (dir.y > 0f)
