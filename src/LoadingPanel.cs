@@ -118,6 +118,9 @@ public class LoadingPanel : Panel
         }
         else
         {
+            _showT = 1f;
+            _isShowing = false;
+            _isHiding = false;
             _kid_Image.color = Color.black;
             _grandma_Image.color = Color.black;
         }
