@@ -35,10 +35,11 @@ public class LocationTitlePanel : Panel
         _textGenSettings.pivot = _titleText.rectTransform.pivot;
         _textGenSettings.richText = true;
         _textGenSettings.font = _titleText.font;
+        _textGenSettings.fontSize = _titleText.fontSize;
         _textGenSettings.verticalOverflow = VerticalWrapMode.Overflow;
         _textGenSettings.horizontalOverflow = HorizontalWrapMode.Wrap;
-        // Measuring uses the container size, wrapping and the label's font, so the width computed
-        // in ShowTitle matches what the label shows.
+        // Measuring uses the container size, wrapping and the label's font and font size, so the
+        // width computed in ShowTitle matches what the label shows.
         _textGenSettings.generationExtents = _titleContainer_T.sizeDelta;
         _textGenSettings.lineSpacing = _titleText.lineSpacing;
         _textGenSettings.generateOutOfBounds = true;

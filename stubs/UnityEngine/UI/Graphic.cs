@@ -1,5 +1,5 @@
 // Engine stand-in: the UI visuals (Graphic and its kinds Text, Image and RawImage). They keep their
-// colour, material, text, font, sprite and texture rectangle and draw nothing.
+// colour, material, text, font, font size, sprite and texture rectangle and draw nothing.
 namespace UnityEngine.UI
 {
     public class Graphic : MonoBehaviour
@@ -42,12 +42,14 @@ namespace UnityEngine.UI
         [SerializeField] string _text = "";
         [SerializeField] Font _font;
         [SerializeField] float _lineSpacing = 1f;
+        [SerializeField] int _fontSize = 14;
 
         public Text() { }
 
         public virtual string text { get { return _text; } set { _text = value ?? ""; } }
         public Font font { get { return _font; } set { _font = value; } }
         public float lineSpacing { get { return _lineSpacing; } set { _lineSpacing = value; } }
+        public int fontSize { get { return _fontSize; } set { _fontSize = value; } }
     }
 
     public class Image : Graphic
