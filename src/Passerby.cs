@@ -109,7 +109,7 @@ public class Passerby
 
         _bodyJoint_T.localRotation = Quaternion.identity;
         // Taken after the rotation reset so the tilt axis is the joint's unrotated right.
-        _jointDir_Right = _bodyJoint_T.right;
+        _jointDir_Right = _transform.InverseTransformDirection(_bodyJoint_T.right);
 
         _t = t;
 
