@@ -93,6 +93,8 @@ public class PricePanel : Panel {
         _textGenSettings.pivot = _name.rectTransform.pivot;
         _textGenSettings.richText = true;
         _textGenSettings.font = _name.font;
+        _textGenSettings.fontSize = _name.fontSize;
+        _textGenSettings.fontStyle = _name.fontStyle;
         _textGenSettings.verticalOverflow = VerticalWrapMode.Overflow;
         _textGenSettings.horizontalOverflow = HorizontalWrapMode.Wrap;
         _textGenSettings.generationExtents = _name_Panel_T.sizeDelta;

@@ -1,10 +1,11 @@
-// Engine stand-in: text layout (TextGenerator, TextGenerationSettings, UIVertex and the anchor and wrap
-// enums). Glyphs have a fixed advance of half the font size (fontSize, 14 when unset, times
-// scaleFactor) and are one font size high. Populate gives one quad (4 vertices: top-left, top-right,
-// bottom-right, bottom-left) per character of the string, in string order, so quad i is character
-// i; whitespace, line breaks and rich-text tags (<b>, <i>, <color=..>, <size=..>, <material=..>)
-// get an empty quad collapsed onto one point. Lines wrap at word boundaries at
-// generationExtents.x when horizontalOverflow is Wrap; lines are lineSpacing × their height apart.
+// Engine stand-in: text layout (TextGenerator, TextGenerationSettings, UIVertex and the anchor,
+// wrap and font style enums; the style does not change the layout). Glyphs have a fixed advance of
+// half the font size (fontSize, 14 when unset, times scaleFactor) and are one font size high.
+// Populate gives one quad (4 vertices: top-left, top-right, bottom-right, bottom-left) per
+// character of the string, in string order, so quad i is character i; whitespace, line breaks and
+// rich-text tags (<b>, <i>, <color=..>, <size=..>, <material=..>) get an empty quad collapsed onto
+// one point. Lines wrap at word boundaries at generationExtents.x when horizontalOverflow is Wrap;
+// lines are lineSpacing × their height apart.
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -35,6 +36,14 @@ namespace UnityEngine
         Overflow = 1
     }
 
+    public enum FontStyle
+    {
+        Normal = 0,
+        Bold = 1,
+        Italic = 2,
+        BoldAndItalic = 3
+    }
+
     public struct UIVertex
     {
         public Vector3 position;
@@ -47,6 +56,7 @@ namespace UnityEngine
         public Font font;
         public Color color;
         public int fontSize;
+        public FontStyle fontStyle;
         public float lineSpacing;
         public bool richText;
         public float scaleFactor;

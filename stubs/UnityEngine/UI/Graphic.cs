@@ -1,5 +1,5 @@
 // Engine stand-in: the UI visuals (Graphic and its kinds Text, Image and RawImage). They keep their
-// colour, material, text, font, font size, sprite and texture rectangle and draw nothing.
+// colour, material, text, font, font size and style, sprite and texture rectangle and draw nothing.
 namespace UnityEngine.UI
 {
     public class Graphic : MonoBehaviour
@@ -43,6 +43,7 @@ namespace UnityEngine.UI
         [SerializeField] Font _font;
         [SerializeField] float _lineSpacing = 1f;
         [SerializeField] int _fontSize = 14;
+        [SerializeField] FontStyle _fontStyle;
 
         public Text() { }
 
@@ -50,6 +51,7 @@ namespace UnityEngine.UI
         public Font font { get { return _font; } set { _font = value; } }
         public float lineSpacing { get { return _lineSpacing; } set { _lineSpacing = value; } }
         public int fontSize { get { return _fontSize; } set { _fontSize = value; } }
+        public FontStyle fontStyle { get { return _fontStyle; } set { _fontStyle = value; } }
     }
 
     public class Image : Graphic
