@@ -416,10 +416,13 @@ public class RichText : MonoBehaviour
 				
 				value = (byte)Mathf.Lerp(0.0F, 255.0F, _showTs[i]);
 				
-				_colors[i*4 + 0].a = value;
-				_colors[i*4 + 1].a = value;
-				_colors[i*4 + 2].a = value;
-				_colors[i*4 + 3].a = value;
+				if(i < _maxLetterCount)
+				{
+					_colors[i*4 + 0].a = value;
+					_colors[i*4 + 1].a = value;
+					_colors[i*4 + 2].a = value;
+					_colors[i*4 + 3].a = value;
+				}
 			}
 		}
 		
@@ -493,7 +496,7 @@ public class RichText : MonoBehaviour
 		
 		// Complete only when every symbol is revealed and the last one has fully faded in. The
 		// callback fires on every call after that, not once.
-		if(_showInd == _showTs.Length && _showTs[_showTs.Length - 1] == 1.0F)
+		if(_showInd == _showTs.Length && (_showTs.Length == 0 || _showTs[_showTs.Length - 1] == 1.0F))
 		{
 			_isShown = true;
 			
