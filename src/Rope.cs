@@ -430,8 +430,19 @@ public class Rope : MonoBehaviour
                 jj += 4;    // 4 verts 4 quad
             }
 
-            // The saved forwards move every frame, yet _vertexDirs stays at rest, so later frames
-            // rotate rest directions by only the change since the last frame.
+            for (int j = 0; j < _circleVertsCount; j++)
+            {
+                if (i == 0)
+                {
+                    _vertexDirs[i][j] = _prevVertexDirs[j * 4];
+                    _vertexDirs[i][j + 1] = _prevVertexDirs[j * 4 + 3];
+                }
+                _vertexDirs[i + 1][j] = _prevVertexDirs[j * 4 + 1];
+                _vertexDirs[i + 1][j + 1] = _prevVertexDirs[j * 4 + 2];
+            }
+
+            // The saved forwards and _vertexDirs both move every frame, so later frames
+            // rotate the current directions by only the change since the last frame.
             _prevForwardDirs[i] = _part_Forward_1;
             _prevForwardDirs[i + 1] = _part_Forward_2;
         }
