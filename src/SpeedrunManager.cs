@@ -152,12 +152,12 @@ public class SpeedrunManager : MonoBehaviour
     /// </summary>
     void Timer_Thread()
     {
-        // The thread starts in a reset, paused state at 0: PauseTimer stops the watch, then
-        // ResetTimer zeroes it. The run begins on the first start/stop press.
-        _sw = Stopwatch.StartNew();
-        // start then pause
-        PauseTimer();
-        ResetTimer();
+        // The thread starts in a reset, paused state at 0: the watch is created stopped at zero.
+        // The run begins on the first start/stop press.
+        _sw = new Stopwatch();
+        // paused at 0; Update pushes _time to the panel on the main thread
+        _isPaused = true;
+        _time = 0;
         while (_isActive)
         {
             // wait
