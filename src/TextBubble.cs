@@ -492,30 +492,31 @@ public class TextBubble : MonoBehaviour
     {
         if (_isVisible)
         {
-            // Eases 30% of the way each call toward full or faded alpha, then scales by the
-            // distance alpha. That product feeds back into the next call, so a distance alpha
-            // below 1 makes the value keep falling rather than settle.
-            _visA = Mathf.Lerp(_visA, _visibleAlpha, _visibilityCoef) * _curDistanceAlpha;
+            // Eases 30% of the way each call toward full or faded alpha; the distance alpha is
+            // applied to the output only, so it does not feed back into the next call.
+            _visA = Mathf.Lerp(_visA, _visibleAlpha, _visibilityCoef);
         }
         else
         {
-            _visA = Mathf.Lerp(_visA, _invisibleAlpha, _visibilityCoef) * _curDistanceAlpha;
+            _visA = Mathf.Lerp(_visA, _invisibleAlpha, _visibilityCoef);
         }
+
+        float alpha = _visA * _curDistanceAlpha;
 
         // A property block sets visibility per renderer without instancing the mesh materials.
         _tailMeshRenderer.GetPropertyBlock(_matBlock);
-        _matBlock.SetFloat(_visibilityName, _visA);
+        _matBlock.SetFloat(_visibilityName, alpha);
         _tailMeshRenderer.SetPropertyBlock(_matBlock);
         
         _bubbleMeshRenderer.GetPropertyBlock(_matBlock);
-        _matBlock.SetFloat(_visibilityName, _visA);
+        _matBlock.SetFloat(_visibilityName, alpha);
         _bubbleMeshRenderer.SetPropertyBlock(_matBlock);
         
-        _nameBg.material.SetFloat(_visibilityName, _visA);
-        _pronounsBg.material.SetFloat(_visibilityName, _visA);
+        _nameBg.material.SetFloat(_visibilityName, alpha);
+        _pronounsBg.material.SetFloat(_visibilityName, alpha);
 
-        _textField.SetVisibility(_visA);
-        _nameText.SetVisibility(_visA);
+        _textField.SetVisibility(alpha);
+        _nameText.SetVisibility(alpha);
     }
 
     public void CheckPanelState()
