@@ -37,6 +37,7 @@ public class TextHintPanel : Panel {
         _textGenSettings.pivot = _hintText.rectTransform.pivot;
         _textGenSettings.richText = true;
         _textGenSettings.font = _hintText.font;
+        _textGenSettings.fontSize = _hintText.fontSize;
         _textGenSettings.verticalOverflow = VerticalWrapMode.Overflow;
         _textGenSettings.horizontalOverflow = HorizontalWrapMode.Wrap;
         _textGenSettings.generationExtents = _titleContainer_T.sizeDelta;
