@@ -205,8 +205,8 @@ public class UncertainCustomerTalk : AmbientTalk
         _curLines.Add(_firstLines.lines[id]);
         // Remove by value is enough because each id is in the list only once.
         _curFirstLinesIds.Remove(id);
-        // FormatLine writes the text back into the loaded line, so a line's tags are replaced the
-        // first time it is picked and the same products and pronouns stay with it later.
+        // FormatLine puts a formatted copy into _curLines, so the loaded line keeps its tags and
+        // gets this talk's products and pronouns each time it is picked.
         FormatLine(ref _curLines, 0);
 
         id = _curSecondLinesIds[Random.Range(0, _curSecondLinesIds.Count)];
@@ -426,6 +426,7 @@ public class UncertainCustomerTalk : AmbientTalk
             }
         }
 
+        lines[id] = new DialogLine(lines[id]);
         lines[id].text = _builder.ToString();
         // Every formatted line is spoken by this customer, whatever char_id the file gave it.
         lines[id].char_id = _charId;

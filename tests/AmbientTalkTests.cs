@@ -66,4 +66,21 @@ public class AmbientTalkTests : GameTest
         Assert.Contains(started, l => sourceText.Contains(l.text.Split(' ')[0]));
         Assert.NotEmpty(ended);
     }
+
+    [Fact]
+    public void TheUncertainCustomersLoadedLinesKeepTheirProductTagsForTheNextTalk()
+    {
+        DataManager.Init();
+        DialogManager.Init();
+        ProductsManager.Load(new GameObject("ProductsPool").AddComponent<ProductsPool>());
+        var started = new List<DialogLine>();
+        UncertainCustomerTalk talk = CreateTalk<UncertainCustomerTalk>("_charId", 37, started, new List<int>());
+
+        talk.Init(0);
+        talk.StartTalk();
+        RunTalk(talk, 60f);
+
+        Assert.NotEmpty(started);
+        Assert.All(Get<DialogLineArray>(talk, "_firstLines").lines, l => Assert.Contains("[p1]", l.text));
+    }
 }
