@@ -567,8 +567,8 @@ public class Player : MonoBehaviour, ILiftable
             _bodyWalkAnimSign *= -1f;
             SFX stepSound = SFX.STEP_DEFAULT;
 
-            float volume = Random.Range(0.5f, _visionDist);
-            AudioManager.instance.PlaySFX(stepSound, volume, _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, _handEatPos_Z) : Random.Range(_stepHeight, 0.5f));
+            float volume = Random.Range(0.5f, 1.5f);
+            AudioManager.instance.PlaySFX(stepSound, volume, _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, -0.05f) : Random.Range(0.05f, 0.5f));
         }
         _transform.position = _walkPath.GetPoint(_walkCurve.Evaluate(_walkT));
         _transform.forward = _walkPath.GetForwardDirection(_walkCurve.Evaluate(_walkT));
@@ -1125,7 +1125,7 @@ public class Player : MonoBehaviour, ILiftable
                 if (isStep && _wasGrounded)
                 {
                     SFX stepSound = SFX.STEP_DEFAULT;
-                    float volume = Random.Range(0.5f, _visionDist);
+                    float volume = Random.Range(0.5f, 1.5f);
 
                     bool returnEarly = false;
 
@@ -1200,7 +1200,7 @@ public class Player : MonoBehaviour, ILiftable
 
                     if (!returnEarly)
                     {
-                        AudioManager.instance.PlaySFX(stepSound, volume, _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, _handEatPos_Z) : Random.Range(_stepHeight, 0.5f));
+                        AudioManager.instance.PlaySFX(stepSound, volume, _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, -0.05f) : Random.Range(0.05f, 0.5f));
                     }
                 }
 
@@ -1220,11 +1220,11 @@ public class Player : MonoBehaviour, ILiftable
                     _initialReturnCamY = _headT.localEulerAngles.y;
                     // Local Euler angles are 0..360; values of 180 or more are shifted to negative
                     // so the later lerp to 0 takes the short way, e.g. 350 becomes -10.
-                    if (_initialReturnCamY >= _handIdleAngle)
+                    if (_initialReturnCamY >= 180f)
                         _initialReturnCamY -= 360f;
 
                     _initialReturnCamZ = _headT.localEulerAngles.z;
-                    if (_initialReturnCamZ >= _handIdleAngle)
+                    if (_initialReturnCamZ >= 180f)
                         _initialReturnCamZ -= 360f;
 
                     Debug.Log($"{_initialReturnCamY} {_initialReturnCamZ}");
@@ -1261,11 +1261,11 @@ public class Player : MonoBehaviour, ILiftable
                             _isReturningCameraDirection = true;
                             _returnCamT = 0f;
                             _initialReturnCamY = _headT.localEulerAngles.y;
-                            if (_initialReturnCamY >= _handIdleAngle)
+                            if (_initialReturnCamY >= 180f)
                                 _initialReturnCamY -= 360f;
 
                             _initialReturnCamZ = _headT.localEulerAngles.z;
-                            if (_initialReturnCamZ >= _handIdleAngle)
+                            if (_initialReturnCamZ >= 180f)
                                 _initialReturnCamZ -= 360f;
 
                             Debug.Log($"{_initialReturnCamY} {_initialReturnCamZ}");
@@ -1317,7 +1317,7 @@ public class Player : MonoBehaviour, ILiftable
                     // Climb input is normalised so diagonal moves are not faster than _climbSpeed.
                     _movementDir = _movementDir.normalized * _climbSpeed;
                     if (isStep)
-                        AudioManager.instance.PlaySFX(SFX.STEP_METAL, Random.Range(0.5f, _visionDist), _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, _handEatPos_Z) : Random.Range(_stepHeight, 0.5f));
+                        AudioManager.instance.PlaySFX(SFX.STEP_METAL, Random.Range(0.5f, 1.5f), _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, -0.05f) : Random.Range(0.05f, 0.5f));
 
                     _controller.Move(_movementDir * Time.fixedDeltaTime);
                 }
@@ -1533,7 +1533,7 @@ public class Player : MonoBehaviour, ILiftable
 
                 // The allowed scale is the crouch minimum plus the free space above, less a small
                 // margin; e.g. a hit at 0.5 gives 0.1 + 0.5 - 0.06 = 0.54.
-                float maxHeight = hitBonus + _crouchHits[0].distance - _footprintDistance_X;
+                float maxHeight = hitBonus + _crouchHits[0].distance - 0.06f;
 
                 // If the ceiling above is lower than the wanted scale or the current scale, the
                 // player is squeezed to fit and the eased blend below is skipped for this step.
@@ -1910,7 +1910,7 @@ public class Player : MonoBehaviour, ILiftable
 
     private void OnEatHeldItem()
     {
-        AudioManager.instance.PlaySFX(SFX.MUNCH, Random.Range(0.8f, 1.3f), Random.Range(-0.2f, _returnCameraDirectionTime));
+        AudioManager.instance.PlaySFX(SFX.MUNCH, Random.Range(0.8f, 1.3f), Random.Range(-0.2f, 0.2f));
         ParticleManager.instance.PlayParticles(ParticleManager.ParticleType.MUNCH, _mouthT.position, _mouthT.forward, _mouthT);
 
         // The eat callback only runs if the held item has an EatableItem component.
