@@ -1620,16 +1620,12 @@ public class Player : MonoBehaviour, ILiftable
 
     private void GetMovementInput(out float speed)
     {
-        bool returnEarly = false;
         float horizontalInput = InputManager.GetAxis(InputManager.Axis.MOVE_HORIZONTAL);
         float verticalInput = InputManager.GetAxis(InputManager.Axis.MOVE_VERTICAL);
         _movementInput = Vector2.zero;
 
-        if (!returnEarly)
-        {
-            _movementInput.x = horizontalInput;
-            _movementInput.y = verticalInput;
-        }
+        _movementInput.x = horizontalInput;
+        _movementInput.y = verticalInput;
 
         // Input is normalised only when longer than 1, so diagonals are not faster but analog
         // half-presses stay partial.
