@@ -923,7 +923,7 @@ public class Player : MonoBehaviour, ILiftable
         Vector3 temp;
         bool isStep = false;
         GetMovementInput(out float inputMagnitude);
-        float speedCoef;
+        float scale;
         switch (_curMovement)
         {
             case Movement.WALKING:
@@ -1345,9 +1345,9 @@ public class Player : MonoBehaviour, ILiftable
 
                 // Scale shrinks from the last crouch scale to the sitting scale, and the near clip
                 // plane follows it so the camera does not clip nearby geometry.
-                speedCoef = Mathf.Lerp(_lastCrouchScale, _sitScale, _sitT);
-                _transform.localScale = Vector3.one * speedCoef;
-                _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (speedCoef - _sitScale) / (1f - _sitScale));
+                scale = Mathf.Lerp(_lastCrouchScale, _sitScale, _sitT);
+                _transform.localScale = Vector3.one * scale;
+                _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (scale - _sitScale) / (1f - _sitScale));
                 _pCamera.Camera.farClipPlane = 1001f;
                 break;
 
@@ -1460,9 +1460,9 @@ public class Player : MonoBehaviour, ILiftable
                 _headT.forward = Vector3.Lerp(_initialSitDir, _transform.forward, _sitT);
                 _transform.position = Vector3.Lerp(_curSitPoint, _initialSitPos, _sitCurve.Evaluate(_sitT)) + _enterSitY * _enterSitCurve.Evaluate(_sitT) * Vector3.up + _controller.skinWidth * Vector3.up;
 
-                speedCoef = Mathf.Lerp(_sitScale, _lastCrouchScale, _sitT);
-                _transform.localScale = Vector3.one * speedCoef;
-                _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (speedCoef - _sitScale) / (1f - _sitScale));
+                scale = Mathf.Lerp(_sitScale, _lastCrouchScale, _sitT);
+                _transform.localScale = Vector3.one * scale;
+                _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (scale - _sitScale) / (1f - _sitScale));
                 _pCamera.Camera.farClipPlane = 1001f;
 
                 _mouseLook.UpdateRotationValues(_headT.localRotation, _transform.localRotation);
@@ -1474,7 +1474,7 @@ public class Player : MonoBehaviour, ILiftable
 
     private void CheckCrouching()
     {
-        float speedCoef = 1f;
+        float scale = 1f;
         float inputDir = -1f;
 
         if (_isPressed_ToggleCrouch)
@@ -1521,7 +1521,7 @@ public class Player : MonoBehaviour, ILiftable
             // inputDir is -1 for standing and 1 for crouching, so (inputDir + 1) * 0.5 maps it to
             // 0..1 for the lerps below.
             _isCrouching = inputDir > -1f;
-            speedCoef = Mathf.Lerp(1f, _crouchScale, (inputDir + 1f) * 0.5f);
+            scale = Mathf.Lerp(1f, _crouchScale, (inputDir + 1f) * 0.5f);
             _crouchT = (inputDir + 1f) * 0.5f;
 
             _crouchRay.direction = Vector3.up;
@@ -1549,7 +1549,7 @@ public class Player : MonoBehaviour, ILiftable
         }
         else if (_isCrouching)
         {
-            speedCoef = Mathf.Lerp(1f, _crouchScale, (inputDir + 1f) * 0.5f);
+            scale = Mathf.Lerp(1f, _crouchScale, (inputDir + 1f) * 0.5f);
             _crouchT = (inputDir + 1f) * 0.5f;
 
             _crouchRay.direction = Vector3.up;
@@ -1580,16 +1580,16 @@ public class Player : MonoBehaviour, ILiftable
             if (_crouchT < 0f)
                 _crouchT = 0f;
 
-            speedCoef = Mathf.Lerp(1f, _crouchScale, _crouchT);
+            scale = Mathf.Lerp(1f, _crouchScale, _crouchT);
 
             _crouchRay.direction = Vector3.up;
-            _crouchRay.origin = _transform.position + Vector3.up * (_controller.radius * speedCoef);
+            _crouchRay.origin = _transform.position + Vector3.up * (_controller.radius * scale);
 
             // Standing back up first sweeps a capsule-sized sphere at the next scale; more than
             // one hit means something overhead, so the player stays at the current scale this
             // step.
-            if (Physics.SphereCastNonAlloc(_crouchRay, speedCoef * _controller.radius,
-             _crouchHits, speedCoef * (_controller.height - _controller.radius * 2f),
+            if (Physics.SphereCastNonAlloc(_crouchRay, scale * _controller.radius,
+             _crouchHits, scale * (_controller.height - _controller.radius * 2f),
               _crouchCheckLayer) > 1)
             {
                 return;
@@ -1601,7 +1601,7 @@ public class Player : MonoBehaviour, ILiftable
                 // A second sweep at the current scale over the full scaled height also blocks
                 // standing if it finds anything.
                 if (Physics.SphereCastNonAlloc(_crouchRay, _controller.radius * _transform.localScale.y,
-                _crouchHits, _controller.height * speedCoef, _crouchCheckLayer) > 0)
+                _crouchHits, _controller.height * scale, _crouchCheckLayer) > 0)
                 {
                     return;
                 }
@@ -1611,11 +1611,11 @@ public class Player : MonoBehaviour, ILiftable
         // Eases toward the target scale by a fixed 30% of the gap each physics step, so crouching
         // converges over several frames rather than snapping; e.g. from 1.0 toward 0.1 the first
         // step gives 0.73.
-        speedCoef = Mathf.Lerp(_lastCrouchScale, speedCoef, _crouchCoef);
-        _transform.localScale = Vector3.one * speedCoef;
-        _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (speedCoef - _crouchScale) / (1f - _crouchScale));
+        scale = Mathf.Lerp(_lastCrouchScale, scale, _crouchCoef);
+        _transform.localScale = Vector3.one * scale;
+        _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (scale - _crouchScale) / (1f - _crouchScale));
         _pCamera.Camera.farClipPlane = 1001f;
-        _lastCrouchScale = speedCoef;
+        _lastCrouchScale = scale;
     }
 
     private void GetMovementInput(out float speed)
