@@ -1828,7 +1828,7 @@ public class Player : MonoBehaviour, ILiftable
         _rigidbody.isKinematic = true;
 
         float dist;
-        float maxDist = float.MaxValue;
+        float minDist = float.MaxValue;
         {
             Vector3 pathPos;
             int i = 0;
@@ -1837,11 +1837,11 @@ public class Player : MonoBehaviour, ILiftable
                 // Samples the seat path at 10 points, 0.0 to 0.9, and starts from the nearest one.
                 pathPos = _curSitter.Path.GetPoint((float)i / (float)_sitPointsCount);
                 dist = Vector3.Distance(_transform.position, pathPos);
-                if (dist < maxDist)
+                if (dist < minDist)
                 {
                     _curSitPosPercent = (float)i / (float)_sitPointsCount;
                     _curSitPoint = pathPos;
-                    maxDist = dist;
+                    minDist = dist;
                 }
             }
         }
