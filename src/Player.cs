@@ -1797,8 +1797,6 @@ public class Player : MonoBehaviour, ILiftable
         // fills in _chargeTime (0.5 s).
         _throwForce = Mathf.Lerp(_minThrowForce, _maxThrowForce, _chargeForceCurve.Evaluate(_chargeT));
         _chargeT = 0f;
-        // Only the camera forward is used for the throw direction below.
-        Vector3 direction = (_pCamera.Transform.position + _pCamera.Transform.forward * _throwAimDistance - _curHeldItem.GetPosition()).normalized;
         OnItemThrown(_throwForce * GetLookDirection());
         _curHeldItem = null;
 
