@@ -621,14 +621,14 @@ public class IntroManager : MonoBehaviour {
         _curCarSpeed = Random.Range(_car_Speed_Min, _car_Speed_Max);
 
         // true means the car drives left to right and its sound pans from left (-1) to right (+1).
-        bool sign = Random.Range(0, 2) == 1 ? true : false;
-        _car_StartPos = (sign ? -_car_StartMove_X : _car_StartMove_X) * Vector3.right;
-        _car_EndPos = (sign ? _car_StartMove_X : -_car_StartMove_X) * Vector3.right;
+        bool isLeftToRight = Random.Range(0, 2) == 1 ? true : false;
+        _car_StartPos = (isLeftToRight ? -_car_StartMove_X : _car_StartMove_X) * Vector3.right;
+        _car_EndPos = (isLeftToRight ? _car_StartMove_X : -_car_StartMove_X) * Vector3.right;
 
-        _car_Sound_Pan_Start = sign ? -1.0f : 1.0f;
-        _car_Sound_Pan_End = sign ? 1.0f : -1.0f;
+        _car_Sound_Pan_Start = isLeftToRight ? -1.0f : 1.0f;
+        _car_Sound_Pan_End = isLeftToRight ? 1.0f : -1.0f;
 
-        _cars_Rs[_carId].flipX = sign;
+        _cars_Rs[_carId].flipX = isLeftToRight;
         _cars_Ts[_carId].localPosition = _car_StartPos;
 
         for (int i = 0; i < _car_Sounds.Length; i++) {
