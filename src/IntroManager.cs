@@ -446,7 +446,7 @@ public class IntroManager : MonoBehaviour {
             // sprite
             _bgElements_R1_Rs[i].sprite = _bgElements_R1[id].Sprite;
             // Random mirroring adds variety to repeated sprites.
-            _bgElements_R1_Rs[i].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R1_Rs[i].flipX = Random.Range(0, 2) == 1;
 
             // item id
             _bgElements_R1_Ids.Add(id);
@@ -469,7 +469,7 @@ public class IntroManager : MonoBehaviour {
 
             // sprite
             _bgElements_R2_Rs[i].sprite = _bgElements_R2[id].Sprite;
-            _bgElements_R2_Rs[i].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R2_Rs[i].flipX = Random.Range(0, 2) == 1;
 
             // item id
             _bgElements_R2_Ids.Add(id);
@@ -497,7 +497,7 @@ public class IntroManager : MonoBehaviour {
 
             // sprite
             _bgElements_R3_Rs[i].sprite = _bgElements_R3[id].Sprite;
-            _bgElements_R3_Rs[i].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R3_Rs[i].flipX = Random.Range(0, 2) == 1;
 
             // item id
             _bgElements_R3_Ids.Add(id);
@@ -621,7 +621,7 @@ public class IntroManager : MonoBehaviour {
         _curCarSpeed = Random.Range(_car_Speed_Min, _car_Speed_Max);
 
         // true means the car drives left to right and its sound pans from left (-1) to right (+1).
-        bool isLeftToRight = Random.Range(0, 2) == 1 ? true : false;
+        bool isLeftToRight = Random.Range(0, 2) == 1;
         _car_StartPos = (isLeftToRight ? -_car_StartMove_X : _car_StartMove_X) * Vector3.right;
         _car_EndPos = (isLeftToRight ? _car_StartMove_X : -_car_StartMove_X) * Vector3.right;
 
@@ -699,7 +699,7 @@ public class IntroManager : MonoBehaviour {
             _bgElements_R1_Ts[id].localPosition = vector;
 
             _bgElements_R1_Rs[id].sprite = _bgElements_R1[newR1Id].Sprite;
-            _bgElements_R1_Rs[id].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R1_Rs[id].flipX = Random.Range(0, 2) == 1;
 
             // deactivate old shake object
             if (_shakes_R1.ContainsKey(id)) {
@@ -735,7 +735,7 @@ public class IntroManager : MonoBehaviour {
             _bgElements_R2_Ts[id].localPosition = vector;
 
             _bgElements_R2_Rs[id].sprite = _bgElements_R2[newR2Id].Sprite;
-            _bgElements_R2_Rs[id].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R2_Rs[id].flipX = Random.Range(0, 2) == 1;
 
             // update ids
             _bgElements_R2_Ids.RemoveAt(0);
@@ -757,7 +757,7 @@ public class IntroManager : MonoBehaviour {
             _bgElements_R3_Ts[id].localPosition = vector;
 
             _bgElements_R3_Rs[id].sprite = _bgElements_R3[newR3Id].Sprite;
-            _bgElements_R3_Rs[id].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R3_Rs[id].flipX = Random.Range(0, 2) == 1;
 
             // deactivate old shake object
             if (_shakes_R3.ContainsKey(id)) {
