@@ -827,7 +827,6 @@ public class IntroManager : MonoBehaviour {
         // current line is finished and a new one may follow.
         if (isStart || _introDialogPanel.SkipDialogLine(DialogManager.CurrentCharId)) {
             // get dialog data
-            int charId = DialogManager.CurrentCharId;
             int dId = -1;
             int animBodyId = -1;
             int animHeadId = -1;
