@@ -827,18 +827,18 @@ public class IntroManager : MonoBehaviour {
         // current line is finished and a new one may follow.
         if (isStart || _introDialogPanel.SkipDialogLine(DialogManager.CurrentCharId)) {
             // get dialog data
-            int dId = -1;
-            int animBodyId = -1;
-            int animHeadId = -1;
-            int animExpId = -1;
+            int charId = -1;
+            int lookAtId = -1;
+            int poseId = -1;
+            int emoId = -1;
             string text = string.Empty;
-            List<int> textVariants = new List<int>(10);
-            bool skipBlack = false;
+            List<int> pauseIds = new List<int>(10);
+            bool isWhisper = false;
             SFX sfx = SFX.NONE;
-            string sfxName = string.Empty;
-            string sfxSettingsName = string.Empty;
+            string customName = string.Empty;
+            string customPronouns = string.Empty;
 
-            if (DialogManager.GetDialogLine(ref dId, ref animBodyId, ref animHeadId, ref animExpId, ref text, ref textVariants, ref skipBlack, ref sfx, ref sfxName, ref sfxSettingsName)) {
+            if (DialogManager.GetDialogLine(ref charId, ref lookAtId, ref poseId, ref emoId, ref text, ref pauseIds, ref isWhisper, ref sfx, ref customName, ref customPronouns)) {
                 // play sfx
                 if (sfx != SFX.NONE) {
                     AudioManager.instance.PlaySFX(sfx, 0.0f, 0.0f);
@@ -860,7 +860,7 @@ public class IntroManager : MonoBehaviour {
                 }
 
                 // show text
-                _introDialogPanel.ShowDialogLine(text, textVariants, skipBlack, DialogManager.CheckDialogEnd() ? DialogPanel.DialogLineState.LAST : DialogPanel.DialogLineState.NOT_LAST);
+                _introDialogPanel.ShowDialogLine(text, pauseIds, isWhisper, DialogManager.CheckDialogEnd() ? DialogPanel.DialogLineState.LAST : DialogPanel.DialogLineState.NOT_LAST);
             } else {
                 // No line left: the dialog closes and its end callback runs.
                 EndDialog();
