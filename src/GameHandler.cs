@@ -1341,12 +1341,12 @@ public class GameHandler : MonoBehaviour {
             // GetDialogLine fills these locals. A false return means no lines remain and the
             // dialog ends.
             List<int> inlineDialogPausesIds = new List<int>(10);
-            bool linePauseAfter = false;
-            SFX linePauseAfterSFX = SFX.NONE;
+            bool isWhisper = false;
+            SFX lineSFX = SFX.NONE;
             string charName = string.Empty;
             string charPronouns = string.Empty;
             bool charIsPronounsShowing = false;
-            if (DialogManager.GetDialogLine(ref charId, ref lookAtId, ref poseId, ref emoId, ref text, ref inlineDialogPausesIds, ref linePauseAfter, ref linePauseAfterSFX, ref charName, ref charPronouns)) {
+            if (DialogManager.GetDialogLine(ref charId, ref lookAtId, ref poseId, ref emoId, ref text, ref inlineDialogPausesIds, ref isWhisper, ref lineSFX, ref charName, ref charPronouns)) {
                 character = GetCharacter(charId);
 
                 if (character != null) {
@@ -1383,8 +1383,8 @@ public class GameHandler : MonoBehaviour {
 
                 // A line-specific sound replaces the random choice among the three DIALOG_NEXT
                 // sounds.
-                if (linePauseAfterSFX != SFX.NONE) {
-                    AudioManager.instance.PlaySFX(linePauseAfterSFX);
+                if (lineSFX != SFX.NONE) {
+                    AudioManager.instance.PlaySFX(lineSFX);
                 } else {
                     switch (Random.Range(0, 3)) {
                         case 0: AudioManager.instance.PlaySFX(SFX.DIALOG_NEXT_1); break;
@@ -1395,7 +1395,7 @@ public class GameHandler : MonoBehaviour {
 
                 // Pronouns show on the first line, or on a line that sets them, unless the caller
                 // suppressed them. The last line is marked END.
-                GUIHandler.DialogPanel.ShowDialogLine(charId, false, dialogDirection, 0, 0, character != null ? character.CurrentName : _dialogName, character != null && !isNotShowingPronouns && (isStart || charIsPronounsShowing) ? character.CurrentPronouns : null, character != null ? character.NameColor : _dialogNameColor, text, inlineDialogPausesIds, linePauseAfter, (DialogManager.CheckDialogEnd() ? (DialogPanel.DialogLineState.LAST) : DialogPanel.DialogLineState.UNDEFINED));
+                GUIHandler.DialogPanel.ShowDialogLine(charId, false, dialogDirection, 0, 0, character != null ? character.CurrentName : _dialogName, character != null && !isNotShowingPronouns && (isStart || charIsPronounsShowing) ? character.CurrentPronouns : null, character != null ? character.NameColor : _dialogNameColor, text, inlineDialogPausesIds, isWhisper, (DialogManager.CheckDialogEnd() ? (DialogPanel.DialogLineState.LAST) : DialogPanel.DialogLineState.UNDEFINED));
 
                 // When the speaker changes, the previous speaker's bubble is hidden and the new
                 // bubble is placed at once.
