@@ -1504,11 +1504,11 @@ public class GameHandler : MonoBehaviour {
     }
 
     public void StartDialog(int charId, DialogTypes dType, bool isNotShowingPronouns = false) {
-        int dialog_id;
-        dialog_id = DialogManager.SetDialog(charId, (int)dType);
+        int dialogTypeId;
+        dialogTypeId = DialogManager.SetDialog(charId, (int)dType);
 
         // A negative id means no dialog was found, and nothing else changes.
-        if (dialog_id < 0)
+        if (dialogTypeId < 0)
             return;
 
         _endDialogCallback = null;
