@@ -71,32 +71,32 @@ public class Crow : Character
         {
             // Consecutive quests always resolve the current quest index; otherwise the index comes
             // from whichever event has happened.
-            int _happenedQuestEventId;
+            int happenedQuestEventId;
             if (this.IsQuestConsecutive)
             {
-                _happenedQuestEventId = GameEventsManager.CurrentQuestIds[this._id];
+                happenedQuestEventId = GameEventsManager.CurrentQuestIds[this._id];
             }
             else
             {
-                _happenedQuestEventId = this.GetHappenedQuestEventId();
+                happenedQuestEventId = this.GetHappenedQuestEventId();
             }
-            int _sgeId = DialogManager.SetDialog(this._id, !DataManager.CheckIfPostcardReceived_Current(this._id), (int)GameEventsManager.QuestGameEvents[this._id][_happenedQuestEventId].QuestObject.QuestCompletedType);
-            Debug.Log("TELL: QUEST_COMPLETED, GEID: " + (DialogTypes)_sgeId);
+            int dialogTypeId = DialogManager.SetDialog(this._id, !DataManager.CheckIfPostcardReceived_Current(this._id), (int)GameEventsManager.QuestGameEvents[this._id][happenedQuestEventId].QuestObject.QuestCompletedType);
+            Debug.Log("TELL: QUEST_COMPLETED, GEID: " + (DialogTypes)dialogTypeId);
             // Completion is applied only if the dialogue manager actually chose the
             // quest-completed dialogue type.
-            if (_sgeId == (int)GameEventsManager.QuestGameEvents[this._id][_happenedQuestEventId].QuestObject.QuestCompletedType)
+            if (dialogTypeId == (int)GameEventsManager.QuestGameEvents[this._id][happenedQuestEventId].QuestObject.QuestCompletedType)
             {
-                GameEventsManager.QuestGameEvents[this._id][_happenedQuestEventId].IsCompleted = true;
+                GameEventsManager.QuestGameEvents[this._id][happenedQuestEventId].IsCompleted = true;
                 // Persists the completed flag immediately so the result survives a reload.
                 DataManager.SetQuestGameEvent(this._id, 
-                    _happenedQuestEventId,
-                    GameEventsManager.QuestGameEvents[this._id][_happenedQuestEventId].IsActivated,
-                    GameEventsManager.QuestGameEvents[this._id][_happenedQuestEventId].IsCompleted);
-                GameEventsManager.QuestGameEvents[this._id][_happenedQuestEventId].SetResults();
-                if (GameEventsManager.QuestGameEvents[this._id][_happenedQuestEventId].QuestObject.QuestCompletedGameEvent != GameEventTypes.NONE)
+                    happenedQuestEventId,
+                    GameEventsManager.QuestGameEvents[this._id][happenedQuestEventId].IsActivated,
+                    GameEventsManager.QuestGameEvents[this._id][happenedQuestEventId].IsCompleted);
+                GameEventsManager.QuestGameEvents[this._id][happenedQuestEventId].SetResults();
+                if (GameEventsManager.QuestGameEvents[this._id][happenedQuestEventId].QuestObject.QuestCompletedGameEvent != GameEventTypes.NONE)
                 {
-                    GameEventsManager.SetEventHappened(GameEventsManager.QuestGameEvents[this._id][_happenedQuestEventId].QuestObject.QuestCompletedGameEvent, 
-                        GameEventsManager.QuestGameEvents[this._id][_happenedQuestEventId].QuestObject.QuestCompletedGameEventState);
+                    GameEventsManager.SetEventHappened(GameEventsManager.QuestGameEvents[this._id][happenedQuestEventId].QuestObject.QuestCompletedGameEvent, 
+                        GameEventsManager.QuestGameEvents[this._id][happenedQuestEventId].QuestObject.QuestCompletedGameEventState);
                 }
                 if (this.IsQuestConsecutive)
                 {
