@@ -1305,15 +1305,15 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
     /// </summary>
     void OnAction_Jumping()
     {
-        Vector3 CameraPosition = GameHandler.instance.Player.GetPosition();
+        Vector3 playerPos = GameHandler.instance.Player.GetPosition();
 
-        CameraPosition.y = _transform.position.y;
+        playerPos.y = _transform.position.y;
 
-        if (Vector3.Distance(CameraPosition, _transform.position) < _attentionRadius)
+        if (Vector3.Distance(playerPos, _transform.position) < _attentionRadius)
         {
             if (!IsQuestCompletedUninterrupted)
             {
-                Vector3 targetDir = Vector3.ProjectOnPlane((CameraPosition - _transform.position).normalized, _transform.up).normalized;
+                Vector3 targetDir = Vector3.ProjectOnPlane((playerPos - _transform.position).normalized, _transform.up).normalized;
                 // Each frame turns a fixed 30% of the remaining angle, easing toward the player;
                 // this rate depends on frame rate.
                 float turnAngle = Vector3.SignedAngle(_transform.forward, targetDir, _transform.up) * _bodyTurnSpeed;
