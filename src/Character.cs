@@ -944,7 +944,7 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
         _curActionTime = UnityEngine.Random.Range(_minIdleTime, _maxIdleTime);
 
         int pId = _defaultPoseIds[UnityEngine.Random.Range(0, _defaultPoseIds.Length)];
-        SetPose(pId, _curPoseId == pId ? false : true);
+        SetPose(pId, _curPoseId != pId);
     }
 
     protected virtual void SetAction_Sleeping()
@@ -954,7 +954,7 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
         _curActionTime = UnityEngine.Random.Range(_sleepTime_Min, _sleepTime_Max);
 
         int pId = _defaultPoseIds[UnityEngine.Random.Range(0, _defaultPoseIds.Length)];
-        SetPose(pId, _curPoseId == pId ? false : true);
+        SetPose(pId, _curPoseId != pId);
 
         _sleepParticleId = ParticleManager.instance.PlayParticles(ParticleManager.ParticleType.SLEEP, _particlesPoint.position, _particlesPoint.forward);
 
@@ -1541,7 +1541,7 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
             _curDefPoseTime = UnityEngine.Random.Range(_minDefPoseTime, _maxDefPoseTime);
 
             int pId = _defaultPoseIds[UnityEngine.Random.Range(0, _defaultPoseIds.Length)];
-            SetPose(pId, _curPoseId == pId ? false : true);
+            SetPose(pId, _curPoseId != pId);
         }
     }
 
