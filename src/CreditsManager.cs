@@ -924,20 +924,20 @@ public class CreditsManager : MonoBehaviour
             {
                 _curReceiptId++;
 
-                int productId = -1;
+                int productIndex = -1;
                 for (int p = 0; p < InventoryManager.BoughtProductsIds.Count; p++)
                 {
                     if (InventoryManager.BoughtProductsIdsCounts[InventoryManager.BoughtProductsIds[p]] >= 3 &&
                         ProductsManager.CheckEatable(InventoryManager.BoughtProductsIds[p]))
                     {
-                        // productId is an index into BoughtProductsIds, not a product id; the name
+                        // productIndex is an index into BoughtProductsIds, not a product id; the name
                         // lookups below index back through the list.
-                        productId = p;
+                        productIndex = p;
                         break;
                     }
                 }
 
-                if (productId >= 0)
+                if (productIndex >= 0)
                 {
                     _receiptFound = true;
 
@@ -946,8 +946,8 @@ public class CreditsManager : MonoBehaviour
                     for (int l = 0; l < dialog.lines.Count; l++)
                     {
                         line = dialog.lines[l].text;
-                        DialogManager.FormatLine(ref line, "product", ProductsManager.GetProductName(InventoryManager.BoughtProductsIds[productId]));
-                        DialogManager.FormatLine(ref line, "product_sgl", ProductsManager.GetProductName_Singular(InventoryManager.BoughtProductsIds[productId]));
+                        DialogManager.FormatLine(ref line, "product", ProductsManager.GetProductName(InventoryManager.BoughtProductsIds[productIndex]));
+                        DialogManager.FormatLine(ref line, "product_sgl", ProductsManager.GetProductName_Singular(InventoryManager.BoughtProductsIds[productIndex]));
                         dialog.lines[l].text = line;
                     }
                     
@@ -1145,24 +1145,24 @@ public class CreditsManager : MonoBehaviour
                 break;
 
             case FinalCutscene.START_DIALOG_GRANDMA_MANYOFONE:
-                int productId = -1;
+                int productIndex = -1;
                 for (int p = 0; p < InventoryManager.BoughtProductsIds.Count; p++)
                 {
                     if (InventoryManager.BoughtProductsIdsCounts[InventoryManager.BoughtProductsIds[p]] >= 4)
                     {
-                        productId = p;
+                        productIndex = p;
                         break;
                     }
                 }
 
-                if (productId >= 0)
+                if (productIndex >= 0)
                 {
                     Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, 219);
                     string line;
                     for (int l = 0; l < dialog.lines.Count; l++)
                     {
                         line = dialog.lines[l].text;
-                        DialogManager.FormatLine(ref line, "product", ProductsManager.GetProductName(InventoryManager.BoughtProductsIds[productId]));
+                        DialogManager.FormatLine(ref line, "product", ProductsManager.GetProductName(InventoryManager.BoughtProductsIds[productIndex]));
                         dialog.lines[l].text = line;
                     }
 
