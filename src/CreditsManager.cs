@@ -409,7 +409,6 @@ public class CreditsManager : MonoBehaviour
         // whether the click advances (true) or only finishes the current line.
         if (isStart || GUIHandler.CreditsDialogPanel.SkipDialogLine(DialogManager.CurrentCharId))
         {
-            int charId = DialogManager.CurrentCharId;
             int _charId, _portraitId, _posId, _nameId;
             string _message;
             List<int> _personTagIds = new List<int>(10);
