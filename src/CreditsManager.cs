@@ -940,7 +940,7 @@ public class CreditsManager : MonoBehaviour
                 {
                     _receiptFound = true;
 
-                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, 220);
+                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, (int)DialogTypes.FINAL_GRANDMA_MANYRECIPE);
                     string line;
                     for (int l = 0; l < dialog.lines.Count; l++)
                     {
@@ -964,7 +964,7 @@ public class CreditsManager : MonoBehaviour
                 {
                     _receiptFound = true;
 
-                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, 221);
+                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, (int)DialogTypes.FINAL_GRANDMA_RANDOMRECIPE);
                     string line;
                     for (int l = 0; l < dialog.lines.Count; l++)
                     {
@@ -1156,7 +1156,7 @@ public class CreditsManager : MonoBehaviour
 
                 if (productIndex >= 0)
                 {
-                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, 219);
+                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, (int)DialogTypes.FINAL_GRANDMA_MANYOFONE);
                     string line;
                     for (int l = 0; l < dialog.lines.Count; l++)
                     {
@@ -1181,7 +1181,7 @@ public class CreditsManager : MonoBehaviour
 
                 // The receipt lead-in dialog (213) is randomised once per run, before any receipt
                 // is checked.
-                DialogManager.RandomizeDialog(_grandmaId, 213);
+                DialogManager.RandomizeDialog(_grandmaId, (int)DialogTypes.FINAL_GRANDMA_RECEIPT_PRE);
                 OnReceiptDialogStart();
                 ContinueFinalCutscene();
                 break;
