@@ -1123,7 +1123,7 @@ public class CreditsManager : MonoBehaviour
                 for (int i = 0; i < InventoryManager.BoughtProductsIds.Count; i++)
                 {
                     // is Food
-                    if (InventoryManager.BoughtProductsIds[i] < 900)
+                    if (InventoryManager.BoughtProductsIds[i] < ProductsManager.EatableProductIdsBorder)
                         foodCount++;
                 }
                 if (foodCount == 0)
