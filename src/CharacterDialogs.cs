@@ -93,8 +93,8 @@ public class CharacterDialogs
 
         // Types 111 and 172 get shuffle lists up front; other types fall back to in-order play in
         // GetDialog_Random unless RandomizeDialog is called for them.
-        RandomizeDialog(111);
-        RandomizeDialog(172);
+        RandomizeDialog((int)DialogTypes.HIT_BY_ITEM);
+        RandomizeDialog((int)DialogTypes.TRIGGER_SNOWSKATING_WARNING);
     }
 
     /// <summary>
