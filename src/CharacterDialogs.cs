@@ -9,12 +9,12 @@ public class CharacterDialogs
     private class DialogId_Pair
     {
         public int DialogTypeId;
-        public int DialogId;
+        public int QueuePosition;
 
-        public DialogId_Pair(int dialogTypeId, int dialogId)
+        public DialogId_Pair(int dialogTypeId, int queuePosition)
         {
             DialogTypeId = dialogTypeId;
-            DialogId = dialogId;
+            QueuePosition = queuePosition;
         }
     }
 
@@ -225,7 +225,7 @@ public class CharacterDialogs
         }
         else
         {
-            // Only type 1 is gathered, so each pair's DialogId is a position in the type 1 queue,
+            // Only type 1 is gathered, so each pair's QueuePosition is a position in the type 1 queue,
             // not a dialog index.
             List<DialogId_Pair> singleDialogs = new List<DialogId_Pair>(50);
             if (_dialogsIds.ContainsKey(1))
@@ -240,8 +240,8 @@ public class CharacterDialogs
             {
                 int i = UnityEngine.Random.Range(0, singleDialogs.Count);
                 dialogTypeId = singleDialogs[i].DialogTypeId;
-                id = _dialogsIds[singleDialogs[i].DialogTypeId][singleDialogs[i].DialogId];
-                _dialogsIds[singleDialogs[i].DialogTypeId].RemoveAt(singleDialogs[i].DialogId);
+                id = _dialogsIds[singleDialogs[i].DialogTypeId][singleDialogs[i].QueuePosition];
+                _dialogsIds[singleDialogs[i].DialogTypeId].RemoveAt(singleDialogs[i].QueuePosition);
                 return _dialogs[id];
             }
             else if (_dialogsIds.ContainsKey(2) && _dialogsIds[2].Count > 0)
