@@ -230,14 +230,13 @@ public class Cat : Character
 					CheckPlaneUnder(ref steps);
 				}
 				else {
-					int stepsToSkip = 0;
-					_curMovePosition = _moveHits[stepsToSkip].point;
-					float sloppedRight = Vector3.SignedAngle(_transform.up, Vector3.ProjectOnPlane(_moveHits[stepsToSkip].normal, _transform.right).normalized, _transform.right);
+					_curMovePosition = _moveHits[0].point;
+					float sloppedRight = Vector3.SignedAngle(_transform.up, Vector3.ProjectOnPlane(_moveHits[0].normal, _transform.right).normalized, _transform.right);
 					if(sloppedRight > 0f && sloppedRight < 0.00001f) {
 						sloppedRight = 0f;
 					}
 					_transform.localRotation = Quaternion.AngleAxis(sloppedRight, _transform.right) * _transform.localRotation;
-					float sloppedForward = Vector3.SignedAngle(_transform.up, Vector3.ProjectOnPlane(_moveHits[stepsToSkip].normal, _transform.forward).normalized, _transform.forward);
+					float sloppedForward = Vector3.SignedAngle(_transform.up, Vector3.ProjectOnPlane(_moveHits[0].normal, _transform.forward).normalized, _transform.forward);
 					if(sloppedForward > 0f && sloppedForward < 0.00001f) {
 						sloppedForward = 0f;
 					}
