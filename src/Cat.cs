@@ -156,9 +156,9 @@ public class Cat : Character
 				_actions.Add(Action.SLEEPING);
 			}
 
-			int curAction = Random.Range(0, _actions.Count);
+			int actionIndex = Random.Range(0, _actions.Count);
 
-			switch(_actions[curAction]) {
+			switch(_actions[actionIndex]) {
 				case Action.MOVING:
 					SetAction_Moving();
 					break;
