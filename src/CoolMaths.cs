@@ -71,27 +71,27 @@ public static class CoolMaths
     public static void EvaluateBezierPosition
         (float t, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, ref Vector3 res)
     {
-        float t1 = 1f - t;
-        float t2 = t * t;
-        float t3 = t1 * t1;
-        float t4 = t3 * t1;
-        float t5 = t2 * t;
+        float oneMinusT = 1f - t;
+        float tSq = t * t;
+        float oneMinusTSq = oneMinusT * oneMinusT;
+        float oneMinusTCube = oneMinusTSq * oneMinusT;
+        float tCube = tSq * t;
 
-        res.x = t4 * p0.x;
-        res.y = t4 * p0.y;
-        res.z = t4 * p0.z;
+        res.x = oneMinusTCube * p0.x;
+        res.y = oneMinusTCube * p0.y;
+        res.z = oneMinusTCube * p0.z;
 
-        res.x += 3f * t3 * t * p1.x;
-        res.y += 3f * t3 * t * p1.y;
-        res.z += 3f * t3 * t * p1.z;
+        res.x += 3f * oneMinusTSq * t * p1.x;
+        res.y += 3f * oneMinusTSq * t * p1.y;
+        res.z += 3f * oneMinusTSq * t * p1.z;
 
-        res.x += 3f * t1 * t2 * p2.x;
-        res.y += 3f * t1 * t2 * p2.y;
-        res.z += 3f * t1 * t2 * p2.z;
+        res.x += 3f * oneMinusT * tSq * p2.x;
+        res.y += 3f * oneMinusT * tSq * p2.y;
+        res.z += 3f * oneMinusT * tSq * p2.z;
 
-        res.x += t5 * p3.x;
-        res.y += t5 * p3.y;
-        res.z += t5 * p3.z;
+        res.x += tCube * p3.x;
+        res.y += tCube * p3.y;
+        res.z += tCube * p3.z;
     }
 
     public static Vector3 EvaluateBezierDirection(float t, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
