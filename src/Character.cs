@@ -944,7 +944,7 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
         _curActionTime = UnityEngine.Random.Range(_minIdleTime, _maxIdleTime);
 
         int pId = _defaultPoseIds[UnityEngine.Random.Range(0, _defaultPoseIds.Length)];
-        SetPose(pId, _curPoseId == pId ? false : true);
+        SetPose(pId, _curPoseId != pId);
     }
 
     protected virtual void SetAction_Sleeping()
@@ -954,7 +954,7 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
         _curActionTime = UnityEngine.Random.Range(_sleepTime_Min, _sleepTime_Max);
 
         int pId = _defaultPoseIds[UnityEngine.Random.Range(0, _defaultPoseIds.Length)];
-        SetPose(pId, _curPoseId == pId ? false : true);
+        SetPose(pId, _curPoseId != pId);
 
         _sleepParticleId = ParticleManager.instance.PlayParticles(ParticleManager.ParticleType.SLEEP, _particlesPoint.position, _particlesPoint.forward);
 
@@ -1305,15 +1305,15 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
     /// </summary>
     void OnAction_Jumping()
     {
-        Vector3 CameraPosition = GameHandler.instance.Player.GetPosition();
+        Vector3 playerPos = GameHandler.instance.Player.GetPosition();
 
-        CameraPosition.y = _transform.position.y;
+        playerPos.y = _transform.position.y;
 
-        if (Vector3.Distance(CameraPosition, _transform.position) < _attentionRadius)
+        if (Vector3.Distance(playerPos, _transform.position) < _attentionRadius)
         {
             if (!IsQuestCompletedUninterrupted)
             {
-                Vector3 targetDir = Vector3.ProjectOnPlane((CameraPosition - _transform.position).normalized, _transform.up).normalized;
+                Vector3 targetDir = Vector3.ProjectOnPlane((playerPos - _transform.position).normalized, _transform.up).normalized;
                 // Each frame turns a fixed 30% of the remaining angle, easing toward the player;
                 // this rate depends on frame rate.
                 float turnAngle = Vector3.SignedAngle(_transform.forward, targetDir, _transform.up) * _bodyTurnSpeed;
@@ -1541,7 +1541,7 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
             _curDefPoseTime = UnityEngine.Random.Range(_minDefPoseTime, _maxDefPoseTime);
 
             int pId = _defaultPoseIds[UnityEngine.Random.Range(0, _defaultPoseIds.Length)];
-            SetPose(pId, _curPoseId == pId ? false : true);
+            SetPose(pId, _curPoseId != pId);
         }
     }
 

@@ -409,7 +409,6 @@ public class CreditsManager : MonoBehaviour
         // whether the click advances (true) or only finishes the current line.
         if (isStart || GUIHandler.CreditsDialogPanel.SkipDialogLine(DialogManager.CurrentCharId))
         {
-            int charId = DialogManager.CurrentCharId;
             int _charId, _portraitId, _posId, _nameId;
             string _message;
             List<int> _personTagIds = new List<int>(10);
@@ -924,30 +923,30 @@ public class CreditsManager : MonoBehaviour
             {
                 _curReceiptId++;
 
-                int productId = -1;
+                int productIndex = -1;
                 for (int p = 0; p < InventoryManager.BoughtProductsIds.Count; p++)
                 {
                     if (InventoryManager.BoughtProductsIdsCounts[InventoryManager.BoughtProductsIds[p]] >= 3 &&
                         ProductsManager.CheckEatable(InventoryManager.BoughtProductsIds[p]))
                     {
-                        // productId is an index into BoughtProductsIds, not a product id; the name
+                        // productIndex is an index into BoughtProductsIds, not a product id; the name
                         // lookups below index back through the list.
-                        productId = p;
+                        productIndex = p;
                         break;
                     }
                 }
 
-                if (productId >= 0)
+                if (productIndex >= 0)
                 {
                     _receiptFound = true;
 
-                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, 220);
+                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, (int)DialogTypes.FINAL_GRANDMA_MANYRECIPE);
                     string line;
                     for (int l = 0; l < dialog.lines.Count; l++)
                     {
                         line = dialog.lines[l].text;
-                        DialogManager.FormatLine(ref line, "product", ProductsManager.GetProductName(InventoryManager.BoughtProductsIds[productId]));
-                        DialogManager.FormatLine(ref line, "product_sgl", ProductsManager.GetProductName_Singular(InventoryManager.BoughtProductsIds[productId]));
+                        DialogManager.FormatLine(ref line, "product", ProductsManager.GetProductName(InventoryManager.BoughtProductsIds[productIndex]));
+                        DialogManager.FormatLine(ref line, "product_sgl", ProductsManager.GetProductName_Singular(InventoryManager.BoughtProductsIds[productIndex]));
                         dialog.lines[l].text = line;
                     }
                     
@@ -965,7 +964,7 @@ public class CreditsManager : MonoBehaviour
                 {
                     _receiptFound = true;
 
-                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, 221);
+                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, (int)DialogTypes.FINAL_GRANDMA_RANDOMRECIPE);
                     string line;
                     for (int l = 0; l < dialog.lines.Count; l++)
                     {
@@ -1124,7 +1123,7 @@ public class CreditsManager : MonoBehaviour
                 for (int i = 0; i < InventoryManager.BoughtProductsIds.Count; i++)
                 {
                     // is Food
-                    if (InventoryManager.BoughtProductsIds[i] < 900)
+                    if (InventoryManager.BoughtProductsIds[i] < ProductsManager.EatableProductIdsBorder)
                         foodCount++;
                 }
                 if (foodCount == 0)
@@ -1145,24 +1144,24 @@ public class CreditsManager : MonoBehaviour
                 break;
 
             case FinalCutscene.START_DIALOG_GRANDMA_MANYOFONE:
-                int productId = -1;
+                int productIndex = -1;
                 for (int p = 0; p < InventoryManager.BoughtProductsIds.Count; p++)
                 {
                     if (InventoryManager.BoughtProductsIdsCounts[InventoryManager.BoughtProductsIds[p]] >= 4)
                     {
-                        productId = p;
+                        productIndex = p;
                         break;
                     }
                 }
 
-                if (productId >= 0)
+                if (productIndex >= 0)
                 {
-                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, 219);
+                    Dialog dialog = DialogManager.GetDialog_Random(_grandmaId, (int)DialogTypes.FINAL_GRANDMA_MANYOFONE);
                     string line;
                     for (int l = 0; l < dialog.lines.Count; l++)
                     {
                         line = dialog.lines[l].text;
-                        DialogManager.FormatLine(ref line, "product", ProductsManager.GetProductName(InventoryManager.BoughtProductsIds[productId]));
+                        DialogManager.FormatLine(ref line, "product", ProductsManager.GetProductName(InventoryManager.BoughtProductsIds[productIndex]));
                         dialog.lines[l].text = line;
                     }
 
@@ -1182,7 +1181,7 @@ public class CreditsManager : MonoBehaviour
 
                 // The receipt lead-in dialog (213) is randomised once per run, before any receipt
                 // is checked.
-                DialogManager.RandomizeDialog(_grandmaId, 213);
+                DialogManager.RandomizeDialog(_grandmaId, (int)DialogTypes.FINAL_GRANDMA_RECEIPT_PRE);
                 OnReceiptDialogStart();
                 ContinueFinalCutscene();
                 break;

@@ -446,7 +446,7 @@ public class IntroManager : MonoBehaviour {
             // sprite
             _bgElements_R1_Rs[i].sprite = _bgElements_R1[id].Sprite;
             // Random mirroring adds variety to repeated sprites.
-            _bgElements_R1_Rs[i].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R1_Rs[i].flipX = Random.Range(0, 2) == 1;
 
             // item id
             _bgElements_R1_Ids.Add(id);
@@ -469,7 +469,7 @@ public class IntroManager : MonoBehaviour {
 
             // sprite
             _bgElements_R2_Rs[i].sprite = _bgElements_R2[id].Sprite;
-            _bgElements_R2_Rs[i].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R2_Rs[i].flipX = Random.Range(0, 2) == 1;
 
             // item id
             _bgElements_R2_Ids.Add(id);
@@ -497,7 +497,7 @@ public class IntroManager : MonoBehaviour {
 
             // sprite
             _bgElements_R3_Rs[i].sprite = _bgElements_R3[id].Sprite;
-            _bgElements_R3_Rs[i].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R3_Rs[i].flipX = Random.Range(0, 2) == 1;
 
             // item id
             _bgElements_R3_Ids.Add(id);
@@ -621,14 +621,14 @@ public class IntroManager : MonoBehaviour {
         _curCarSpeed = Random.Range(_car_Speed_Min, _car_Speed_Max);
 
         // true means the car drives left to right and its sound pans from left (-1) to right (+1).
-        bool sign = Random.Range(0, 2) == 1 ? true : false;
-        _car_StartPos = (sign ? -_car_StartMove_X : _car_StartMove_X) * Vector3.right;
-        _car_EndPos = (sign ? _car_StartMove_X : -_car_StartMove_X) * Vector3.right;
+        bool isLeftToRight = Random.Range(0, 2) == 1;
+        _car_StartPos = (isLeftToRight ? -_car_StartMove_X : _car_StartMove_X) * Vector3.right;
+        _car_EndPos = (isLeftToRight ? _car_StartMove_X : -_car_StartMove_X) * Vector3.right;
 
-        _car_Sound_Pan_Start = sign ? -1.0f : 1.0f;
-        _car_Sound_Pan_End = sign ? 1.0f : -1.0f;
+        _car_Sound_Pan_Start = isLeftToRight ? -1.0f : 1.0f;
+        _car_Sound_Pan_End = isLeftToRight ? 1.0f : -1.0f;
 
-        _cars_Rs[_carId].flipX = sign;
+        _cars_Rs[_carId].flipX = isLeftToRight;
         _cars_Ts[_carId].localPosition = _car_StartPos;
 
         for (int i = 0; i < _car_Sounds.Length; i++) {
@@ -699,7 +699,7 @@ public class IntroManager : MonoBehaviour {
             _bgElements_R1_Ts[id].localPosition = vector;
 
             _bgElements_R1_Rs[id].sprite = _bgElements_R1[newR1Id].Sprite;
-            _bgElements_R1_Rs[id].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R1_Rs[id].flipX = Random.Range(0, 2) == 1;
 
             // deactivate old shake object
             if (_shakes_R1.ContainsKey(id)) {
@@ -735,7 +735,7 @@ public class IntroManager : MonoBehaviour {
             _bgElements_R2_Ts[id].localPosition = vector;
 
             _bgElements_R2_Rs[id].sprite = _bgElements_R2[newR2Id].Sprite;
-            _bgElements_R2_Rs[id].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R2_Rs[id].flipX = Random.Range(0, 2) == 1;
 
             // update ids
             _bgElements_R2_Ids.RemoveAt(0);
@@ -757,7 +757,7 @@ public class IntroManager : MonoBehaviour {
             _bgElements_R3_Ts[id].localPosition = vector;
 
             _bgElements_R3_Rs[id].sprite = _bgElements_R3[newR3Id].Sprite;
-            _bgElements_R3_Rs[id].flipX = Random.Range(0, 2) == 1 ? true : false;
+            _bgElements_R3_Rs[id].flipX = Random.Range(0, 2) == 1;
 
             // deactivate old shake object
             if (_shakes_R3.ContainsKey(id)) {
@@ -827,19 +827,18 @@ public class IntroManager : MonoBehaviour {
         // current line is finished and a new one may follow.
         if (isStart || _introDialogPanel.SkipDialogLine(DialogManager.CurrentCharId)) {
             // get dialog data
-            int charId = DialogManager.CurrentCharId;
-            int dId = -1;
-            int animBodyId = -1;
-            int animHeadId = -1;
-            int animExpId = -1;
+            int charId = -1;
+            int lookAtId = -1;
+            int poseId = -1;
+            int emoId = -1;
             string text = string.Empty;
-            List<int> textVariants = new List<int>(10);
-            bool skipBlack = false;
+            List<int> pauseIds = new List<int>(10);
+            bool isWhisper = false;
             SFX sfx = SFX.NONE;
-            string sfxName = string.Empty;
-            string sfxSettingsName = string.Empty;
+            string customName = string.Empty;
+            string customPronouns = string.Empty;
 
-            if (DialogManager.GetDialogLine(ref dId, ref animBodyId, ref animHeadId, ref animExpId, ref text, ref textVariants, ref skipBlack, ref sfx, ref sfxName, ref sfxSettingsName)) {
+            if (DialogManager.GetDialogLine(ref charId, ref lookAtId, ref poseId, ref emoId, ref text, ref pauseIds, ref isWhisper, ref sfx, ref customName, ref customPronouns)) {
                 // play sfx
                 if (sfx != SFX.NONE) {
                     AudioManager.instance.PlaySFX(sfx, 0.0f, 0.0f);
@@ -861,7 +860,7 @@ public class IntroManager : MonoBehaviour {
                 }
 
                 // show text
-                _introDialogPanel.ShowDialogLine(text, textVariants, skipBlack, DialogManager.CheckDialogEnd() ? DialogPanel.DialogLineState.LAST : DialogPanel.DialogLineState.NOT_LAST);
+                _introDialogPanel.ShowDialogLine(text, pauseIds, isWhisper, DialogManager.CheckDialogEnd() ? DialogPanel.DialogLineState.LAST : DialogPanel.DialogLineState.NOT_LAST);
             } else {
                 // No line left: the dialog closes and its end callback runs.
                 EndDialog();

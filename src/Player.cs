@@ -567,8 +567,8 @@ public class Player : MonoBehaviour, ILiftable
             _bodyWalkAnimSign *= -1f;
             SFX stepSound = SFX.STEP_DEFAULT;
 
-            float volume = Random.Range(0.5f, _visionDist);
-            AudioManager.instance.PlaySFX(stepSound, volume, _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, _handEatPos_Z) : Random.Range(_stepHeight, 0.5f));
+            float volume = Random.Range(0.5f, 1.5f);
+            AudioManager.instance.PlaySFX(stepSound, volume, _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, -0.05f) : Random.Range(0.05f, 0.5f));
         }
         _transform.position = _walkPath.GetPoint(_walkCurve.Evaluate(_walkT));
         _transform.forward = _walkPath.GetForwardDirection(_walkCurve.Evaluate(_walkT));
@@ -923,7 +923,7 @@ public class Player : MonoBehaviour, ILiftable
         Vector3 temp;
         bool isStep = false;
         GetMovementInput(out float inputMagnitude);
-        float speedCoef;
+        float scale;
         switch (_curMovement)
         {
             case Movement.WALKING:
@@ -1125,7 +1125,7 @@ public class Player : MonoBehaviour, ILiftable
                 if (isStep && _wasGrounded)
                 {
                     SFX stepSound = SFX.STEP_DEFAULT;
-                    float volume = Random.Range(0.5f, _visionDist);
+                    float volume = Random.Range(0.5f, 1.5f);
 
                     bool returnEarly = false;
 
@@ -1200,7 +1200,7 @@ public class Player : MonoBehaviour, ILiftable
 
                     if (!returnEarly)
                     {
-                        AudioManager.instance.PlaySFX(stepSound, volume, _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, _handEatPos_Z) : Random.Range(_stepHeight, 0.5f));
+                        AudioManager.instance.PlaySFX(stepSound, volume, _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, -0.05f) : Random.Range(0.05f, 0.5f));
                     }
                 }
 
@@ -1220,11 +1220,11 @@ public class Player : MonoBehaviour, ILiftable
                     _initialReturnCamY = _headT.localEulerAngles.y;
                     // Local Euler angles are 0..360; values of 180 or more are shifted to negative
                     // so the later lerp to 0 takes the short way, e.g. 350 becomes -10.
-                    if (_initialReturnCamY >= _handIdleAngle)
+                    if (_initialReturnCamY >= 180f)
                         _initialReturnCamY -= 360f;
 
                     _initialReturnCamZ = _headT.localEulerAngles.z;
-                    if (_initialReturnCamZ >= _handIdleAngle)
+                    if (_initialReturnCamZ >= 180f)
                         _initialReturnCamZ -= 360f;
 
                     Debug.Log($"{_initialReturnCamY} {_initialReturnCamZ}");
@@ -1261,11 +1261,11 @@ public class Player : MonoBehaviour, ILiftable
                             _isReturningCameraDirection = true;
                             _returnCamT = 0f;
                             _initialReturnCamY = _headT.localEulerAngles.y;
-                            if (_initialReturnCamY >= _handIdleAngle)
+                            if (_initialReturnCamY >= 180f)
                                 _initialReturnCamY -= 360f;
 
                             _initialReturnCamZ = _headT.localEulerAngles.z;
-                            if (_initialReturnCamZ >= _handIdleAngle)
+                            if (_initialReturnCamZ >= 180f)
                                 _initialReturnCamZ -= 360f;
 
                             Debug.Log($"{_initialReturnCamY} {_initialReturnCamZ}");
@@ -1317,7 +1317,7 @@ public class Player : MonoBehaviour, ILiftable
                     // Climb input is normalised so diagonal moves are not faster than _climbSpeed.
                     _movementDir = _movementDir.normalized * _climbSpeed;
                     if (isStep)
-                        AudioManager.instance.PlaySFX(SFX.STEP_METAL, Random.Range(0.5f, _visionDist), _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, _handEatPos_Z) : Random.Range(_stepHeight, 0.5f));
+                        AudioManager.instance.PlaySFX(SFX.STEP_METAL, Random.Range(0.5f, 1.5f), _bodyWalkAnimSign < 0f ? Random.Range(-0.5f, -0.05f) : Random.Range(0.05f, 0.5f));
 
                     _controller.Move(_movementDir * Time.fixedDeltaTime);
                 }
@@ -1345,9 +1345,9 @@ public class Player : MonoBehaviour, ILiftable
 
                 // Scale shrinks from the last crouch scale to the sitting scale, and the near clip
                 // plane follows it so the camera does not clip nearby geometry.
-                speedCoef = Mathf.Lerp(_lastCrouchScale, _sitScale, _sitT);
-                _transform.localScale = Vector3.one * speedCoef;
-                _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (speedCoef - _sitScale) / (1f - _sitScale));
+                scale = Mathf.Lerp(_lastCrouchScale, _sitScale, _sitT);
+                _transform.localScale = Vector3.one * scale;
+                _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (scale - _sitScale) / (1f - _sitScale));
                 _pCamera.Camera.farClipPlane = 1001f;
                 break;
 
@@ -1460,9 +1460,9 @@ public class Player : MonoBehaviour, ILiftable
                 _headT.forward = Vector3.Lerp(_initialSitDir, _transform.forward, _sitT);
                 _transform.position = Vector3.Lerp(_curSitPoint, _initialSitPos, _sitCurve.Evaluate(_sitT)) + _enterSitY * _enterSitCurve.Evaluate(_sitT) * Vector3.up + _controller.skinWidth * Vector3.up;
 
-                speedCoef = Mathf.Lerp(_sitScale, _lastCrouchScale, _sitT);
-                _transform.localScale = Vector3.one * speedCoef;
-                _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (speedCoef - _sitScale) / (1f - _sitScale));
+                scale = Mathf.Lerp(_sitScale, _lastCrouchScale, _sitT);
+                _transform.localScale = Vector3.one * scale;
+                _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (scale - _sitScale) / (1f - _sitScale));
                 _pCamera.Camera.farClipPlane = 1001f;
 
                 _mouseLook.UpdateRotationValues(_headT.localRotation, _transform.localRotation);
@@ -1474,7 +1474,7 @@ public class Player : MonoBehaviour, ILiftable
 
     private void CheckCrouching()
     {
-        float speedCoef = 1f;
+        float scale = 1f;
         float inputDir = -1f;
 
         if (_isPressed_ToggleCrouch)
@@ -1521,7 +1521,7 @@ public class Player : MonoBehaviour, ILiftable
             // inputDir is -1 for standing and 1 for crouching, so (inputDir + 1) * 0.5 maps it to
             // 0..1 for the lerps below.
             _isCrouching = inputDir > -1f;
-            speedCoef = Mathf.Lerp(1f, _crouchScale, (inputDir + 1f) * 0.5f);
+            scale = Mathf.Lerp(1f, _crouchScale, (inputDir + 1f) * 0.5f);
             _crouchT = (inputDir + 1f) * 0.5f;
 
             _crouchRay.direction = Vector3.up;
@@ -1533,7 +1533,7 @@ public class Player : MonoBehaviour, ILiftable
 
                 // The allowed scale is the crouch minimum plus the free space above, less a small
                 // margin; e.g. a hit at 0.5 gives 0.1 + 0.5 - 0.06 = 0.54.
-                float maxHeight = hitBonus + _crouchHits[0].distance - _footprintDistance_X;
+                float maxHeight = hitBonus + _crouchHits[0].distance - 0.06f;
 
                 // If the ceiling above is lower than the wanted scale or the current scale, the
                 // player is squeezed to fit and the eased blend below is skipped for this step.
@@ -1549,7 +1549,7 @@ public class Player : MonoBehaviour, ILiftable
         }
         else if (_isCrouching)
         {
-            speedCoef = Mathf.Lerp(1f, _crouchScale, (inputDir + 1f) * 0.5f);
+            scale = Mathf.Lerp(1f, _crouchScale, (inputDir + 1f) * 0.5f);
             _crouchT = (inputDir + 1f) * 0.5f;
 
             _crouchRay.direction = Vector3.up;
@@ -1580,16 +1580,16 @@ public class Player : MonoBehaviour, ILiftable
             if (_crouchT < 0f)
                 _crouchT = 0f;
 
-            speedCoef = Mathf.Lerp(1f, _crouchScale, _crouchT);
+            scale = Mathf.Lerp(1f, _crouchScale, _crouchT);
 
             _crouchRay.direction = Vector3.up;
-            _crouchRay.origin = _transform.position + Vector3.up * (_controller.radius * speedCoef);
+            _crouchRay.origin = _transform.position + Vector3.up * (_controller.radius * scale);
 
             // Standing back up first sweeps a capsule-sized sphere at the next scale; more than
             // one hit means something overhead, so the player stays at the current scale this
             // step.
-            if (Physics.SphereCastNonAlloc(_crouchRay, speedCoef * _controller.radius,
-             _crouchHits, speedCoef * (_controller.height - _controller.radius * 2f),
+            if (Physics.SphereCastNonAlloc(_crouchRay, scale * _controller.radius,
+             _crouchHits, scale * (_controller.height - _controller.radius * 2f),
               _crouchCheckLayer) > 1)
             {
                 return;
@@ -1601,7 +1601,7 @@ public class Player : MonoBehaviour, ILiftable
                 // A second sweep at the current scale over the full scaled height also blocks
                 // standing if it finds anything.
                 if (Physics.SphereCastNonAlloc(_crouchRay, _controller.radius * _transform.localScale.y,
-                _crouchHits, _controller.height * speedCoef, _crouchCheckLayer) > 0)
+                _crouchHits, _controller.height * scale, _crouchCheckLayer) > 0)
                 {
                     return;
                 }
@@ -1611,25 +1611,21 @@ public class Player : MonoBehaviour, ILiftable
         // Eases toward the target scale by a fixed 30% of the gap each physics step, so crouching
         // converges over several frames rather than snapping; e.g. from 1.0 toward 0.1 the first
         // step gives 0.73.
-        speedCoef = Mathf.Lerp(_lastCrouchScale, speedCoef, _crouchCoef);
-        _transform.localScale = Vector3.one * speedCoef;
-        _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (speedCoef - _crouchScale) / (1f - _crouchScale));
+        scale = Mathf.Lerp(_lastCrouchScale, scale, _crouchCoef);
+        _transform.localScale = Vector3.one * scale;
+        _pCamera.Camera.nearClipPlane = Mathf.Lerp(_crouchNearClippingPlane, _defNearClippingPlane, (scale - _crouchScale) / (1f - _crouchScale));
         _pCamera.Camera.farClipPlane = 1001f;
-        _lastCrouchScale = speedCoef;
+        _lastCrouchScale = scale;
     }
 
     private void GetMovementInput(out float speed)
     {
-        bool returnEarly = false;
-        float forwardInput = InputManager.GetAxis(InputManager.Axis.MOVE_HORIZONTAL);
-        float sideInput = InputManager.GetAxis(InputManager.Axis.MOVE_VERTICAL);
+        float horizontalInput = InputManager.GetAxis(InputManager.Axis.MOVE_HORIZONTAL);
+        float verticalInput = InputManager.GetAxis(InputManager.Axis.MOVE_VERTICAL);
         _movementInput = Vector2.zero;
 
-        if (!returnEarly)
-        {
-            _movementInput.x = forwardInput;
-            _movementInput.y = sideInput;
-        }
+        _movementInput.x = horizontalInput;
+        _movementInput.y = verticalInput;
 
         // Input is normalised only when longer than 1, so diagonals are not faster but analog
         // half-presses stay partial.
@@ -1801,8 +1797,6 @@ public class Player : MonoBehaviour, ILiftable
         // fills in _chargeTime (0.5 s).
         _throwForce = Mathf.Lerp(_minThrowForce, _maxThrowForce, _chargeForceCurve.Evaluate(_chargeT));
         _chargeT = 0f;
-        // Only the camera forward is used for the throw direction below.
-        Vector3 direction = (_pCamera.Transform.position + _pCamera.Transform.forward * _throwAimDistance - _curHeldItem.GetPosition()).normalized;
         OnItemThrown(_throwForce * GetLookDirection());
         _curHeldItem = null;
 
@@ -1832,7 +1826,7 @@ public class Player : MonoBehaviour, ILiftable
         _rigidbody.isKinematic = true;
 
         float dist;
-        float maxDist = float.MaxValue;
+        float minDist = float.MaxValue;
         {
             Vector3 pathPos;
             int i = 0;
@@ -1841,11 +1835,11 @@ public class Player : MonoBehaviour, ILiftable
                 // Samples the seat path at 10 points, 0.0 to 0.9, and starts from the nearest one.
                 pathPos = _curSitter.Path.GetPoint((float)i / (float)_sitPointsCount);
                 dist = Vector3.Distance(_transform.position, pathPos);
-                if (dist < maxDist)
+                if (dist < minDist)
                 {
                     _curSitPosPercent = (float)i / (float)_sitPointsCount;
                     _curSitPoint = pathPos;
-                    maxDist = dist;
+                    minDist = dist;
                 }
             }
         }
@@ -1910,7 +1904,7 @@ public class Player : MonoBehaviour, ILiftable
 
     private void OnEatHeldItem()
     {
-        AudioManager.instance.PlaySFX(SFX.MUNCH, Random.Range(0.8f, 1.3f), Random.Range(-0.2f, _returnCameraDirectionTime));
+        AudioManager.instance.PlaySFX(SFX.MUNCH, Random.Range(0.8f, 1.3f), Random.Range(-0.2f, 0.2f));
         ParticleManager.instance.PlayParticles(ParticleManager.ParticleType.MUNCH, _mouthT.position, _mouthT.forward, _mouthT);
 
         // The eat callback only runs if the held item has an EatableItem component.
