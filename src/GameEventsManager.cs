@@ -365,7 +365,7 @@ public static class GameEventsManager
 		// Any item held below id 2000 also fires the generic INHAND_PRODUCT event (599) with true.
 		// Every other case, including deselecting, fires it with false. For example, item 801
 		// selected fires 599 true, then its own event.
-		if (itemId < 2000 && state)
+		if (itemId < ProductsManager.ProductIdsBorder && state)
 		{
 			// In-hand events are fired without saving, unlike the inventory events below, so their
 			// state is not restored after loading.

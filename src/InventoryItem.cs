@@ -136,7 +136,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
         // Ids below 2000 go to the product container, the rest to the item container; OnThrow and
         // OnDrop repeat this rule.
-        if (Id < 2000)
+        if (Id < ProductsManager.ProductIdsBorder)
         {
             _transform.parent = ObjectManager.ProductContainer;
         }
@@ -534,7 +534,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
         SetHintBlock(false);
 
         _gameObject.layer = 9;
-        if (Id < 2000)
+        if (Id < ProductsManager.ProductIdsBorder)
         {
             _transform.parent = ObjectManager.ProductContainer;
         }
@@ -566,7 +566,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
         SetHintBlock(false);
 
         _gameObject.layer = 9;
-        if (Id < 2000)
+        if (Id < ProductsManager.ProductIdsBorder)
         {
             _transform.parent = ObjectManager.ProductContainer;
         }

@@ -131,7 +131,7 @@ public class InventoryManager : MonoBehaviour
                 continue;
             // Ids below 2000 load from prefab group 2 and the rest from group 1. Both paths give
             // the item through ObjectManager.GivePlayerItem.
-            if (id < 2000)
+            if (id < ProductsManager.ProductIdsBorder)
             {
                 isEmpty = false;
                 // a product
@@ -296,7 +296,7 @@ public class InventoryManager : MonoBehaviour
         for (int i = 0; i < _curItems.Length; i++)
         {
             // if found a product
-            if (_curItems[i] != null && _curItems[i].Id < 2000)
+            if (_curItems[i] != null && _curItems[i].Id < ProductsManager.ProductIdsBorder)
             {
                 hasNoProducts = false;
                 break;
@@ -319,7 +319,7 @@ public class InventoryManager : MonoBehaviour
         for (int i = 0; i < _curItems.Length; i++)
         {
             // if not empty and is product
-            if (_curItems[i] != null && _curItems[i].Id < 2000)
+            if (_curItems[i] != null && _curItems[i].Id < ProductsManager.ProductIdsBorder)
             {
                 if (!counts.ContainsKey(_curItems[i].Id))
                 {
@@ -531,7 +531,7 @@ public class InventoryManager : MonoBehaviour
         _curItems[_curChosenSlot].SetActive(true);
         _curItems[_curChosenSlot].OnThrow(velocity);
         // drop event
-        if (_curItems[_curChosenSlot].Id < 2000)
+        if (_curItems[_curChosenSlot].Id < ProductsManager.ProductIdsBorder)
             GameEventsManager.OnProductDrop();
 
         RemoveItem(_curChosenSlot, true);

@@ -553,7 +553,7 @@ public class StoreArea : AreaManager
         // it.
         _inventoryItems[_curOutroProductId] = InventoryManager.CurrentItems[_curOutroProductId];
 
-        if (_inventoryItems[_curOutroProductId].Id < 2000)
+        if (_inventoryItems[_curOutroProductId].Id < ProductsManager.ProductIdsBorder)
         {
             AudioManager.instance.PlaySFX(SFX.SCANNER_BEEP, UnityEngine.Random.Range(0.97f, 1.03f), 0.0f);
 
@@ -589,7 +589,7 @@ public class StoreArea : AreaManager
         _gameHandler.Player.LockCamera();
         _gameHandler.Player.LockMovement();
 
-        if (_inventoryItems[_curOutroProductId].Id >= 2000)
+        if (_inventoryItems[_curOutroProductId].Id >= ProductsManager.ProductIdsBorder)
         {
             InventoryManager.instance.SetItem(_inventoryItems[_curOutroProductId], Vector3.zero, true);
             _inventoryItems[_curOutroProductId].Hide(0.5f);

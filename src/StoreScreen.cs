@@ -239,7 +239,7 @@ public class StoreScreen : MonoBehaviour
         for (int i = 0; i < productIds.Length; i++)
         {
             //> Donate cannot be in here
-            if (productIds[i] < 2000)
+            if (productIds[i] < ProductsManager.ProductIdsBorder)
             {
                 _checkout_Names[toHide].text = ProductsManager.GetProductName_Singular(productIds[i]);
                 _checkout_Prices[toHide].text = ProductsManager.GetProductPrice(productIds[i]).ToString();
@@ -269,7 +269,7 @@ public class StoreScreen : MonoBehaviour
         _checkout_PriceIcons[_curCheckoutId].enabled = true;
 
         //> Donate cannot be in here
-        if (_checkoutProductsIds[_curCheckoutId] < 2000)
+        if (_checkoutProductsIds[_curCheckoutId] < ProductsManager.ProductIdsBorder)
         {
             _curCheckoutTotalPrice += ProductsManager.GetProductPrice(_checkoutProductsIds[_curCheckoutId]);
             _checkout_TotalPrice.text = _curCheckoutTotalPrice.ToString();
