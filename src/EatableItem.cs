@@ -377,7 +377,7 @@ public class EatableItem : InventoryItem
         {
             // Layer 2 is Unity's Ignore Raycast layer, applied to every stage, so the held item
             // does not block the player's own raycasts.
-            _eatStateObjects[i].layer = 2;
+            _eatStateObjects[i].layer = InventoryManager.HeldMask;
         }
     }
 
@@ -456,7 +456,7 @@ public class EatableItem : InventoryItem
         for (int i = 0; i < _eatStateObjects.Length; i++)
         {
             // Stages return to layer 9, matching the root set in the base OnThrow.
-            _eatStateObjects[i].layer = 9;
+            _eatStateObjects[i].layer = InventoryManager.DefMask;
         }
     }
 }

@@ -264,13 +264,13 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
         SetHintBlock(true);
 
-        _gameObject.layer = 2;
+        _gameObject.layer = InventoryManager.HeldMask;
 
         _rigidbody.isKinematic = true;
         _rigidbody.velocity = Vector3.zero;
         _rigidbody.angularVelocity = Vector3.zero;
 
-        _renderer.gameObject.layer = 2;
+        _renderer.gameObject.layer = InventoryManager.HeldMask;
 
         // Parenting to the joint with unit local scale makes the item take the joint's scale while
         // held; OnThrow fades back to _initialScale.
@@ -533,7 +533,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
     {
         SetHintBlock(false);
 
-        _gameObject.layer = 9;
+        _gameObject.layer = InventoryManager.DefMask;
         if (Id < ProductsManager.ProductIdsBorder)
         {
             _transform.parent = ObjectManager.ProductContainer;
@@ -554,7 +554,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
         // first sweep begins offset twice.
         _prevPos = _transform.position + _extentsCenter;
 
-        _renderer.gameObject.layer = 9;
+        _renderer.gameObject.layer = InventoryManager.DefMask;
 
         _isTaken = false;
         _isThrown = true;
@@ -565,7 +565,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
     {
         SetHintBlock(false);
 
-        _gameObject.layer = 9;
+        _gameObject.layer = InventoryManager.DefMask;
         if (Id < ProductsManager.ProductIdsBorder)
         {
             _transform.parent = ObjectManager.ProductContainer;
@@ -581,7 +581,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
         _rigidbody.isKinematic = false;
 
-        _renderer.gameObject.layer = 9;
+        _renderer.gameObject.layer = InventoryManager.DefMask;
 
         _isTaken = false;
     }

@@ -31,7 +31,7 @@ public class PaperCup : InventoryItem_Mesh {
 		base.OnTakeItem(joint);
 		// Layer 2 is Unity's Ignore Raycast layer, so the held cup does not block the player's
 		// casts.
-		_meshGO.layer = 2;
+		_meshGO.layer = InventoryManager.HeldMask;
 	}
 
     /// <summary>
@@ -94,7 +94,7 @@ public class PaperCup : InventoryItem_Mesh {
 
 	public override void OnThrow(Vector3 force) {
 		base.OnThrow(force);
-		_meshGO.layer = 9;
+		_meshGO.layer = InventoryManager.DefMask;
 	}
 
 	public override Sprite GetSprite() {

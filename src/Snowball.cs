@@ -27,7 +27,7 @@ public class Snowball : InventoryItem_Mesh {
 
     protected override void OnTakeItem(Transform joint) {
 		base.OnTakeItem(joint);
-		_meshGO.layer = 2;
+		_meshGO.layer = InventoryManager.HeldMask;
 	}
 
     /// <summary>
@@ -62,6 +62,6 @@ public class Snowball : InventoryItem_Mesh {
 
 	public override void OnThrow(Vector3 force) {
 		base.OnThrow(force);
-		_meshGO.layer = 9;
+		_meshGO.layer = InventoryManager.DefMask;
 	}
 }
