@@ -235,7 +235,7 @@ public class CaveArea : AreaManager
 
 		_gameHandler.ShowVoid(true);
 		_gameHandler.HideElevators(_elevatorId);
-		if (DataManager.LastVisitedAreaId == 23)
+		if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.VENTS_3)
 		{
 			AudioManager.instance.MuteMusic(MUSIC.A_VENTS_AREA, 3f);
 		}

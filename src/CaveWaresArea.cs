@@ -116,7 +116,7 @@ public class CaveWaresArea : AreaManager
         _gameHandler.ShowVoid(false);
 
         // Arriving from area 9 fades out the stairs music over 3 seconds.
-        if (DataManager.LastVisitedAreaId == 9)
+        if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.STAIRS_BOTTOM)
         {
             AudioManager.instance.MuteMusic(MUSIC.A_STAIRS_AREA, 3f);
         }

@@ -52,7 +52,7 @@ public class ElevatorEntranceArea : AreaManager
 
         // Elevators open only after both area 12 and area 15 have been visited; the same check
         // runs on first and later loads.
-        if (DataManager.CheckIfAreaVisited(12) && DataManager.CheckIfAreaVisited(15))
+        if (DataManager.CheckIfAreaVisited((int)AreaManager.Areas.CAVE) && DataManager.CheckIfAreaVisited((int)AreaManager.Areas.GARDEN))
         {
             _gameHandler.OpenElevators();
         }
@@ -62,7 +62,7 @@ public class ElevatorEntranceArea : AreaManager
     {
         base.LoadArea_NotFirstLoaded();
 
-        if (DataManager.CheckIfAreaVisited(12) && DataManager.CheckIfAreaVisited(15))
+        if (DataManager.CheckIfAreaVisited((int)AreaManager.Areas.CAVE) && DataManager.CheckIfAreaVisited((int)AreaManager.Areas.GARDEN))
         {
             _gameHandler.OpenElevators();
         }
@@ -79,7 +79,7 @@ public class ElevatorEntranceArea : AreaManager
         _gameHandler.ShowElevators();
 
         // Arriving from area 5 fades out the stairs music over 3 seconds.
-        if (DataManager.LastVisitedAreaId == 5)
+        if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.STAIRS_MIDDLE)
         {
             AudioManager.instance.MuteMusic(MUSIC.A_STAIRS_AREA, 3f);
         }

@@ -153,7 +153,7 @@ public class GardenArea : AreaManager
 
         _gameHandler.GUIHandler.LocationTitlePanel.ShowTitle(AreaTitle);
 
-        if (DataManager.LastVisitedAreaId == 8)
+        if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.STAIRS_TOP)
         {
             AudioManager.instance.MuteMusic(MUSIC.A_STAIRS_AREA, 3f);
         }

@@ -19,7 +19,7 @@ public class GardenWaresArea : AreaManager
         _gameHandler.EnvironmentManager.DeactivateWind();
 
         // Arriving from area 7 fades out the vents music over 3 seconds.
-        if (DataManager.LastVisitedAreaId == 7)
+        if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.VENTS_2)
         {
             AudioManager.instance.MuteMusic(MUSIC.A_VENTS_AREA, 3f);
         }

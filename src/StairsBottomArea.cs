@@ -11,7 +11,7 @@ public class StairsBottomArea : AreaManager
 
         _gameHandler.GUIHandler.LocationTitlePanel.ShowTitle(AreaTitle);
 
-        if (DataManager.LastVisitedAreaId == 10)
+        if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.CAVE_WARES)
         {
             AudioManager.instance.UnmuteMusic(MUSIC.A_STAIRS_AREA, 3);
 

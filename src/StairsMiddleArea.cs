@@ -33,7 +33,7 @@ public class StairsMiddleArea : AreaManager
         _gameHandler.ShowClouds(false);
 
         // Music starts only when the player arrives from area 3.
-        if (DataManager.LastVisitedAreaId == 3)
+        if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.ELEVATOR_ENTRANCE)
         {
             AudioManager.instance.UnmuteMusic(MUSIC.A_STAIRS_AREA, 3);
         }

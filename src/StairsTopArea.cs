@@ -18,7 +18,7 @@ public class StairsTopArea : AreaManager
         base.Init(gameHandler, onStartDialog, onStartTalk, onEndTalk, onStartReact, onEndReact);
 
         // The fog state is set once here and does not follow later loads of area 15.
-        bool checkAreaIfLoaded = gameHandler.CheckIfAreaLoaded(15);
+        bool checkAreaIfLoaded = gameHandler.CheckIfAreaLoaded((int)AreaManager.Areas.GARDEN);
 
         // The player is handed to the fog trigger before its transparency is set.
         _fogTrigger.SetPlayer(_gameHandler.Player);
@@ -44,7 +44,7 @@ public class StairsTopArea : AreaManager
         _gameHandler.GUIHandler.LocationTitlePanel.ShowTitle(AreaTitle);
 
         // Music starts only when the player arrives from area 15.
-        if (DataManager.LastVisitedAreaId == 15)
+        if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.GARDEN)
         {
             AudioManager.instance.UnmuteMusic(MUSIC.A_STAIRS_AREA, 3);
  

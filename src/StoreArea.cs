@@ -223,7 +223,7 @@ public class StoreArea : AreaManager
         }
 
         // Fades out the vents music when arriving from area 6.
-        if (DataManager.LastVisitedAreaId == 6)
+        if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.VENTS_1)
         {
             AudioManager.instance.MuteMusic(MUSIC.A_VENTS_AREA, 3.0f);
         }
