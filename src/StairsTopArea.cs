@@ -18,17 +18,17 @@ public class StairsTopArea : AreaManager
         base.Init(gameHandler, onStartDialog, onStartTalk, onEndTalk, onStartReact, onEndReact);
 
         // The fog state is set once here and does not follow later loads of area 15.
-        bool checkAreaIfLoaded = gameHandler.CheckIfAreaLoaded((int)AreaManager.Areas.GARDEN);
+        bool isGardenLoaded = gameHandler.CheckIfAreaLoaded((int)AreaManager.Areas.GARDEN);
 
         // The player is handed to the fog trigger before its transparency is set.
         _fogTrigger.SetPlayer(_gameHandler.Player);
 
-        if (!checkAreaIfLoaded)
+        if (!isGardenLoaded)
         {
             _fogTrigger.SetTransparent(false);
         }
 
-        else if (checkAreaIfLoaded)
+        else if (isGardenLoaded)
         {
             _fogTrigger.SetTransparent(true);
         }
