@@ -321,25 +321,25 @@ public static class GameEventsManager
 
 	public static void OnTriggerEntered_Outro(bool state)
 	{
-		_eventData[105].FireEvent(state);
+		_eventData[(int)GameEventTypes.TRIGGER_OUTRO].FireEvent(state);
 	}
 	public static void OnTriggerEntered_SnowskatingWarning(bool state)
 	{
-		_eventData[172].FireEvent(state);
+		_eventData[(int)GameEventTypes.TRIGGER_SNOWSKATING_WARNING].FireEvent(state);
 	}
 	public static void OnUsed_TriggerCheckout()
 	{
-		_eventData[106].FireEvent();
+		_eventData[(int)GameEventTypes.USED_TRIGGER_CHECKOUT].FireEvent();
 	}
 	public static void OnProductDrop()
 	{
-		_eventData[100].FireEvent();
+		_eventData[(int)GameEventTypes.PRODUCT_DROP].FireEvent();
 	}
 	public static void OnInventory_Empty(bool state)
 	{
-		_eventData[99].FireEvent(state);
+		_eventData[(int)GameEventTypes.EMPTY_INVENTORY].FireEvent(state);
 		// Inventory events are both fired and saved, so their state survives reloads.
-		DataManager.SetGameEventState(99, state);
+		DataManager.SetGameEventState((int)GameEventTypes.EMPTY_INVENTORY, state);
 	}
 	public static void OnInventory_ItemAdded(int itemId, bool state)
 	{
@@ -352,13 +352,13 @@ public static class GameEventsManager
 	}
 	public static void OnInventory_ManyProducts(bool state)
 	{
-		_eventData[101].FireEvent(state);
-		DataManager.SetGameEventState(101, state);
+		_eventData[(int)GameEventTypes.MANY_PRODUCTS].FireEvent(state);
+		DataManager.SetGameEventState((int)GameEventTypes.MANY_PRODUCTS, state);
 	}
 	public static void OnInventory_NoProducts(bool state)
 	{
-		_eventData[102].FireEvent(state);
-		DataManager.SetGameEventState(102, state);
+		_eventData[(int)GameEventTypes.NO_PRODUCTS].FireEvent(state);
+		DataManager.SetGameEventState((int)GameEventTypes.NO_PRODUCTS, state);
 	}
 	public static void OnItemInHandSelected(int itemId, bool state)
 	{
@@ -369,11 +369,11 @@ public static class GameEventsManager
 		{
 			// In-hand events are fired without saving, unlike the inventory events below, so their
 			// state is not restored after loading.
-			_eventData[599].FireEvent(state);
+			_eventData[(int)GameEventTypes.INHAND_PRODUCT].FireEvent(state);
 		}
 		else
 		{
-			_eventData[599].FireEvent(false);
+			_eventData[(int)GameEventTypes.INHAND_PRODUCT].FireEvent(false);
 		}
 
 		// Item ids map to events through _inHandItemIds; an id with no entry only updates event
