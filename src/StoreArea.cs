@@ -560,7 +560,7 @@ public class StoreArea : AreaManager
             ProductsManager.AddPurchasedProduct(_inventoryItems[_curOutroProductId].Id);
             // Dialog group 201 was shuffled at the start of the product step. The text change is
             // made on the returned dialog object, so the line changes for later reads of it too.
-            Dialog randomDialog = DialogManager.GetDialog_Random(_cashierId, 201);
+            Dialog randomDialog = DialogManager.GetDialog_Random(_cashierId, (int)DialogTypes.OUTRO_CASHIER_PRODUCT);
             string text = randomDialog.lines[0].text;
             DialogManager.FormatLine(ref text, _outroProductTag, ProductsManager.GetProductName_Singular(InventoryManager.CurrentItems[_curOutroProductId].Id));
             randomDialog.lines[0].text = text;
@@ -638,8 +638,8 @@ public class StoreArea : AreaManager
             case OutroCutscene.PAUSE_DIALOG_CASHIER_GREETINGS:
                 break;
             case OutroCutscene.START_DIALOG_CASHIER_PRODUCT:
-                DialogManager.RandomizeDialog(_cashierId, 201);
-                DialogManager.RandomizeDialog(_cashierId, 202);
+                DialogManager.RandomizeDialog(_cashierId, (int)DialogTypes.OUTRO_CASHIER_PRODUCT);
+                DialogManager.RandomizeDialog(_cashierId, (int)DialogTypes.OUTRO_CASHIER_NONPRODUCT);
 
                 _gameHandler.Player.LockCamera();
                 _gameHandler.Player.LockMovement();
