@@ -83,7 +83,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
     protected bool _hasRigidbody;
     protected bool _isLightActivated;
 
-    protected float _rSpeed;
+    protected float _rSqrSpeed;
     protected Vector3 _rPos;
     private Vector3 _rVel;
 
@@ -345,7 +345,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
         _rPos = _rigidbody.position;
 
-        _rSpeed = _rigidbody.velocity.sqrMagnitude;
+        _rSqrSpeed = _rigidbody.velocity.sqrMagnitude;
 
         if (_isThrownFlying == true)
         {
@@ -377,7 +377,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
         }
 
         // Below the speed threshold only the start point is refreshed; no sweep is run.
-        if (_rSpeed < _rigidbody_MinCheckSpeed)
+        if (_rSqrSpeed < _rigidbody_MinCheckSpeed)
         {
             _prevPos = _rPos;
             return;
@@ -463,12 +463,12 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
                 _rPos += _velocity * Time.deltaTime - (_colDir * _extentsRadius); // velocity * dt - direction of interset (approximately what has inter. with the collider)
                 // Bounce keeps a quarter of the speed; e.g. sqrMagnitude 64 gives speed 8 and
                 // rebound speed 2.
-                _velocity = Mathf.Sqrt(_rSpeed) * 0.25f * -_colDir;
+                _velocity = Mathf.Sqrt(_rSqrSpeed) * 0.25f * -_colDir;
             }
             else
             {
                 _rPos = _colHitInfo[0].point - _extentsCenter + _colHitInfo[0].normal * _extentsRadius; // position of colliding midpoint minus current extents + normal of the hit (produce reflect)
-                _velocity = Mathf.Sqrt(_rSpeed) * 0.25f * Vector3.Reflect(_rigidbody.velocity.normalized, _colHitInfo[0].normal); // velocity of speed where the rigidbody can go through + vector of direction to the reflection range of the hit
+                _velocity = Mathf.Sqrt(_rSqrSpeed) * 0.25f * Vector3.Reflect(_rigidbody.velocity.normalized, _colHitInfo[0].normal); // velocity of speed where the rigidbody can go through + vector of direction to the reflection range of the hit
             }
 
             _prevPos = _rPos;
