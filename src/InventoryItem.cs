@@ -590,7 +590,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
     public bool CheckHintable()
     {
-        return IsHintBlocked ? false : true;
+        return !IsHintBlocked;
     }
 
     public virtual Vector3 GetHintPosition()
