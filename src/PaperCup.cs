@@ -65,7 +65,7 @@ public class PaperCup : InventoryItem_Mesh {
                 if (_colRigidbody) {
                     _colHittableObj = _colRigidbody.GetComponent<IHittable>();
                     if (_colHittableObj != null) {
-						_colHittableObj.OnHit(_rigidbody, _rigidbody.velocity, (Vector3)_rigidbody.position, (Vector3)_colHitInfo[i].normal);
+						_colHittableObj.OnHit(_rigidbody, _rigidbody.velocity, _rigidbody.position, _colHitInfo[i].normal);
                     }
                 }
                 hadNormColHit = true;

@@ -51,7 +51,7 @@ public class Snowball : InventoryItem_Mesh {
 			if (_colRigidbody) {
 				_colHittableObj = _colRigidbody.GetComponent<IHittable>();
 				if (_colHittableObj != null) {
-					_colHittableObj.OnHit(_rigidbody, _rigidbody.velocity, (Vector3)_rigidbody.position, (Vector3)_colHitInfo[0].normal);
+					_colHittableObj.OnHit(_rigidbody, _rigidbody.velocity, _rigidbody.position, _colHitInfo[0].normal);
 				}
 			}
 			ParticleManager.instance.PlayParticles(_particleType, _rigidbody.position, -_rigidbody.velocity.normalized);
