@@ -415,7 +415,7 @@ public class EatableItem : InventoryItem
     public bool CheckIfEaten()
     {
         // True from the last visible stage onward, including the past-the-end value.
-        return _curEatStateId >= _eatStateObjects.Length - 1 ? true : false;
+        return _curEatStateId >= _eatStateObjects.Length - 1;
     }
 
     /// <summary>
