@@ -235,17 +235,17 @@ public class StoreScreen : MonoBehaviour
             _checkout_PriceIcons[i].enabled = false;
         }
 
-        int toHide = 0;
+        int rowId = 0;
         for (int i = 0; i < productIds.Length; i++)
         {
             //> Donate cannot be in here
             if (productIds[i] < ProductsManager.ProductIdsBorder)
             {
-                _checkout_Names[toHide].text = ProductsManager.GetProductName_Singular(productIds[i]);
-                _checkout_Prices[toHide].text = ProductsManager.GetProductPrice(productIds[i]).ToString();
-                _checkoutProductsIds[toHide] = productIds[i];
+                _checkout_Names[rowId].text = ProductsManager.GetProductName_Singular(productIds[i]);
+                _checkout_Prices[rowId].text = ProductsManager.GetProductPrice(productIds[i]).ToString();
+                _checkoutProductsIds[rowId] = productIds[i];
 
-                toHide++;
+                rowId++;
             }
         }
 
