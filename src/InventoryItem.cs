@@ -83,7 +83,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
     protected bool _hasRigidbody;
     protected bool _isLightActivated;
 
-    protected float _rSpeed;
+    protected float _rSqrSpeed;
     protected Vector3 _rPos;
     private Vector3 _rVel;
 
@@ -136,7 +136,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
         // Ids below 2000 go to the product container, the rest to the item container; OnThrow and
         // OnDrop repeat this rule.
-        if (Id < 2000)
+        if (Id < ProductsManager.ProductIdsBorder)
         {
             _transform.parent = ObjectManager.ProductContainer;
         }
@@ -264,13 +264,13 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
         SetHintBlock(true);
 
-        _gameObject.layer = 2;
+        _gameObject.layer = InventoryManager.HeldMask;
 
         _rigidbody.isKinematic = true;
         _rigidbody.velocity = Vector3.zero;
         _rigidbody.angularVelocity = Vector3.zero;
 
-        _renderer.gameObject.layer = 2;
+        _renderer.gameObject.layer = InventoryManager.HeldMask;
 
         // Parenting to the joint with unit local scale makes the item take the joint's scale while
         // held; OnThrow fades back to _initialScale.
@@ -345,7 +345,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
         _rPos = _rigidbody.position;
 
-        _rSpeed = _rigidbody.velocity.sqrMagnitude;
+        _rSqrSpeed = _rigidbody.velocity.sqrMagnitude;
 
         if (_isThrownFlying == true)
         {
@@ -377,7 +377,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
         }
 
         // Below the speed threshold only the start point is refreshed; no sweep is run.
-        if (_rSpeed < _rigidbody_MinCheckSpeed)
+        if (_rSqrSpeed < _rigidbody_MinCheckSpeed)
         {
             _prevPos = _rPos;
             return;
@@ -463,12 +463,12 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
                 _rPos += _velocity * Time.deltaTime - (_colDir * _extentsRadius); // velocity * dt - direction of interset (approximately what has inter. with the collider)
                 // Bounce keeps a quarter of the speed; e.g. sqrMagnitude 64 gives speed 8 and
                 // rebound speed 2.
-                _velocity = Mathf.Sqrt(_rSpeed) * 0.25f * -_colDir;
+                _velocity = Mathf.Sqrt(_rSqrSpeed) * 0.25f * -_colDir;
             }
             else
             {
                 _rPos = _colHitInfo[0].point - _extentsCenter + _colHitInfo[0].normal * _extentsRadius; // position of colliding midpoint minus current extents + normal of the hit (produce reflect)
-                _velocity = Mathf.Sqrt(_rSpeed) * 0.25f * Vector3.Reflect(_rigidbody.velocity.normalized, _colHitInfo[0].normal); // velocity of speed where the rigidbody can go through + vector of direction to the reflection range of the hit
+                _velocity = Mathf.Sqrt(_rSqrSpeed) * 0.25f * Vector3.Reflect(_rigidbody.velocity.normalized, _colHitInfo[0].normal); // velocity of speed where the rigidbody can go through + vector of direction to the reflection range of the hit
             }
 
             _prevPos = _rPos;
@@ -533,8 +533,8 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
     {
         SetHintBlock(false);
 
-        _gameObject.layer = 9;
-        if (Id < 2000)
+        _gameObject.layer = InventoryManager.DefMask;
+        if (Id < ProductsManager.ProductIdsBorder)
         {
             _transform.parent = ObjectManager.ProductContainer;
         }
@@ -554,7 +554,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
         // first sweep begins offset twice.
         _prevPos = _transform.position + _extentsCenter;
 
-        _renderer.gameObject.layer = 9;
+        _renderer.gameObject.layer = InventoryManager.DefMask;
 
         _isTaken = false;
         _isThrown = true;
@@ -565,8 +565,8 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
     {
         SetHintBlock(false);
 
-        _gameObject.layer = 9;
-        if (Id < 2000)
+        _gameObject.layer = InventoryManager.DefMask;
+        if (Id < ProductsManager.ProductIdsBorder)
         {
             _transform.parent = ObjectManager.ProductContainer;
         }
@@ -581,7 +581,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
         _rigidbody.isKinematic = false;
 
-        _renderer.gameObject.layer = 9;
+        _renderer.gameObject.layer = InventoryManager.DefMask;
 
         _isTaken = false;
     }
@@ -590,7 +590,7 @@ public class InventoryItem : MonoBehaviour, IHintable, IUsable, ILiftable
 
     public bool CheckHintable()
     {
-        return IsHintBlocked ? false : true;
+        return !IsHintBlocked;
     }
 
     public virtual Vector3 GetHintPosition()

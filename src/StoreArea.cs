@@ -223,7 +223,7 @@ public class StoreArea : AreaManager
         }
 
         // Fades out the vents music when arriving from area 6.
-        if (DataManager.LastVisitedAreaId == 6)
+        if (DataManager.LastVisitedAreaId == (int)AreaManager.Areas.VENTS_1)
         {
             AudioManager.instance.MuteMusic(MUSIC.A_VENTS_AREA, 3.0f);
         }
@@ -553,14 +553,14 @@ public class StoreArea : AreaManager
         // it.
         _inventoryItems[_curOutroProductId] = InventoryManager.CurrentItems[_curOutroProductId];
 
-        if (_inventoryItems[_curOutroProductId].Id < 2000)
+        if (_inventoryItems[_curOutroProductId].Id < ProductsManager.ProductIdsBorder)
         {
             AudioManager.instance.PlaySFX(SFX.SCANNER_BEEP, UnityEngine.Random.Range(0.97f, 1.03f), 0.0f);
 
             ProductsManager.AddPurchasedProduct(_inventoryItems[_curOutroProductId].Id);
             // Dialog group 201 was shuffled at the start of the product step. The text change is
             // made on the returned dialog object, so the line changes for later reads of it too.
-            Dialog randomDialog = DialogManager.GetDialog_Random(_cashierId, 201);
+            Dialog randomDialog = DialogManager.GetDialog_Random(_cashierId, (int)DialogTypes.OUTRO_CASHIER_PRODUCT);
             string text = randomDialog.lines[0].text;
             DialogManager.FormatLine(ref text, _outroProductTag, ProductsManager.GetProductName_Singular(InventoryManager.CurrentItems[_curOutroProductId].Id));
             randomDialog.lines[0].text = text;
@@ -589,7 +589,7 @@ public class StoreArea : AreaManager
         _gameHandler.Player.LockCamera();
         _gameHandler.Player.LockMovement();
 
-        if (_inventoryItems[_curOutroProductId].Id >= 2000)
+        if (_inventoryItems[_curOutroProductId].Id >= ProductsManager.ProductIdsBorder)
         {
             InventoryManager.instance.SetItem(_inventoryItems[_curOutroProductId], Vector3.zero, true);
             _inventoryItems[_curOutroProductId].Hide(0.5f);
@@ -638,8 +638,8 @@ public class StoreArea : AreaManager
             case OutroCutscene.PAUSE_DIALOG_CASHIER_GREETINGS:
                 break;
             case OutroCutscene.START_DIALOG_CASHIER_PRODUCT:
-                DialogManager.RandomizeDialog(_cashierId, 201);
-                DialogManager.RandomizeDialog(_cashierId, 202);
+                DialogManager.RandomizeDialog(_cashierId, (int)DialogTypes.OUTRO_CASHIER_PRODUCT);
+                DialogManager.RandomizeDialog(_cashierId, (int)DialogTypes.OUTRO_CASHIER_NONPRODUCT);
 
                 _gameHandler.Player.LockCamera();
                 _gameHandler.Player.LockMovement();

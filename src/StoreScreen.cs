@@ -235,17 +235,17 @@ public class StoreScreen : MonoBehaviour
             _checkout_PriceIcons[i].enabled = false;
         }
 
-        int toHide = 0;
+        int rowId = 0;
         for (int i = 0; i < productIds.Length; i++)
         {
             //> Donate cannot be in here
-            if (productIds[i] < 2000)
+            if (productIds[i] < ProductsManager.ProductIdsBorder)
             {
-                _checkout_Names[toHide].text = ProductsManager.GetProductName_Singular(productIds[i]);
-                _checkout_Prices[toHide].text = ProductsManager.GetProductPrice(productIds[i]).ToString();
-                _checkoutProductsIds[toHide] = productIds[i];
+                _checkout_Names[rowId].text = ProductsManager.GetProductName_Singular(productIds[i]);
+                _checkout_Prices[rowId].text = ProductsManager.GetProductPrice(productIds[i]).ToString();
+                _checkoutProductsIds[rowId] = productIds[i];
 
-                toHide++;
+                rowId++;
             }
         }
 
@@ -269,7 +269,7 @@ public class StoreScreen : MonoBehaviour
         _checkout_PriceIcons[_curCheckoutId].enabled = true;
 
         //> Donate cannot be in here
-        if (_checkoutProductsIds[_curCheckoutId] < 2000)
+        if (_checkoutProductsIds[_curCheckoutId] < ProductsManager.ProductIdsBorder)
         {
             _curCheckoutTotalPrice += ProductsManager.GetProductPrice(_checkoutProductsIds[_curCheckoutId]);
             _checkout_TotalPrice.text = _curCheckoutTotalPrice.ToString();
