@@ -535,7 +535,7 @@ public class AudioManager : MonoBehaviour
         _wasSfx3DPlaying = new Boolean[_sfxSourcesCount];
         for(; sources_i < _sfxSourcesCount; sources_i++)
         {
-            go = (GameObject)GameObject.Instantiate(_sfx3D_Prefab, _transform);
+            go = GameObject.Instantiate(_sfx3D_Prefab, _transform);
 
             _sfx3DSources[sources_i] = new AudioSource3D(go.transform);
             _sfx3DSources[sources_i].SetVolume(_masterVolume * _sfxVolume);

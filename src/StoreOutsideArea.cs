@@ -130,7 +130,7 @@ public class StoreOutsideArea : AreaManager
         {
             rand_i = usablePositionsList[Random.Range(0, usablePositionsList.Count)];
 
-            GameObject leafObj = (GameObject)Instantiate(_leaf_Prefab, _leafContainer);
+            GameObject leafObj = Instantiate(_leaf_Prefab, _leafContainer);
             _leaves[i] = new Leaf(leafObj);
             _leaves[i].Set(_leafPoints[rand_i].position, Leaf.RadiusType.L, false);
 
