@@ -154,9 +154,8 @@ public class PricePanel : Panel {
 
     private void CheckControls ()
     {
-        RectTransform p = _productImage_T;
         // Axis input rotates the image freely at 120 degrees per second; Show resets the angle.
-        p.localRotation *= Quaternion.Euler( InputManager.GetAxisDirection( false ) * _imageTurnSpeed * Time.deltaTime );
+        _productImage_T.localRotation *= Quaternion.Euler( InputManager.GetAxisDirection( false ) * _imageTurnSpeed * Time.deltaTime );
 
         // The ACTION button closes this panel, not CANCEL.
         if ( InputManager.CheckButtonDown ( InputManager.Action.ACTION ) ) {
