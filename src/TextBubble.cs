@@ -645,8 +645,7 @@ public class TextBubble : MonoBehaviour
         _curBubbleScale = _distanceCurve.Evaluate(1f - dist);
         _curDistanceAlpha = _distanceAlphaCurve.Evaluate(1f - dist);
         
-        float dialogPanelDistance = Mathf.Lerp(0f, _defaultDialogPanelDistance, _curBubbleScale);
-        _curDialogPanelDistance = dialogPanelDistance;
+        _curDialogPanelDistance = Mathf.Lerp(0f, _defaultDialogPanelDistance, _curBubbleScale);
 
         if (_curPanelState == DIALOG_PANEL_STATE.TEXTING || _curPanelState == DIALOG_PANEL_STATE.IDLE)
         {
@@ -689,7 +688,7 @@ public class TextBubble : MonoBehaviour
                 // ray leaves through the right edge, otherwise through the top or bottom, up to
                 // 180 - psi. Vector2.Angle is unsigned, so points below the centre use the same
                 // branches.
-                float psi = Vector2.Angle(Vector2.right, new Vector2(_panelSize.x, _panelSize.y).normalized);
+                float psi = Vector2.Angle(Vector2.right, _panelSize.normalized);
                 
                 // попадаем в правую грань
                 if (phi <= psi)
