@@ -108,8 +108,7 @@ public class Particles : MonoBehaviour
 
         if (_isFadingOutOnStop)
         {
-            int count = 0;
-            count = _particles.GetParticles(_particlesArray);
+            int count = _particles.GetParticles(_particlesArray);
 
             for (int i = 0; i < count; i++)
             {
