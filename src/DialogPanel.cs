@@ -39,11 +39,8 @@ public class DialogPanel : Panel
 	private float _rI;
 	private float _rII;
 	private float _dist;
-	private Vector3 _dir;
 	private Vector3 _ndir;
 	private float _angle;
-	private Vector3 _p1;
-	private Vector3 _p2;
 	private System.Comparison<int> _bubbleSortComparison;
 
 	//_____________________________________________________________________
@@ -152,11 +149,6 @@ public class DialogPanel : Panel
 				// The small tolerance keeps bubbles that just touch from being nudged every frame.
 				if ((_dist - (_rI+_rII)) < -0.001f)
 				{
-					_dir = (_posII - _posI).normalized;
-					_p1 = _posI + _dir*_rI;
-					_p2 = _posII - _dir*_rII;
-					_dist = Mathf.Abs(_p2.x - _p1.x);
-
 					_posII.x = _posI.x + _rI + _rII;
 					_bubII.SetBubblePosition(_posII);
 				}
