@@ -11,8 +11,6 @@ public class SpeedrunTimerPanel : Panel {
     private long _m;
     private float _s;
 
-    private string _temp;
-
     public override void Init() {
         base.Init();
 
@@ -33,18 +31,14 @@ public class SpeedrunTimerPanel : Panel {
         time = time % 60000;
         _s = time / 1000f;
 
-        _temp = _h.ToString("00");
-        _builder.Append(_temp);
+        _builder.Append(_h.ToString("00"));
         _builder.Append(':');
 
-        _temp = _m.ToString("00");
-        _builder.Append(_temp);
+        _builder.Append(_m.ToString("00"));
         _builder.Append(':');
 
         // Seconds keep their milliseconds as the fractional part of the float.
-        _temp = _s.ToString("00.000");
-
-        _builder.Append(_temp);
+        _builder.Append(_s.ToString("00.000"));
 
         _timerText.text = _builder.ToString();
     }
