@@ -248,7 +248,7 @@ public class SongwritersTalk : AmbientTalk
         // single id).
         _curLocalCharId = (_curLocalCharId + 1) % _charIds.Length;
 
-        bool outroType = UnityEngine.Random.Range(0, 2) == 1 ? true : false;
+        bool isPositiveOutro = UnityEngine.Random.Range(0, 2) == 1;
 
         // All five pools refill together once any of them is used up; pools that still have ids
         // lose them.
@@ -292,7 +292,7 @@ public class SongwritersTalk : AmbientTalk
             FormatLine(ref _curLines, 1 + i, _charIds[_curLocalCharId], true);
         }
 
-        if (outroType)
+        if (isPositiveOutro)
         {
             lineId = _curFirstOutroPositiveLinesIds[UnityEngine.Random.Range(0, _curFirstOutroPositiveLinesIds.Count)];
             _curLines.Add(_firstOutroPositiveLines.lines[lineId]);
