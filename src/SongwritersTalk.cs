@@ -367,7 +367,7 @@ public class SongwritersTalk : AmbientTalk
         char letter;
         // True until the first visible character is written; leading spaces are dropped while it
         // is set.
-        bool uppered = true;
+        bool needsCapital = true;
         bool modifiedByPosessive = false;
         bool skippedPosessive = false;
         // Set by a noun or "i" so that a later "be" agrees with it; -1 means pick a random form.
@@ -375,7 +375,7 @@ public class SongwritersTalk : AmbientTalk
 
         _builder.Remove(0, _builder.Length);
         int i = 0;
-        int cnt = 0;
+        int tagIndex = 0;
 
         if(isSong)
         {
@@ -392,13 +392,13 @@ public class SongwritersTalk : AmbientTalk
                 _tagBuilder.Remove(0, _tagBuilder.Length);
                 _wordBuilder.Remove(0, _wordBuilder.Length);
                 // write tag string
-                cnt = i + 1;
+                tagIndex = i + 1;
                 // Assumes every '[' has a matching ']'; without one the index runs past the end of
                 // the text.
-                while (lines[id].text[cnt] != ']')
+                while (lines[id].text[tagIndex] != ']')
                 {
-                    _tagBuilder.Append(lines[id].text[cnt]);
-                    cnt++;
+                    _tagBuilder.Append(lines[id].text[tagIndex]);
+                    tagIndex++;
                 }
 
                 _tag = _tagBuilder.ToString();
@@ -422,9 +422,9 @@ public class SongwritersTalk : AmbientTalk
                         {
                             modifiedByPosessive = false;
                         }
-                        if (uppered)
+                        if (needsCapital)
                         {
-                            uppered = false;
+                            needsCapital = false;
                             letter = _wordBuilder[0];
                             _wordBuilder.Remove(0, 1);
                             // Capitalizes by lookup; a first character that is not in Letters
@@ -435,9 +435,9 @@ public class SongwritersTalk : AmbientTalk
                     case "i":
                         pronounId = UnityEngine.Random.Range(0, TalkGenerator.I.Length);
                         _wordBuilder.Append(TalkGenerator.I[pronounId]);
-                        if (uppered)
+                        if (needsCapital)
                         {
-                            uppered = false;
+                            needsCapital = false;
                             letter = _wordBuilder[0];
                             _wordBuilder.Remove(0, 1);
                             _wordBuilder.Insert(0, TalkGenerator.LettersUpper[TalkGenerator.Letters.FindIndex(x => x == letter)]);
@@ -455,9 +455,9 @@ public class SongwritersTalk : AmbientTalk
                         // Agreement applies only to the next verb; later "be" tags pick freely
                         // again.
                         pronounId = -1;
-                        if (uppered)
+                        if (needsCapital)
                         {
-                            uppered = false;
+                            needsCapital = false;
                             letter = _wordBuilder[0];
                             _wordBuilder.Remove(0, 1);
                             _wordBuilder.Insert(0, TalkGenerator.LettersUpper[TalkGenerator.Letters.FindIndex(x => x == letter)]);
@@ -465,9 +465,9 @@ public class SongwritersTalk : AmbientTalk
                         break;
                     case "me":
                         _wordBuilder.Append(TalkGenerator.Me[UnityEngine.Random.Range(0, TalkGenerator.Me.Length)]);
-                        if (uppered)
+                        if (needsCapital)
                         {
-                            uppered = false;
+                            needsCapital = false;
                             letter = _wordBuilder[0];
                             _wordBuilder.Remove(0, 1);
                             _wordBuilder.Insert(0, TalkGenerator.LettersUpper[TalkGenerator.Letters.FindIndex(x => x == letter)]);
@@ -478,9 +478,9 @@ public class SongwritersTalk : AmbientTalk
                         {
                             modifiedByPosessive = true;
                             _wordBuilder.Append(TalkGenerator.My[UnityEngine.Random.Range(0, TalkGenerator.My.Length)]);
-                            if (uppered)
+                            if (needsCapital)
                             {
-                                uppered = false;
+                                needsCapital = false;
                                 letter = _wordBuilder[0];
                                 _wordBuilder.Remove(0, 1);
                                 _wordBuilder.Insert(0, TalkGenerator.LettersUpper[TalkGenerator.Letters.FindIndex(x => x == letter)]);
@@ -498,9 +498,9 @@ public class SongwritersTalk : AmbientTalk
                         if (UnityEngine.Random.Range(0, 2) == 1 && id > 1)
                         {
                             _wordBuilder.Append(TalkGenerator.Prepositions[UnityEngine.Random.Range(0, TalkGenerator.Prepositions.Length)]);
-                            if (uppered)
+                            if (needsCapital)
                             {
-                                uppered = false;
+                                needsCapital = false;
                                 letter = _wordBuilder[0];
                                 _wordBuilder.Remove(0, 1);
                                 _wordBuilder.Insert(0, TalkGenerator.LettersUpper[TalkGenerator.Letters.FindIndex(x => x == letter)]);
@@ -538,9 +538,9 @@ public class SongwritersTalk : AmbientTalk
             else
             {
                 // if letter
-                if (uppered && lines[id].text[i] != ' ')
+                if (needsCapital && lines[id].text[i] != ' ')
                 {
-                    uppered = false;
+                    needsCapital = false;
                     letter = lines[id].text[i];
                     // A character that is not in Letters, such as punctuation, is written
                     // unchanged.
@@ -558,7 +558,7 @@ public class SongwritersTalk : AmbientTalk
                         }
                     }
                 }
-                else if (!uppered)
+                else if (!needsCapital)
                 {
                     _builder.Append(lines[id].text[i]);
                 }
