@@ -112,13 +112,13 @@ public static class TextManager
                 // The icon is a square whose side is the height of the open-brace glyph. It sits
                 // on that glyph's bottom edge and is centred between the left edge of the brace
                 // and a vertex of the close brace two characters on.
-                float letterWidth = vertices[i * 4].y - vertices[i * 4 + 3].y;
-                float induceY = vertices[i * 4 + 3].y;
-                float induceX = vertices[i * 4].x + (vertices[(i + 2) * 4 + 1].x - vertices[i * 4].x) * 0.5f;
-                emojiVertices[emojiVertersStart] = new Vector3(induceX - letterWidth * 0.5f, induceY + letterWidth);
-                emojiVertices[emojiVertersStart + 1] = new Vector3(induceX + letterWidth * 0.5f, induceY + letterWidth);
-                emojiVertices[emojiVertersStart + 2] = new Vector3(induceX + letterWidth * 0.5f, induceY);
-                emojiVertices[emojiVertersStart + 3] = new Vector3(induceX - letterWidth * 0.5f, induceY);
+                float letterHeight = vertices[i * 4].y - vertices[i * 4 + 3].y;
+                float iconBottomY = vertices[i * 4 + 3].y;
+                float iconCenterX = vertices[i * 4].x + (vertices[(i + 2) * 4 + 1].x - vertices[i * 4].x) * 0.5f;
+                emojiVertices[emojiVertersStart] = new Vector3(iconCenterX - letterHeight * 0.5f, iconBottomY + letterHeight);
+                emojiVertices[emojiVertersStart + 1] = new Vector3(iconCenterX + letterHeight * 0.5f, iconBottomY + letterHeight);
+                emojiVertices[emojiVertersStart + 2] = new Vector3(iconCenterX + letterHeight * 0.5f, iconBottomY);
+                emojiVertices[emojiVertersStart + 3] = new Vector3(iconCenterX - letterHeight * 0.5f, iconBottomY);
 
                 emojiTriangles[emojiTrianglesStart] = emojiVertersStart;
                 emojiTriangles[emojiTrianglesStart + 1] = emojiVertersStart + 1;
