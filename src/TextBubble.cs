@@ -32,8 +32,8 @@ public class TextBubble : MonoBehaviour
     private const float _visibleAlpha = 1f;
     private const float _invisibleAlpha = 0.15f;
     
-    private const float _minBubbleAngle = 10f;
-    private const float _maxBubbleAngle = 25f;
+    private const float _minBubbleCornerCut = 10f;
+    private const float _maxBubbleCornerCut = 25f;
     
     /// <summary>
     /// Shared by every bubble, so InitStatic must run before any bubble shows, or _showCurve is
@@ -303,9 +303,9 @@ public class TextBubble : MonoBehaviour
         // Random corner cuts of 10 to 25 units on three corners give each line a slightly
         // different hand-drawn outline; the upper-left corner stays square (vertices 3 and 4 are
         // equal).
-        float d1 = UnityEngine.Random.Range(_minBubbleAngle, _maxBubbleAngle);
-        float d2 = UnityEngine.Random.Range(_minBubbleAngle, _maxBubbleAngle);
-        float d3 = UnityEngine.Random.Range(_minBubbleAngle, _maxBubbleAngle);
+        float d1 = UnityEngine.Random.Range(_minBubbleCornerCut, _maxBubbleCornerCut);
+        float d2 = UnityEngine.Random.Range(_minBubbleCornerCut, _maxBubbleCornerCut);
+        float d3 = UnityEngine.Random.Range(_minBubbleCornerCut, _maxBubbleCornerCut);
 
         if (withTransition)
         {
