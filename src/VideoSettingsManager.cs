@@ -12,8 +12,8 @@ public static class VideoSettingsManager
 {
 	// Constants /////////////////////////
 	// To Yes and No text transfer
-	private const string _windowedText = "YES";
-	private const string _notWindowedText = "NO";
+	private const string _yesText = "YES";
+	private const string _noText = "NO";
 	
 	// Min and Max FOV values
 	private const int _minFOV = 50;
@@ -210,7 +210,7 @@ public static class VideoSettingsManager
 		DataManager.SetScreenWindowedMode(_isWindowed);
 		Screen.SetResolution(_curScreenResolutions[_curScreenResId][0], _curScreenResolutions[_curScreenResId][1],
 				!_isWindowed);
-		_videoSettingsPanel.SetWindowModeState(_isWindowed ? _windowedText : _notWindowedText);
+		_videoSettingsPanel.SetWindowModeState(_isWindowed ? _yesText : _noText);
 	}
 	
 	// Switch the walk animation on or off
@@ -220,7 +220,7 @@ public static class VideoSettingsManager
 		if (OnWalkAnimationChanged_Callback != null)
 			OnWalkAnimationChanged_Callback();
 		DataManager.SetWalkAnimation(_hasWalkAnimation);
-		_videoSettingsPanel.SetWalkAnimation(_hasWalkAnimation ? _windowedText : _notWindowedText);
+		_videoSettingsPanel.SetWalkAnimation(_hasWalkAnimation ? _yesText : _noText);
 	}
 	
 	// Switch to the next crosshair type
@@ -296,8 +296,8 @@ public static class VideoSettingsManager
 			OnFOVChanged_Callback();
 		
 		_videoSettingsPanel.SetResolutionText(_defScreenResolution[0], _defScreenResolution[1]);
-		_videoSettingsPanel.SetWindowModeState(_isWindowed ? _windowedText : _notWindowedText);
-		_videoSettingsPanel.SetWalkAnimation(_hasWalkAnimation ? _windowedText : _notWindowedText);
+		_videoSettingsPanel.SetWindowModeState(_isWindowed ? _yesText : _noText);
+		_videoSettingsPanel.SetWalkAnimation(_hasWalkAnimation ? _yesText : _noText);
 		_videoSettingsPanel.SetAimType(((AimType)_curAimTypeId).ToString());
 		_videoSettingsPanel.SetFOV(_curFOV, (_curFOV - _minFOV) / (float)(_maxFOV - _minFOV));
 		_guiHandler.UpdateCanvasSizes(_curScreenResolutions[_curScreenResId][0],
@@ -343,8 +343,8 @@ public static class VideoSettingsManager
 	{
 		_videoSettingsPanel.SetResolutionText(_curScreenResolutions[_curScreenResId][0],
 				_curScreenResolutions[_curScreenResId][1]);
-		_videoSettingsPanel.SetWindowModeState(_isWindowed ? _windowedText : _notWindowedText);
-		_videoSettingsPanel.SetWalkAnimation(_hasWalkAnimation ? _windowedText : _notWindowedText);
+		_videoSettingsPanel.SetWindowModeState(_isWindowed ? _yesText : _noText);
+		_videoSettingsPanel.SetWalkAnimation(_hasWalkAnimation ? _yesText : _noText);
 		_videoSettingsPanel.SetAimType(((AimType)_curAimTypeId).ToString());
 		_videoSettingsPanel.SetFOV(_curFOV, (_curFOV - _minFOV) / (float)(_maxFOV - _minFOV));
 	}
