@@ -94,30 +94,30 @@ public class Trailer_ParkTables : TrailerManager
         int amount = UnityEngine.Random.Range(_leafPoints.Length / 2, _leafPoints.Length);
         _leaves = new Leaf[amount];
 
-        int leafId;
+        int pointId;
         GameObject leafGO;
-        List<int> freeLeaves = new List<int>(_leafPoints.Length);
+        List<int> freePointIds = new List<int>(_leafPoints.Length);
 
         for (int i = 0; i < _leafPoints.Length; i++)
         {
-            freeLeaves.Add(i);
+            freePointIds.Add(i);
         }
 
 
         for (int c = 0; c < amount; c++)
         {
             // Picking from the shrinking free list stops two leaves from sharing a spawn point.
-            leafId = freeLeaves[UnityEngine.Random.Range(0, freeLeaves.Count)];
+            pointId = freePointIds[UnityEngine.Random.Range(0, freePointIds.Count)];
             leafGO = Instantiate(_leaf_Prefab, _leafContainer);
 
             _leaves[c] = new Leaf(leafGO);
-            _leaves[c].Set(_leafPoints[leafId].position, Leaf.RadiusType.L, true);
+            _leaves[c].Set(_leafPoints[pointId].position, Leaf.RadiusType.L, true);
 
-            freeLeaves.Remove(leafId);
+            freePointIds.Remove(pointId);
         }
 
         leafGO = null;
-        freeLeaves = null;
+        freePointIds = null;
     }
 
     private void InitPowerlines()
