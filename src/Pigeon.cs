@@ -38,7 +38,7 @@ public class Pigeon : UsableObject
     private Action _curAction;
     private float _actionT;
     private float _curActionTime;
-    private float _curT;
+    private float _stepT;
     private float _curCooDelta;
     private float _curTurnAngle;
 
@@ -165,20 +165,20 @@ public class Pigeon : UsableObject
     {
         // Each frame rotates only by the difference between the eased angle now and one step
         // earlier, so the turns add up to the full angle.
-        _curT = Time.deltaTime / _curActionTime;
-        _actionT += _curT;
+        _stepT = Time.deltaTime / _curActionTime;
+        _actionT += _stepT;
 
         if (_actionT >= 1)
         {
             // Before progress resets, the rest of the turn up to curve value 1 is applied, so
             // overshoot past 1 does not lose or add rotation.
-            _tween_Transform.Rotate((Mathf.Lerp(0, _curTurnAngle, _turn_Curve.Evaluate(1)) - Mathf.Lerp(0, _curTurnAngle, _turn_Curve.Evaluate(_actionT - _curT))) * Vector3.up);
+            _tween_Transform.Rotate((Mathf.Lerp(0, _curTurnAngle, _turn_Curve.Evaluate(1)) - Mathf.Lerp(0, _curTurnAngle, _turn_Curve.Evaluate(_actionT - _stepT))) * Vector3.up);
 
             _actionT = 0;
             SetNewActionState();
         }
 
-        _tween_Transform.Rotate((Mathf.Lerp(0, _curTurnAngle, _turn_Curve.Evaluate(_actionT)) - Mathf.Lerp(0, _curTurnAngle, _turn_Curve.Evaluate(_actionT - _curT))) * Vector3.up);
+        _tween_Transform.Rotate((Mathf.Lerp(0, _curTurnAngle, _turn_Curve.Evaluate(_actionT)) - Mathf.Lerp(0, _curTurnAngle, _turn_Curve.Evaluate(_actionT - _stepT))) * Vector3.up);
 
     }
 
