@@ -56,8 +56,8 @@ public class PasserbyLane
 
         // Places the first walker part way along the lane with matching progress, so the street is
         // not empty at load.
-        float tSpawn = UnityEngine.Random.Range(0f, _distance);
-        _passerbys[0].Activate(_point_T.position + tSpawn * _point_T.forward, _point_T.forward, tSpawn / _distance);
+        float spawnDistance = UnityEngine.Random.Range(0f, _distance);
+        _passerbys[0].Activate(_point_T.position + spawnDistance * _point_T.forward, _point_T.forward, spawnDistance / _distance);
         _freePasserbysIds.Remove(0);
     }
 
