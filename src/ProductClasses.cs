@@ -45,17 +45,17 @@ public class Product
     {
         Barcode_BarsWidths = new List<int>(20);
 
-        int j = 0;
+        int totalWidth = 0;
         int w = 0;
 
-        // A bar that would reach or pass the width is dropped but still advances j, ending the
-        // loop; e.g. at j 146 a 6 is skipped and the loop stops.
-        while (j < _barcode_Width)
+        // A bar that would reach or pass the width is dropped but still advances totalWidth,
+        // ending the loop; e.g. at totalWidth 146 a 6 is skipped and the loop stops.
+        while (totalWidth < _barcode_Width)
         {
             w = _barcode_BarWidths[Random.Range(0, _barcode_BarWidths.Length)];
-            if (j + w < _barcode_Width) Barcode_BarsWidths.Add(w);
+            if (totalWidth + w < _barcode_Width) Barcode_BarsWidths.Add(w);
 
-            j += w;
+            totalWidth += w;
         }
     }
 
