@@ -94,10 +94,10 @@ public class PhonebookField : MonoBehaviour, ISettings
 
         // Converts the position to the grandparent's coordinate space, as KeyBindingField does, so
         // fields can be compared for navigation.
-        Vector2 postion = _parent.TransformPoint(_transform.localPosition);
-        postion = _parent.parent.InverseTransformPoint(postion);
+        Vector2 position = _parent.TransformPoint(_transform.localPosition);
+        position = _parent.parent.InverseTransformPoint(position);
 
-        return postion;
+        return position;
     }
 
     public void OnChosen(bool state, int optionId = 0)
