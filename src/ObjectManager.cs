@@ -265,9 +265,9 @@ public static class ObjectManager
     public static bool CheckIfProductExists(int id)
     {
 		// OPTIMIZATION
-        for (int i = ProductContainer.childCount, j = 0; j < i; j++)
+        for (int count = ProductContainer.childCount, i = 0; i < count; i++)
         {
-            _tInvItem_T = ProductContainer.GetChild(j);
+            _tInvItem_T = ProductContainer.GetChild(i);
             _tInvItem = _tInvItem_T.GetComponent<InventoryItem>();
             if (_tInvItem.Id == id) return true;
         }
@@ -279,9 +279,9 @@ public static class ObjectManager
     public static bool CheckIfItemExists(int id)
     {
         // OPTIMIZATION
-        for (int i = ItemContainer.childCount, j = 0; j < i; j++)
+        for (int count = ItemContainer.childCount, i = 0; i < count; i++)
         {
-            _tInvItem_T = ItemContainer.GetChild(j);
+            _tInvItem_T = ItemContainer.GetChild(i);
             _tInvItem = _tInvItem_T.GetComponent<InventoryItem>();
             if (_tInvItem != null && _tInvItem.Id == id) return true;
         }
@@ -297,9 +297,9 @@ public static class ObjectManager
     public static Transform GetItem(int id)
     {
         // OPTIMIZATION
-        for (int i = ItemContainer.childCount, j = 0; j < i; j++)
+        for (int count = ItemContainer.childCount, i = 0; i < count; i++)
         {
-            _tInvItem_T = ItemContainer.GetChild(j);
+            _tInvItem_T = ItemContainer.GetChild(i);
             _tInvItem = _tInvItem_T.GetComponent<InventoryItem>();
             if (_tInvItem != null && _tInvItem.Id == id) return _tInvItem_T;
         }
