@@ -14,7 +14,7 @@ public class CreditsSettingsPanel : Panel
 
     private const float _controlPauseTime = 0.25f;
     private const float _defKeyBindingFieldPos_Y = -50f;
-    private const float _keyBindingFieldHeight = 100f;
+    private const float _creditsFieldHeight = 100f;
     private const float _transitionCoef = 0.2f;
 
     #endregion      // Constant ----------
@@ -120,7 +120,7 @@ public class CreditsSettingsPanel : Panel
         _tCreditsField.SetPosition(new Vector2(0f, _curCreditsFieldPos_Y));
 
         _curCreditsFieldPos_Y -= line.spaceheight_post;
-        _curCreditsFieldPos_Y -= _keyBindingFieldHeight;
+        _curCreditsFieldPos_Y -= _creditsFieldHeight;
 
         _tCreditsField.SetTextLeft(line.text_left);
         _tCreditsField.SetTextCenter(line.text_center);
