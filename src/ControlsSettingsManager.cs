@@ -163,7 +163,7 @@ public static class ControlsSettingsManager {
     static void Activate_MouseSettings() {
         // The slider fraction maps the 50..150 mouse range onto 0..1. For example, 100 gives 0.5
         // and 150 gives 1.
-        _mouseSettingsPanel.SetMouseSensitivityText(_mouse_Sensitivity, (_mouse_Sensitivity - 50) / 100f);
+        _mouseSettingsPanel.SetMouseSensitivityText(_mouse_Sensitivity, (_mouse_Sensitivity - _mouseSensitivity_Min) / 100f);
         _mouseSettingsPanel.SetInvertYText(_mouse_IsInverted_Y ? _yesText : _noText);
         _mouseSettingsPanel.SetInvertXText(_mouse_IsInverted_X ? _yesText : _noText);
     }
@@ -173,7 +173,7 @@ public static class ControlsSettingsManager {
 
         // The slider fraction maps the 50..200 keyboard range onto 0..1. For example, 100 gives 50
         // / 150, about 0.33.
-        _keyboardSettingsPanel.SetKeyboardLookSensitivityText(_keyboardLook_Sensitivity, (_keyboardLook_Sensitivity - 50) / 150f);
+        _keyboardSettingsPanel.SetKeyboardLookSensitivityText(_keyboardLook_Sensitivity, (_keyboardLook_Sensitivity - _keyboardLookSensitivity_Min) / 150f);
     }
     static void Activate_GamepadSettings() {
         // The builder is shared, so it is cleared before reuse.
@@ -208,8 +208,7 @@ public static class ControlsSettingsManager {
         }
         InputManager.SetMouseSensitivity(_mouse_Sensitivity);
         DataManager.SetMouseSensitivity(_mouse_Sensitivity);
-        // Same mapping as in Activate_MouseSettings. The minimum is 50, so this matches the
-        // literal used elsewhere.
+        // Same mapping as in Activate_MouseSettings.
         _mouseSettingsPanel.SetMouseSensitivityText(_mouse_Sensitivity, (_mouse_Sensitivity - _mouseSensitivity_Min) / 100f);
     }
 
@@ -221,7 +220,7 @@ public static class ControlsSettingsManager {
         }
         InputManager.SetMouseSensitivity(_mouse_Sensitivity);
         DataManager.SetMouseSensitivity(_mouse_Sensitivity);
-        _mouseSettingsPanel.SetMouseSensitivityText(_mouse_Sensitivity, (_mouse_Sensitivity - 50) / 100f);
+        _mouseSettingsPanel.SetMouseSensitivityText(_mouse_Sensitivity, (_mouse_Sensitivity - _mouseSensitivity_Min) / 100f);
     }
     
     static void OnMouse_InvertY() {
@@ -253,7 +252,7 @@ public static class ControlsSettingsManager {
         InputManager.SetMouseInvertX(_mouse_IsInverted_X);
         DataManager.SetMouseInvertX(_mouse_IsInverted_X);
 
-        _mouseSettingsPanel.SetMouseSensitivityText(_mouse_Sensitivity, (_mouse_Sensitivity - 50) / 100f);    
+        _mouseSettingsPanel.SetMouseSensitivityText(_mouse_Sensitivity, (_mouse_Sensitivity - _mouseSensitivity_Min) / 100f);    
         _mouseSettingsPanel.SetInvertYText(_mouse_IsInverted_Y ? _yesText : _noText);
         _mouseSettingsPanel.SetInvertXText(_mouse_IsInverted_X ? _yesText : _noText);
     }
@@ -383,7 +382,7 @@ public static class ControlsSettingsManager {
         }
         InputManager.SetKeyboardLookSensitivity(_keyboardLook_Sensitivity);
         DataManager.SetControlsSettingsParameter(ref DataManager.ControlsSettings.Keyboard_Look_Sensitivity, _keyboardLook_Sensitivity);
-        _keyboardSettingsPanel.SetKeyboardLookSensitivityText(_keyboardLook_Sensitivity, (_keyboardLook_Sensitivity - 50) / 150f);
+        _keyboardSettingsPanel.SetKeyboardLookSensitivityText(_keyboardLook_Sensitivity, (_keyboardLook_Sensitivity - _keyboardLookSensitivity_Min) / 150f);
     }
 
     static void OnKeyboard_Toggle_Run() {
@@ -415,7 +414,7 @@ public static class ControlsSettingsManager {
 
         _keyboardSettingsPanel.SetToggleRunText(_keyboard_IsToggle_Run ? _yesText : _noText);
         _keyboardSettingsPanel.SetToggleCrouchText(_keyboard_IsToggle_Crouch ? _yesText : _noText);
-        _keyboardSettingsPanel.SetKeyboardLookSensitivityText(_keyboardLook_Sensitivity, (_keyboardLook_Sensitivity - 50) / 150f);
+        _keyboardSettingsPanel.SetKeyboardLookSensitivityText(_keyboardLook_Sensitivity, (_keyboardLook_Sensitivity - _keyboardLookSensitivity_Min) / 150f);
     }
 
     // KeyMapping..
