@@ -430,7 +430,7 @@ public static class ControlsSettingsManager {
         // Cycles 0 → 1 → 0. The modulus of 2 holds only while ControlScheme has exactly two
         // members.
         _keyMapping_CurControlScheme = (ControlScheme)(((int)_keyMapping_CurControlScheme + 1) % 2);
-        _keyMappingPanel.SetControlScheme(_keyMapping_CurControlScheme, (int)_keyMapping_CurControlScheme == 0 ? _keyboardMouseText : _gamepadText);
+        _keyMappingPanel.SetControlScheme(_keyMapping_CurControlScheme, _keyMapping_CurControlScheme == ControlScheme.KEYBOARD_MOUSE ? _keyboardMouseText : _gamepadText);
     }
     static void OnKeyMapping_ChangeKeyMapping(InputManager.Action action, int key, int optionId, System.Action<InputManager.Action, int> onRemoveKeyBindingOptionText) {
         if (_keyMapping_CurControlScheme == ControlScheme.GAMEPAD) {
@@ -447,7 +447,7 @@ public static class ControlsSettingsManager {
         _removeKeyBindingOption_Callback = onRemoveKeyBindingOptionText;
         // Keyboard bindings use the caller's option slot. Gamepad bindings always go to slot 2,
         // the single gamepad slot.
-        InputManager.SetKeyMapping(action, key, (int)_keyMapping_CurControlScheme == 0 ? optionId : 2, OnRemoveKeyBindingOption);
+        InputManager.SetKeyMapping(action, key, _keyMapping_CurControlScheme == ControlScheme.KEYBOARD_MOUSE ? optionId : 2, OnRemoveKeyBindingOption);
 
         // The whole action entry is read back after the change, so both keyboard keys and the
         // gamepad button are saved together, including any key that InputManager cleared.
@@ -456,7 +456,7 @@ public static class ControlsSettingsManager {
         
         // The key is named as a KeyCode for keyboard and mouse, or as an InputManager.Button for
         // gamepad. In gamepad mode, key already holds the translated button id.
-        string keyText = ((int)_keyMapping_CurControlScheme == 0) ? ((KeyCode)key).ToString() : ((InputManager.Button)key).ToString();
+        string keyText = (_keyMapping_CurControlScheme == ControlScheme.KEYBOARD_MOUSE) ? ((KeyCode)key).ToString() : ((InputManager.Button)key).ToString();
         _keyMappingPanel.SetReboundKey(keyText);
     }
     static void OnRemoveKeyBindingOption(InputManager.Action action, int keyOptionId) {
