@@ -33,12 +33,12 @@ public static class AudioSettingsManager
     {
         _isInitialized = true;
         _volumes = new int[3];
-        _volumes[0] = DataManager.AudioSettings.MasterVolume;
-        _volumes[1] = DataManager.AudioSettings.MusicVolume;
-        _volumes[2] = DataManager.AudioSettings.SFXVolume;
-        AudioManager.instance.SetVolume(VolumeTypes.MASTER, _volumes[0]);
-        AudioManager.instance.SetVolume(VolumeTypes.MUSIC, _volumes[1]);
-        AudioManager.instance.SetVolume(VolumeTypes.SFX, _volumes[2]);
+        _volumes[(int)VolumeTypes.MASTER] = DataManager.AudioSettings.MasterVolume;
+        _volumes[(int)VolumeTypes.MUSIC] = DataManager.AudioSettings.MusicVolume;
+        _volumes[(int)VolumeTypes.SFX] = DataManager.AudioSettings.SFXVolume;
+        AudioManager.instance.SetVolume(VolumeTypes.MASTER, _volumes[(int)VolumeTypes.MASTER]);
+        AudioManager.instance.SetVolume(VolumeTypes.MUSIC, _volumes[(int)VolumeTypes.MUSIC]);
+        AudioManager.instance.SetVolume(VolumeTypes.SFX, _volumes[(int)VolumeTypes.SFX]);
     }
     
     private static void OnSettingsMenu()
@@ -89,8 +89,8 @@ public static class AudioSettingsManager
 
     public static void Activate()
     {
-        _audioSettingsPanel.SetVolumeText(VolumeTypes.MASTER, _volumes[0], _volumes[0] / 100f);
-        _audioSettingsPanel.SetVolumeText(VolumeTypes.MUSIC, _volumes[1], _volumes[1] / 100f);
-        _audioSettingsPanel.SetVolumeText(VolumeTypes.SFX, _volumes[2], _volumes[2] / 100f);
+        _audioSettingsPanel.SetVolumeText(VolumeTypes.MASTER, _volumes[(int)VolumeTypes.MASTER], _volumes[(int)VolumeTypes.MASTER] / 100f);
+        _audioSettingsPanel.SetVolumeText(VolumeTypes.MUSIC, _volumes[(int)VolumeTypes.MUSIC], _volumes[(int)VolumeTypes.MUSIC] / 100f);
+        _audioSettingsPanel.SetVolumeText(VolumeTypes.SFX, _volumes[(int)VolumeTypes.SFX], _volumes[(int)VolumeTypes.SFX] / 100f);
     }
 }
