@@ -239,7 +239,7 @@ public static class VideoSettingsManager
 	{
 		_curAimTypeId--;
 		if (_curAimTypeId < 0)
-			_curAimTypeId = 2;
+			_curAimTypeId = (int)AimType.NONE;
 		if (OnAimTypeChanged_Callback != null)
 			OnAimTypeChanged_Callback();
 		DataManager.SetAimType(_curAimTypeId);
