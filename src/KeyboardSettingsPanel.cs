@@ -79,7 +79,7 @@ public class KeyboardSettingsPanel : Panel
     {
         base.Show();
 
-        _curStateId = 0;
+        _curStateId = (int)States.TOGGLE_RUN;
         // Zero makes the first frame's timer check fire at once, so a direction already held when
         // the panel opens can step immediately.
         _controlT = 0.0f;
@@ -349,7 +349,7 @@ public class KeyboardSettingsPanel : Panel
     #endregion
 
     /// <summary>
-    /// The numbers are the values held in _curStateId, and Show relies on TOGGLE_RUN being 0.
+    /// The numbers are the values held in _curStateId.
     /// </summary>
     private enum States
     {

@@ -59,7 +59,7 @@ public class MouseSettingsPanel : Panel
     {
         base.Show();
 
-        _curStateId = 0;
+        _curStateId = (int)States.MOUSE_SENSITIVITY;
         _controlT = 0.0f;
 
         _mouseSensitivityField.SetState(true);

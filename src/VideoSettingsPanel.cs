@@ -91,7 +91,7 @@ public class VideoSettingsPanel : Panel
         base.Show();
         
         // Always reopens on the resolution row, with the other rows cleared.
-        _curStateId = 0;
+        _curStateId = (int)States.RESOLUTION;
         _controlT = 0f;
 
         _resolutionField.SetState(true);
