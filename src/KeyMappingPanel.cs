@@ -159,7 +159,7 @@ public class KeyMappingPanel : Panel
             {
                 // Searches KeyCode values from 8 to 329 for keyboard and mouse, and 330 to 349 for
                 // gamepad, so a key from the other device is never captured.
-                for (int i = 8; i <= 329; i++)
+                for (int i = (int)KeyCode.Backspace; i <= (int)KeyCode.Mouse6; i++)
                 {
                     if (Input.GetKeyDown((KeyCode)i))
                     {
@@ -171,7 +171,7 @@ public class KeyMappingPanel : Panel
             }
             else if(_curScheme == ControlsSettingsManager.ControlScheme.GAMEPAD)
             {
-                for (int i = 330; i <= 349; i++)
+                for (int i = (int)KeyCode.JoystickButton0; i <= (int)KeyCode.JoystickButton19; i++)
                 {
                     if(Input.GetKeyDown((KeyCode)i))
                     {
