@@ -42,7 +42,7 @@ public class Park2Area : AreaManager
             Gizmos.color = Color.green;
             for (int i = 0; i < _leafPoints.Length; i++)
             {
-                Gizmos.DrawWireSphere(_leafPoints[i].position, 5f);
+                Gizmos.DrawWireSphere(_leafPoints[i].position, Leaf.Radius_L);
             }
         }
     }
