@@ -64,7 +64,7 @@ public class TriggerLifter : MonoBehaviour
                         _l.OnLifted(_liftSpeed, _trigger_T.up);
                     }
                 }
-                else if (_hits[i].collider.CompareTag("Player"))
+                else if (_hits[i].collider.CompareTag(Tags.PlayerTag))
                 {
                     _l = _hits[i].collider.GetComponent<ILiftable>();
                     if (_l != null)
