@@ -376,7 +376,7 @@ public class UncertainCustomerTalk : AmbientTalk
                             _wordBuilder.Insert(0, TalkGenerator.LettersUpper[TalkGenerator.Letters.FindIndex(x => x == firstChar)]);
                         }
                         break;
-                    case "i":
+                    case TalkGenerator.ITag:
                         _wordBuilder.Append(TalkGenerator.I[formatPlural ? _pronounIds[1] : _pronounIds[0]]);
                         if (i == 0 || first)
                         {
@@ -386,7 +386,7 @@ public class UncertainCustomerTalk : AmbientTalk
                             _wordBuilder.Insert(0, TalkGenerator.LettersUpper[TalkGenerator.Letters.FindIndex(x => x == firstChar)]);
                         }
                         break;
-                    case "be":
+                    case TalkGenerator.BeTag:
                         _wordBuilder.Append(TalkGenerator.Be[formatPlural ? _pronounIds[1] : _pronounIds[0]]);
                         if (i == 0 || first)
                         {
@@ -396,7 +396,7 @@ public class UncertainCustomerTalk : AmbientTalk
                             _wordBuilder.Insert(0, TalkGenerator.LettersUpper[TalkGenerator.Letters.FindIndex(x => x == firstChar)]);
                         }
                         break;
-                    case "me":
+                    case TalkGenerator.MeTag:
                         _wordBuilder.Append(TalkGenerator.Me[formatPlural ? _pronounIds[1] : _pronounIds[0]]);
                         if (i == 0 || first)
                         {
