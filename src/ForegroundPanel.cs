@@ -83,7 +83,7 @@ public class ForegroundPanel : Panel
 		_isFadingIn = false;
 	}
 	/// <summary>
-	/// Goes from toColor at t=1 toward fromColor at t=0, so the final colour is fromColor.
+	/// Goes from fromColor at t=1 toward toColor at t=0, so the final colour is toColor.
 	/// </summary>
 	public void FadeOut(Color fromColor, Color toColor, float time)
 	{
