@@ -32,8 +32,8 @@ public class TextBubble : MonoBehaviour
     private const float _visibleAlpha = 1f;
     private const float _invisibleAlpha = 0.15f;
     
-    private const float _minBubbleAngle = 10f;
-    private const float _maxBubbleAngle = 25f;
+    private const float _minBubbleCornerCut = 10f;
+    private const float _maxBubbleCornerCut = 25f;
     
     /// <summary>
     /// Shared by every bubble, so InitStatic must run before any bubble shows, or _showCurve is
@@ -303,9 +303,9 @@ public class TextBubble : MonoBehaviour
         // Random corner cuts of 10 to 25 units on three corners give each line a slightly
         // different hand-drawn outline; the upper-left corner stays square (vertices 3 and 4 are
         // equal).
-        float d1 = UnityEngine.Random.Range(_minBubbleAngle, _maxBubbleAngle);
-        float d2 = UnityEngine.Random.Range(_minBubbleAngle, _maxBubbleAngle);
-        float d3 = UnityEngine.Random.Range(_minBubbleAngle, _maxBubbleAngle);
+        float d1 = UnityEngine.Random.Range(_minBubbleCornerCut, _maxBubbleCornerCut);
+        float d2 = UnityEngine.Random.Range(_minBubbleCornerCut, _maxBubbleCornerCut);
+        float d3 = UnityEngine.Random.Range(_minBubbleCornerCut, _maxBubbleCornerCut);
 
         if (withTransition)
         {
@@ -645,8 +645,7 @@ public class TextBubble : MonoBehaviour
         _curBubbleScale = _distanceCurve.Evaluate(1f - dist);
         _curDistanceAlpha = _distanceAlphaCurve.Evaluate(1f - dist);
         
-        float dialogPanelDistance = Mathf.Lerp(0f, _defaultDialogPanelDistance, _curBubbleScale);
-        _curDialogPanelDistance = dialogPanelDistance;
+        _curDialogPanelDistance = Mathf.Lerp(0f, _defaultDialogPanelDistance, _curBubbleScale);
 
         if (_curPanelState == DIALOG_PANEL_STATE.TEXTING || _curPanelState == DIALOG_PANEL_STATE.IDLE)
         {
@@ -689,7 +688,7 @@ public class TextBubble : MonoBehaviour
                 // ray leaves through the right edge, otherwise through the top or bottom, up to
                 // 180 - psi. Vector2.Angle is unsigned, so points below the centre use the same
                 // branches.
-                float psi = Vector2.Angle(Vector2.right, new Vector2(_panelSize.x, _panelSize.y).normalized);
+                float psi = Vector2.Angle(Vector2.right, _panelSize.normalized);
                 
                 // попадаем в правую грань
                 if (phi <= psi)
