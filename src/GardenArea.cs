@@ -210,18 +210,7 @@ public class GardenArea : AreaManager
             _fruits[0].SetActive(false);
         }
 
-        // destroy balls and pots
-        for (int i = 0; i < _balls.Length; i++)
-        {
-            // Destroy is deferred to the end of the frame, so LoadBalls below can still read these
-            // balls' components.
-            int ballId = _balls[i].GetComponent<InventoryItem>().Id;
-            if (ObjectManager.CheckIfItemExists(ballId) || InventoryManager.instance.CheckIfItemExists(ballId))
-            {
-                Destroy(_balls[i]);
-            }
-        }
-
+        // destroy pots; LoadBalls below destroys the scene balls whose copy is kept elsewhere
         for (int i = 0; i < _flowerPots.Length; i++)
         {
             Destroy(_flowerPots[i]);
