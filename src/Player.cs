@@ -254,7 +254,6 @@ public class Player : MonoBehaviour, ILiftable
     private const float _stepSoundTime = 0.3f;
     private const float _bodyWalkAnimAngle = 2f, _bodyRunAnimAngle = 5f;
     private const float _bodyWalkAnimTime = 1f;
-    private const float _throwAimDistance = 8f;
     private float _crouchT, _moveSitT;
     private float _walkAnimT;
 
