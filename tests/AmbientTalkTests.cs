@@ -17,6 +17,14 @@ public class AmbientTalkTests : GameTest
         return talk;
     }
 
+    /// <summary>What a talk reads when it starts: the play session, the dialogs and the products.</summary>
+    static void LoadTalkData()
+    {
+        DataManager.Init();
+        DialogManager.Init();
+        ProductsManager.Load(new GameObject("ProductsPool").AddComponent<ProductsPool>());
+    }
+
     /// <summary>The area's update: one talk Update a frame while the player is inside.</summary>
     static void RunTalk(AmbientTalk talk, float seconds)
     {
@@ -43,9 +51,7 @@ public class AmbientTalkTests : GameTest
     [MemberData(nameof(Talks))]
     public void EachTalkSpeaksFormattedLinesFromItsAmbientFile(Type type, string charField, object charValue, string source)
     {
-        DataManager.Init();
-        DialogManager.Init();
-        ProductsManager.Load(new GameObject("ProductsPool").AddComponent<ProductsPool>());
+        LoadTalkData();
         var started = new List<DialogLine>();
         var ended = new List<int>();
         AmbientTalk talk = (AmbientTalk)typeof(AmbientTalkTests).GetMethod(nameof(CreateTalk), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
@@ -70,9 +76,7 @@ public class AmbientTalkTests : GameTest
     [Fact]
     public void TheUncertainCustomersLoadedLinesKeepTheirProductTagsForTheNextTalk()
     {
-        DataManager.Init();
-        DialogManager.Init();
-        ProductsManager.Load(new GameObject("ProductsPool").AddComponent<ProductsPool>());
+        LoadTalkData();
         var started = new List<DialogLine>();
         UncertainCustomerTalk talk = CreateTalk<UncertainCustomerTalk>("_charId", 37, started, new List<int>());
 

@@ -24,6 +24,13 @@ public class AudioSettingsTests : GameTest
 {
     static float SourceVolume(object s3D) { return SceneBuilder.Get<AudioSource>(s3D, "_audioSource").volume; }
 
+    static AudioSource MusicSource(MUSIC id)
+    {
+        AudioManager audio = AudioManager.instance;
+        int track = Get<Dictionary<int, int>>(audio, "_musicTrackIds")[(int)id];
+        return Get<AudioSource>(Get<Array>(audio, "_musicTracks").GetValue(track), "_source");
+    }
+
     [Fact]
     public void LoweringVolumesOnThePanelReachesEverySourceAndTheAudioFile()
     {
@@ -44,8 +51,7 @@ public class AudioSettingsTests : GameTest
         AudioManager audio = AudioManager.instance;
         Assert.All(Get<AudioSource[]>(audio, "_sfxSources"), s => Assert.Equal(0.95f, s.volume, 3));
         Assert.All(Get<Array>(audio, "_sfx3DSources").Cast<object>(), s => Assert.Equal(0.95f, SourceVolume(s), 3));
-        int music = Get<Dictionary<int, int>>(audio, "_musicTrackIds")[(int)MUSIC.MAIN_MENU];
-        Assert.Equal(0.95f * 0.6f, Get<AudioSource>(Get<Array>(audio, "_musicTracks").GetValue(music), "_source").volume, 3);
+        Assert.Equal(0.95f * 0.6f, MusicSource(MUSIC.MAIN_MENU).volume, 3);
     }
 
     [Fact]
@@ -75,8 +81,7 @@ public class AudioSettingsTests : GameTest
     {
         MainMenu();
         AudioManager audio = AudioManager.instance;
-        int music = Get<Dictionary<int, int>>(audio, "_musicTrackIds")[(int)MUSIC.MAIN_MENU];
-        AudioSource source = Get<AudioSource>(Get<Array>(audio, "_musicTracks").GetValue(music), "_source");
+        AudioSource source = MusicSource(MUSIC.MAIN_MENU);
 
         audio.StopMusic(MUSIC.MAIN_MENU, 1.5f);
         Run(0.5f);
