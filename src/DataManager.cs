@@ -741,6 +741,7 @@ public static class DataManager
         {
             _json = File.ReadAllText(_controlsSettingsDataPath);
             _controlsSettingsData = JsonUtility.FromJson<ControlsSettingsData>(_json);
+            _controlsSettingsData.InitDictionaries();
             _json = null;
         }
     }
@@ -1061,9 +1062,7 @@ public static class DataManager
         public List<ActionKeyData> ActionKeyData;
 
         /// <summary>
-        /// Private and not serialized, so after loading from a file this map is empty.
-        /// SetKeyMapping then appends a second entry for an action that already has one instead of
-        /// updating it.
+        /// Private and not serialized; rebuilt by InitDictionaries after loading.
         /// </summary>
         private Dictionary<int, int> _actionKeyDataIds;
 
@@ -1086,6 +1085,18 @@ public static class DataManager
             {
                 ActionKeyData.Add(new ActionKeyData(actionId, key_1, key_2, key_Gamepad));
                 _actionKeyDataIds.Add(actionId, ActionKeyData.Count - 1);
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds the action-to-index map after loading; an action saved twice maps to its last
+        /// entry, the one that is replayed last.
+        /// </summary>
+        public void InitDictionaries()
+        {
+            for (int i = 0; i < ActionKeyData.Count; i++)
+            {
+                _actionKeyDataIds[ActionKeyData[i].Action] = i;
             }
         }
 

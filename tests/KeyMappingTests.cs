@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Action = InputManager.Action;
@@ -45,6 +46,13 @@ public class KeyMappingTests : GameTest
         MainMenuHandler handler = OpenKeyMapping();
         Assert.True(Triggers(KeyCode.G, Action.ACTION));
         Assert.Equal(-1, InputManager.GetActionKey(Action.ITEM_THROW).KeyCode_2);
+        Tap(KeyCode.DownArrow);
+        Tap(KeyCode.DownArrow);     // ACTION, first key, bound again in this launch
+        Tap(KeyCode.Return);
+        Tap(KeyCode.R);
+        Assert.Single(Regex.Matches(SavedFile("controls"), "\"Action\":" + (int)Action.ACTION + ","));
+        Tap(KeyCode.UpArrow);
+        Tap(KeyCode.UpArrow);
 
         Tap(KeyCode.Return);        // reset
 
