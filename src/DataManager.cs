@@ -239,9 +239,7 @@ public static class DataManager
             return;
         }
 
-        // RemoveAt takes id as a list position, not as a stored value, and throws if it is out of
-        // range.
-        _playSessionData.CharacterData[_playSessionData.CharacterDataIds[charId]].CurrentDialogIds[_playSessionData.CharacterData[_playSessionData.CharacterDataIds[charId]].CurrentDialogIdsIds[dialogTypeId]].CurrentDialogIds.RemoveAt(id);
+        _playSessionData.CharacterData[_playSessionData.CharacterDataIds[charId]].CurrentDialogIds[_playSessionData.CharacterData[_playSessionData.CharacterDataIds[charId]].CurrentDialogIdsIds[dialogTypeId]].CurrentDialogIds.Remove(id);
 
         SavePlaySessionData();
     }
