@@ -2608,6 +2608,7 @@ public class Character : MonoBehaviour, IHintable, IUsable, IHittable
 
         if (IsTraversing)
         {
+            ObjectManager.RemoveObjectUpdateListener(OnUpdateObject);
             ObjectManager.RemoveObjectListener(OnActivate, OnDeactivate, OnGamePaused, OnGameUnpaused);
         }
     }

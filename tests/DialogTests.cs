@@ -130,6 +130,23 @@ public class DialogTests : GameTest
     }
 
     [Fact]
+    public void ATraversingCharacterLeavesTheObjectUpdatesWhenItsAreaRemovesItsListeners()
+    {
+        DataManager.Init();
+        Character grandma = null;
+        AreaManager start = null;
+        Game((b, area) => { grandma = Grandma(b, area); grandma.IsTraversing = true; start = area; });
+        Run(1f);
+        var updated = (List<ObjectManager.ObjectsUpdatedHandler>)typeof(ObjectManager)
+            .GetField("_objectsUpdatedList", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        Assert.Contains(updated, u => u.Target == grandma);
+
+        start.RemoveAllListeners();
+
+        Assert.DoesNotContain(updated, u => u.Target == grandma);
+    }
+
+    [Fact]
     public void ActionOnAnInterestObjectShowsItsDescriptionsInTurn()
     {
         GameHandler h = Game((b, area) =>
