@@ -389,13 +389,10 @@ public class AudioManager : MonoBehaviour
             }
         }
 
-        /// <summary>
-        /// Takes effect on the next volume write; no event fires here, so a track that is not
-        /// fading keeps its current volume until then.
-        /// </summary>
         public static void SetMasterMuteVolume(Single volume)
         {
             _masterMuteVolume = volume;
+            if (MusicVolumeUpdated_Event != null) MusicVolumeUpdated_Event();
         }
 
         public static void SetMusicVolume(Single volume)

@@ -91,6 +91,19 @@ public class AudioSettingsTests : GameTest
         Assert.True(source.isPlaying);
         Assert.Equal(AudioManager.MasterVolume * AudioManager.MusicVolume, source.volume, 3);
     }
+
+    [Fact]
+    public void MutingAllMusicSilencesThePlayingTrackAtOnceUntilItIsUnmuted()
+    {
+        MainMenu();
+        AudioSource source = MusicSource(MUSIC.MAIN_MENU);
+        Assert.True(source.isPlaying);
+
+        AudioManager.instance.MuteAllMusic();
+        Assert.Equal(0f, source.volume);
+        AudioManager.instance.UnmuteAllMusic();
+        Assert.Equal(AudioManager.MasterVolume * AudioManager.MusicVolume, source.volume, 3);
+    }
 }
 
 public class VideoSettingsTests : GameTest
